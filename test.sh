@@ -1,0 +1,9 @@
+#!/bin/bash
+# Builds every project of the solution, then runs the tests under Mono.
+set -euo pipefail
+cd "$(dirname "$0")"
+dotnet build TunnelClient.sln -c Release -nologo -v q
+export MONO_REGISTRY_PATH="$PWD/bin/run/registry" MONO_IOMAP=all
+mkdir -p "$MONO_REGISTRY_PATH"
+mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
+  bin/Release/TunnelClient.Tests.dll -parallel none -noshadow "$@"
