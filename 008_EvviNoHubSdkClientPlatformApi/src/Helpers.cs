@@ -79,7 +79,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Api
         /// Only the declared T is checked, so a message passed as object goes through the plain
         /// serializer. Failures are logged and return null.
         /// </summary>
-        public static string? ObjectToJson<T>(T source)
+        public static string? ObjectToJson<T>(this T source)
         {
             try
             {
@@ -235,7 +235,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Api
         /// then be set to the base name when the method returns.
         /// </summary>
         /// <param name="message">Hub message with name containing ? delimited properties, these properties will be placed into the message properties dictionary</param>
-        public static void NameToProperties(HubMessage message)
+        public static void NameToProperties(this HubMessage message)
         {
             // For example, "a/b?One=1" leaves Name "a/b" and adds property "one" = "1".
             message.Name = ExtractProperties(message.Name, message.Properties);
@@ -253,7 +253,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Api
             return BitConverter.ToString(SHA256.ComputeHash(byteString)).Replace("-", "");
         }
 
-        public static HubData ToHubData<T>(T value)
+        public static HubData ToHubData<T>(this T value)
         {
             HubData result = new ();
             SetData(result, value);

@@ -246,7 +246,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.CommonUtilities
       return GetFullTypeName ( typeof ( T ) );
     }
 
-    public static T CastType<T> ( object value )
+    public static T CastType<T> ( this object value )
     {
       // Throws InvalidCastException on a type mismatch; no conversion is attempted.
       return (T)value;

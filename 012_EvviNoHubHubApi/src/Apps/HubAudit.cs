@@ -96,7 +96,7 @@ namespace EvviNo.Hub.HubApi.Apps {
 
     /// <summary>Field number for the "event_source" field.</summary>
     public const int EventSourceFieldNumber = 2;
-    private global::EvviNo.Hub.HubApi.Apps.EventSource eventSource_ = global::EvviNo.Hub.HubApi.Apps.EventSource.UnkEventType;
+    private global::EvviNo.Hub.HubApi.Apps.EventSource eventSource_ = global::EvviNo.Hub.HubApi.Apps.EventSource.EvtDsm;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("protoc", null)]
     public EventSource EventSource {
@@ -286,7 +286,7 @@ namespace EvviNo.Hub.HubApi.Apps {
       // Equal messages therefore hash alike.
       int hash = 1;
       if (EventId.Length != 0) hash ^= EventId.GetHashCode();
-      if (EventSource != global::EvviNo.Hub.HubApi.Apps.EventSource.UnkEventType) hash ^= EventSource.GetHashCode();
+      if (EventSource != global::EvviNo.Hub.HubApi.Apps.EventSource.EvtDsm) hash ^= EventSource.GetHashCode();
       if (EventTime.Length != 0) hash ^= EventTime.GetHashCode();
       if (CorrelationId.Length != 0) hash ^= CorrelationId.GetHashCode();
       if (UserUuid.Length != 0) hash ^= UserUuid.GetHashCode();
@@ -324,14 +324,14 @@ namespace EvviNo.Hub.HubApi.Apps {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
-      // Fields at their default (empty string, UnkEventType, no payload) are not written. On
+      // Fields at their default (empty string, EvtDsm, no payload) are not written. On
       // reading, absent fields keep those defaults, so the round trip is lossless. Tag 10 is field
       // 1 with wire type 2 (length-delimited).
       if (EventId.Length != 0) {
         output.WriteRawTag(10);
         output.WriteString(EventId);
       }
-      if (EventSource != global::EvviNo.Hub.HubApi.Apps.EventSource.UnkEventType) {
+      if (EventSource != global::EvviNo.Hub.HubApi.Apps.EventSource.EvtDsm) {
         // Tag 16 is field 2 with wire type 0 (varint), which carries the enum's integer value.
         output.WriteRawTag(16);
         output.WriteEnum((int) EventSource);
@@ -387,7 +387,7 @@ namespace EvviNo.Hub.HubApi.Apps {
       if (EventId.Length != 0) {
         size += 1 + pb::CodedOutputStream.ComputeStringSize(EventId);
       }
-      if (EventSource != global::EvviNo.Hub.HubApi.Apps.EventSource.UnkEventType) {
+      if (EventSource != global::EvviNo.Hub.HubApi.Apps.EventSource.EvtDsm) {
         size += 1 + pb::CodedOutputStream.ComputeEnumSize((int) EventSource);
       }
       if (EventTime.Length != 0) {
@@ -430,12 +430,12 @@ namespace EvviNo.Hub.HubApi.Apps {
       if (other == null) {
         return;
       }
-      // Only non-default scalar values overwrite this message. An empty string or UnkEventType in
+      // Only non-default scalar values overwrite this message. An empty string or EvtDsm in
       // other never clears a value already set here.
       if (other.EventId.Length != 0) {
         EventId = other.EventId;
       }
-      if (other.EventSource != global::EvviNo.Hub.HubApi.Apps.EventSource.UnkEventType) {
+      if (other.EventSource != global::EvviNo.Hub.HubApi.Apps.EventSource.EvtDsm) {
         EventSource = other.EventSource;
       }
       if (other.EventTime.Length != 0) {

@@ -1,4 +1,5 @@
 using EvviNo.Hub.HubApi.Common.Extensions;
+using EvviNo.Hub.Sdk.ClientPlatform.Api;
 using Google.Protobuf;
 using Microsoft.Extensions.Logging;
 using System;

@@ -191,7 +191,7 @@ namespace EvviNo.Hub.HubApi.Common
 
                 if (request == null)
                 {
-                    logger.LogError("pipeName} | Request is null", pipeName);
+                    logger.LogError("{pipeName} | Request is null", pipeName);
                     return default(T_ResponseType);
                 }
 

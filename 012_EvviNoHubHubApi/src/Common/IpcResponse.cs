@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using Newtonsoft.Json;
 
 namespace EvviNo.Hub.HubApi.Common
 {
@@ -20,6 +21,7 @@ namespace EvviNo.Hub.HubApi.Common
         /// </summary>
         /// <param name="isFailed">IPC pipe failed.</param>
         /// <param name="response">Request response</param>
+        [JsonConstructor]
         public IpcResponse(bool isFailed, object response = null)
         {
             // IsFailed is settable only here, so a failure flag is fixed when the response is

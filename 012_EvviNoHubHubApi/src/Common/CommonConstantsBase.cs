@@ -1,0 +1,9 @@
+namespace EvviNo.Hub.Shared
+{
+    /// <summary>
+    /// Base of the constants classes.
+    /// </summary>
+    public class CommonConstantsBase
+    {
+    }
+}
