@@ -55,8 +55,8 @@ namespace VPNCommon
 
     public enum TUNNEL_MODE
     {
-        FULL_DEVICE = 0,
-        PERAPP
+        FULL_TUNNEL = 0,
+        PERAPP_TUNNEL
     }
 
     public enum VPN_RESULT
@@ -216,6 +216,17 @@ namespace VPNCommon
         KERNEL_TRACE_STRATED = 0,
         KERNEL_TRACE_STOPPED,
         KERNEL_TRACE_ERROR,
+        IN_PROGRESS,
+    }
+
+    /// <summary>
+    /// Same values as Constants.SYSTEM_NETWORK_IPV4ONLY, IPV6ONLY and DUAL.
+    /// </summary>
+    public enum SystemNetworkModes
+    {
+        IPv4Only = Constants.SYSTEM_NETWORK_IPV4ONLY,
+        IPv6Only = Constants.SYSTEM_NETWORK_IPV6ONLY,
+        DualStack = Constants.SYSTEM_NETWORK_DUAL
     }
 
     public enum ServiceState

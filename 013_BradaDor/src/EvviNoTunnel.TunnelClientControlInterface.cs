@@ -29,7 +29,7 @@ namespace BradaDor
             catch (Exception ex)
             {
                 logger.LogException(ex, "Exception occurred while getting connection state.");
-                return VPN_STATE.CHANGESINPROGRESS;
+                return VPN_STATE.VPN_CONNECTING;
             }
         }
 
@@ -81,7 +81,7 @@ namespace BradaDor
             catch (Exception ex)
             {
                 logger.LogException(ex, "Exception occurred while getting disconnect reason");
-                return VPN_DISCONNECTED_REASON.default_value;
+                return VPN_DISCONNECTED_REASON.VPN_TUNNEL_DISCONNECT_REASON_UNKNOWN;
             }
         }
 
@@ -94,7 +94,7 @@ namespace BradaDor
             catch (Exception ex)
             {
                 logger.LogException(ex, "Exception occurred while getting log level.");
-                return LOG_LEVEL.OFF;
+                return LOG_LEVEL.LOG_LVL_NONE;
             }
         }
 
@@ -200,7 +200,7 @@ namespace BradaDor
 
         public TUNNEL_STATE ToggleTunnel(int toggleTunnel)
         {
-            TUNNEL_STATE res = TUNNEL_STATE.NONE;
+            TUNNEL_STATE res = TUNNEL_STATE.NOCHANGE;
             try
             {
                 var enableToggleTunnel = Convert.ToBoolean(toggleTunnel);
@@ -278,7 +278,7 @@ namespace BradaDor
 
         public TUNNEL_STATE GetTunnelState()
         {
-            TUNNEL_STATE tunnelState = TUNNEL_STATE.NONE;
+            TUNNEL_STATE tunnelState = TUNNEL_STATE.NOCHANGE;
             try
             {
                 tunnelState = EvviNoTunnel.GetTunnelState();

@@ -107,12 +107,12 @@ namespace BradaDor
                 Logger.LogException(e, String.Format("Tunnel::StartKernelTrace Exception bStartStop {0}.", bStartStop));
             }
 
-            return KERNEL_TRACE_STATE.STATE_ERROR;
+            return KERNEL_TRACE_STATE.KERNEL_TRACE_ERROR;
         }
 
         public static TUNNEL_STATE ToggleTunnel(bool toggleTunnel)
         {
-            TUNNEL_STATE tunnelState = TUNNEL_STATE.STATE_ERROR;
+            TUNNEL_STATE tunnelState = TUNNEL_STATE.ERROR;
             try {
                 Logger.InfoLog("Tunnel::ToggleTunnel {0}", toggleTunnel);
                 tunnelState = Util.UpdateTunnelStateRegistry(toggleTunnel);
@@ -132,15 +132,15 @@ namespace BradaDor
                 Logger.LogException(e, "Tunnel::GetKernelTraceState.");
             }
 
-            return KERNEL_TRACE_STATE.STATE_ERROR;
+            return KERNEL_TRACE_STATE.KERNEL_TRACE_ERROR;
         }
 
         public static TUNNEL_STATE GetTunnelState()
         {
-            TUNNEL_STATE tunnelState = TUNNEL_STATE.STATE_ERROR;
+            TUNNEL_STATE tunnelState = TUNNEL_STATE.ERROR;
             try {
                 tunnelState = Convert.ToBoolean(Convert.ToString(Util.FetchConfigurationFromDeviceProfileRegistry("TunnelState", "true", typeof(Boolean), true)).ToLower()) ?
-                              TUNNEL_STATE.STATE_OPEN : TUNNEL_STATE.STATE_CLOSED;
+                              TUNNEL_STATE.ENABLED : TUNNEL_STATE.DISABLED;
                 Logger.TraceLog("Tunnel::GetTunnelState state {0}", tunnelState);
             } catch (Exception e) {
                 Logger.LogException(e, "Tunnel::GetTunnelState.");
@@ -398,7 +398,7 @@ namespace BradaDor
 
         public static TUNNEL_CONFIG_STATE GetConfigStatus()
         {
-            TUNNEL_CONFIG_STATE configstate = TUNNEL_CONFIG_STATE.CONFIG_STATE_NONE;
+            TUNNEL_CONFIG_STATE configstate = TUNNEL_CONFIG_STATE.VPN_CONFIG_NOT_INITIALIZED;
             try {
                 configstate = configurationManager.GetConfigState();
                 Logger.TraceLog("Tunnel::GetConfigStatus {0}", configstate);

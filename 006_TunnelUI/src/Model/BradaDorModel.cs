@@ -70,11 +70,11 @@ namespace TunnelUI.Model
         {
             // Starts as NOTCONNECTED so that a failed IPC call leaves the model disconnected
             // instead of keeping a stale state.
-            var status = VPN_STATE.NOTCONNECTED;
+            var status = VPN_STATE.VPN_DISCONNECTED;
             try
             {
                 status = TunnelIpcClient.GetConnectionState();
-                if (status == VPN_STATE.NOTCONNECTED)
+                if (status == VPN_STATE.VPN_DISCONNECTED)
                 {
                     // The disconnect reason is only refreshed when not connected; when connected
                     // it keeps its last value.
@@ -86,7 +86,7 @@ namespace TunnelUI.Model
                 Logger.LogException(ex, "Failed IPC GetConnectionStatus, please check the Tunnel service is running");
                 // A thrown IPC call is read as the service being down, distinct from any reason
                 // the service itself reports.
-                TunnelDisconnectReason = VPN_DISCONNECTED_REASON.CLIENT_SERVICE_DOWN;
+                TunnelDisconnectReason = VPN_DISCONNECTED_REASON.VPN_TUNNEL_SYSTEM_SERVICE_NOT_RUNNING;
             }
 
             Logger.DebugLog("Tunnel Connection State: {0}", status);
@@ -245,7 +245,7 @@ namespace TunnelUI.Model
         {
             // KTS_SERVER_ERROR is only the starting value; a thrown call reports KTS_UNKNOWN
             // instead.
-            KERNEL_TRACE_STATE       nRetValue = KERNEL_TRACE_STATE.KTS_SERVER_ERROR;
+            KERNEL_TRACE_STATE       nRetValue = KERNEL_TRACE_STATE.KERNEL_TRACE_ERROR;
 
             try
             {
@@ -257,7 +257,7 @@ namespace TunnelUI.Model
             catch (Exception ex)
             {
                 Logger.LogException(ex, "Failed IPC StartKernelTrace, please check the Tunnel service is running");
-                nRetValue = KERNEL_TRACE_STATE.KTS_UNKNOWN;
+                nRetValue = KERNEL_TRACE_STATE.KERNEL_TRACE_ERROR;
             }
 
             return nRetValue;
@@ -378,7 +378,7 @@ namespace TunnelUI.Model
                 TUNNEL_CONFIG_STATE configState = GetDownloadStatus();
                 // The raw state is checked before mapping so a direct failure ends the loop
                 // without going through Util.GetConfigState.
-                if (configState == TUNNEL_CONFIG_STATE.VMWC_DOWNLOAD_FAILED)
+                if (configState == TUNNEL_CONFIG_STATE.VPN_CONFIG_FAILED)
                 {
                     Logger.DebugLog("GetDownloadStatusAsync: Failed to download configuration, exiting loop.");
                     exit = true;
@@ -388,12 +388,12 @@ namespace TunnelUI.Model
                 // The mapped state decides the outcome; any other value keeps polling.
                 switch (Util.GetConfigState(configState))
                 {
-                    case TUNNEL_CONFIG_STATE.VMWC_DOWNLOAD_SUCCEED:
+                    case TUNNEL_CONFIG_STATE.VPN_CONFIG_SUCCESS_ALL:
                         downloadStatus = true;
                         exit = true;
                         break;
 
-                    case TUNNEL_CONFIG_STATE.VMWC_DOWNLOAD_FAILED:
+                    case TUNNEL_CONFIG_STATE.VPN_CONFIG_FAILED:
                         Logger.DebugLog("GetDownloadStatusAsync: Failed to download configuration, exiting loop.");
                         exit = true;
                         break;
@@ -421,7 +421,7 @@ namespace TunnelUI.Model
         {
             // Any thrown IPC call reports the service as not available, the same as the starting
             // value.
-            TUNNEL_STATE    nRetValue = TUNNEL_STATE.VMTTS_SERV_NOT_AVAILABLE;
+            TUNNEL_STATE    nRetValue = TUNNEL_STATE.ERROR;
             try
             {
                 Logger.DebugLog($"TunnelModel::EnableDisableTunnel: {toggleTunnel}");
@@ -432,7 +432,7 @@ namespace TunnelUI.Model
             catch (Exception ex)
             {
                 Logger.LogException(ex, "Failed IPC ToggleTunnel, please check the Tunnel service is running");
-                nRetValue = TUNNEL_STATE.VMTTS_SERV_NOT_AVAILABLE;
+                nRetValue = TUNNEL_STATE.ERROR;
             }
 
             return nRetValue;
@@ -526,8 +526,8 @@ namespace TunnelUI.Model
         {
             // Starts as valid and no certificate; with the user profile disabled the certificate
             // status is never merged in.
-            PROFILE_CONF_STATUS userConfigStatus = PROFILE_CONF_STATUS.PROFILE_CONF_STATUS_IS_VALID;
-            PROFILE_CONF_STATUS userCertificateStatus = PROFILE_CONF_STATUS.PROFILE_CONF_STATUS_NO_CERTIFICATE_FOUND;
+            PROFILE_CONF_STATUS userConfigStatus = PROFILE_CONF_STATUS.SUCCESS;
+            PROFILE_CONF_STATUS userCertificateStatus = PROFILE_CONF_STATUS.CLIENT_CERT_ABSENT;
             try
             {
                 // The profile flag is read before validating so the certificate check only runs
@@ -576,7 +576,7 @@ namespace TunnelUI.Model
         public TUNNEL_CONFIG_STATE GetDownloadStatus()
         {
             // A failed read reports STARTED, so the polling loop keeps waiting instead of ending.
-            TUNNEL_CONFIG_STATE retVal = TUNNEL_CONFIG_STATE.VMWC_DOWNLOAD_STARTED;
+            TUNNEL_CONFIG_STATE retVal = TUNNEL_CONFIG_STATE.VPN_CONFIG_IN_PROGRESS;
             try
             {
                 retVal = TunnelIpcClient.GetConfigState();
@@ -601,8 +601,8 @@ namespace TunnelUI.Model
             Logger.InfoLog("Attempting to read Tunnel configuration from the Registry.");
             // With both defaults kept after a failure, the result still reports no certificate
             // found.
-            PROFILE_CONF_STATUS configurationStatus = PROFILE_CONF_STATUS.PROFILE_CONF_STATUS_IS_VALID;
-            PROFILE_CONF_STATUS certificateStatus = PROFILE_CONF_STATUS.PROFILE_CONF_STATUS_NO_CERTIFICATE_FOUND;
+            PROFILE_CONF_STATUS configurationStatus = PROFILE_CONF_STATUS.SUCCESS;
+            PROFILE_CONF_STATUS certificateStatus = PROFILE_CONF_STATUS.CLIENT_CERT_ABSENT;
             try
             {
                 string deviceUdid = TunnelIpcClient.GetDeviceUdid();

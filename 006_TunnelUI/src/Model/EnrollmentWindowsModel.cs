@@ -86,7 +86,7 @@ namespace TunnelUI.Model
             try
             {
                     state = TunnelIpcClient.GetConfigState();
-                if(state == TUNNEL_CONFIG_STATE.TUNNEL_CONFIG_STATE_OFFLINE)
+                if(state == TUNNEL_CONFIG_STATE.VPN_CONFIG_BEACON_FAILED)
                 {
                     // Its result is discarded; only the call itself is made when offline.
                     TunnelIpcClient.GetDisconnectReason();

@@ -206,7 +206,7 @@ namespace TunnelUI.Pages
             try
             {
                 var tunnelState = viewModel.GetTunnelState();
-                viewModel.IsTunnelEnabled = (tunnelState == TUNNEL_STATE.ON);
+                viewModel.IsTunnelEnabled = (tunnelState == TUNNEL_STATE.ENABLED);
             }
             catch
             {

@@ -62,7 +62,7 @@ namespace TunnelUI.Pages
             this.ViewModel = viewModel;
             this.Logger = logger;
             // Any level at or above DEBUG shows the toggle as on.
-            if (logger.LogLevel >= LOG_LEVEL.DEBUG)
+            if (logger.LogLevel >= LOG_LEVEL.LOG_LVL_DEBUG)
             {
                 IsDebugToggleEnabled = true;
             }

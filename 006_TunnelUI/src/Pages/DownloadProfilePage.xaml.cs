@@ -34,14 +34,14 @@ namespace TunnelUI.Pages
         /// </summary>
         public TUNNEL_CONFIG_STATE GetDownloadStatus()
         {
-            TUNNEL_CONFIG_STATE deviceEnrollmentStatus = TUNNEL_CONFIG_STATE.Unknown;
+            TUNNEL_CONFIG_STATE deviceEnrollmentStatus = TUNNEL_CONFIG_STATE.VPN_CONFIG_NOT_INITIALIZED;
 
             try
             {
                 deviceEnrollmentStatus = TunnelIpcClient.GetConfigState();
 
                 // Checks the previous poll's status, not the value just read.
-                if (Util.GetConfigState(DownloadStatus) == TUNNEL_CONFIG_STATE.ConfigDownloadFailed)
+                if (Util.GetConfigState(DownloadStatus) == TUNNEL_CONFIG_STATE.VPN_CONFIG_FAILED)
                 {
                     TunnelIpcClient.GetDisconnectReason();
                 }
@@ -69,13 +69,13 @@ namespace TunnelUI.Pages
 
                 var state = Util.GetConfigState(DownloadStatus);
 
-                if (state == TUNNEL_CONFIG_STATE.ConfigDownloadSucces)
+                if (state == TUNNEL_CONFIG_STATE.VPN_CONFIG_SUCCESS_ALL)
                 {
                     result = true;
                     break;
                 }
 
-                if (state == TUNNEL_CONFIG_STATE.ConfigDownloadFailed)
+                if (state == TUNNEL_CONFIG_STATE.VPN_CONFIG_FAILED)
                 {
                     break;
                 }

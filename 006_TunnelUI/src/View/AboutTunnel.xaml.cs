@@ -249,7 +249,7 @@ namespace TunnelUI.View
                 folderDlg.RootFolder = Environment.SpecialFolder.MyComputer;
                 DialogResult browseOk = folderDlg.ShowDialog();
 
-                IFileSystem fs = new FileSystemWrapper();
+                IFileSystemWrapper fs = new FileSystemWrapper();
                 if (browseOk == System.Windows.Forms.DialogResult.OK)
                 {
                     CollectLogs.IsEnabled = false;

@@ -199,7 +199,7 @@ namespace TunnelUI.View
             // We want to read the fresh kernel trace state before we decide to show the menu options 
                 VPNCommon.KERNEL_TRACE_STATE kernel_trace_state = ViewModel.GetKernelTraceState();
                 // An UNKNOWN reply keeps the last known trace state rather than overwriting it.
-                if (kernel_trace_state != VPNCommon.KERNEL_TRACE_STATE.UNKNOWN)
+                if (kernel_trace_state != VPNCommon.KERNEL_TRACE_STATE.KERNEL_TRACE_ERROR)
                 {
                     ViewModel.TunnelModel.KernelTracerStarted = kernel_trace_state;
                 }
@@ -232,7 +232,7 @@ namespace TunnelUI.View
 
                     // The stop item is shown only while tracing has STARTED; any other state
                     // offers start.
-                    if (ViewModel.TunnelModel.KernelTracerStarted == VPNCommon.KERNEL_TRACE_STATE.STARTED)
+                    if (ViewModel.TunnelModel.KernelTracerStarted == VPNCommon.KERNEL_TRACE_STATE.KERNEL_TRACE_STRATED)
                     {
                         TrayMenu.MenuItems.Add(kernelTraceStopMenu);
                     }
@@ -268,7 +268,7 @@ namespace TunnelUI.View
 
                         // The tunnel item offers disable while the tunnel is ON and enable
                         // otherwise.
-                        if (ViewModel.TunnelModel.TunnelState == VPNCommon.TUNNEL_STATE.ON)
+                        if (ViewModel.TunnelModel.TunnelState == VPNCommon.TUNNEL_STATE.ENABLED)
                         {
                             TrayMenu.MenuItems.Add(stopTunnelMenu);
                         }
@@ -320,7 +320,7 @@ namespace TunnelUI.View
         private  void SystemTrayLogDebugOff_Click(object sender, EventArgs e)
         {
 
-            VPNCommon.LOG_LEVEL logLevel = VPNCommon.LOG_LEVEL.Warning;
+            VPNCommon.LOG_LEVEL logLevel = VPNCommon.LOG_LEVEL.LOG_LVL_WARNING;
             // The Warning default is replaced at once by the value parsed from "Warning".
             logLevel = VPNCommon.Util.GetLogLevel("Warning");
             if (ViewModel != null)
@@ -339,7 +339,7 @@ namespace TunnelUI.View
         private void SystemTrayLogDebugOn_Click(object sender, EventArgs e)
         {
 
-            VPNCommon.LOG_LEVEL logLevel = VPNCommon.LOG_LEVEL.Warning;
+            VPNCommon.LOG_LEVEL logLevel = VPNCommon.LOG_LEVEL.LOG_LVL_WARNING;
             logLevel = VPNCommon.Util.GetLogLevel("Debug");
             if (ViewModel != null)
             {
@@ -361,7 +361,7 @@ namespace TunnelUI.View
                 var kernelTracerState = ViewModel.StartStopKernelTrace(false);
                 // The state is read again only when start or stop gave a known result; the menu is
                 // rebuilt either way.
-                if (kernelTracerState != VPNCommon.KERNEL_TRACE_STATE.UNKNOWN)
+                if (kernelTracerState != VPNCommon.KERNEL_TRACE_STATE.KERNEL_TRACE_ERROR)
                 {
                     kernelTracerState = ViewModel.GetKernelTraceState();
                 }
@@ -380,7 +380,7 @@ namespace TunnelUI.View
             {
                 Logger.DebugLog("SystemTrayKernelTraceStart_Click::StartStopKernelTrace");
                 var kernelTracerState = ViewModel.StartStopKernelTrace(true);
-                if (kernelTracerState != VPNCommon.KERNEL_TRACE_STATE.UNKNOWN)
+                if (kernelTracerState != VPNCommon.KERNEL_TRACE_STATE.KERNEL_TRACE_ERROR)
                 {
                     kernelTracerState = ViewModel.GetKernelTraceState();
                 }

@@ -62,7 +62,7 @@ namespace TunnelUI.View
             {
                 // Closing during CONNECTING means the user left before finishing sign-on, so the
                 // service is told the SAML UI failed.
-                if (TunnelModel.TunnelConnectionStatus == VPNCommon.VPN_STATE.CONNECTING)
+                if (TunnelModel.TunnelConnectionStatus == VPNCommon.VPN_STATE.VPN_CONNECTING)
                 {
                    //Notify use if use closes the SAML window without completing authentication
                    TunnelIpcClient.OnSamlUIError();
@@ -96,7 +96,7 @@ namespace TunnelUI.View
             string redirectURL = TunnelIpcClient.GetSAMLRedirectURL();
 
             //Launch or Reload SAML window within dispatch so that operation is done in context of SAML Window
-            if (redirect == true || ((!string.IsNullOrWhiteSpace(redirectURL)) && (TunnelModel.TunnelConnectionStatus == VPNCommon.VPN_STATE.CONNECTING) && (isSAMLWindowLaunched == false)))
+            if (redirect == true || ((!string.IsNullOrWhiteSpace(redirectURL)) && (TunnelModel.TunnelConnectionStatus == VPNCommon.VPN_STATE.VPN_CONNECTING) && (isSAMLWindowLaunched == false)))
             {
                   // The flag and URL are cleared before reloading so the next poll does not reopen
                   // the same redirect.
@@ -106,13 +106,13 @@ namespace TunnelUI.View
 
             //Close the SAML window if the Tunnel connection is disconnected(for reason other than user closing the window)
             if (isSAMLWindowLaunched == true &&
-             (TunnelModel.TunnelConnectionStatus == VPNCommon.VPN_STATE.DISCONNECTED || TunnelModel.TunnelConnectionStatus == VPNCommon.VPN_STATE.READY))
+             (TunnelModel.TunnelConnectionStatus == VPNCommon.VPN_STATE.VPN_DISCONNECTED || TunnelModel.TunnelConnectionStatus == VPNCommon.VPN_STATE.VPN_CONNECTED))
             {
                 // Close must run on the window's dispatcher because this method can be reached
                 // from a non-UI thread.
                 this.Dispatcher.Invoke(new Action(() =>
                 {
-                    if (TunnelModel.TunnelConnectionStatus == VPNCommon.VPN_STATE.DISCONNECTED && TunnelWindow != null)
+                    if (TunnelModel.TunnelConnectionStatus == VPNCommon.VPN_STATE.VPN_DISCONNECTED && TunnelWindow != null)
                     {
                         TunnelWindow.Close();
                     }

@@ -433,7 +433,7 @@ namespace TunnelUI.ViewModel
 
             // Has the Tunnel Status changed to Connected ?
             if (this.connectionStatus != this.TunnelModel.TunnelConnectionStatus &&
-                this.TunnelModel.TunnelConnectionStatus == VPN_STATE.VPN_STATE_CONNECTED)
+                this.TunnelModel.TunnelConnectionStatus == VPN_STATE.VPN_CONNECTED)
             {
                 isTunnelStatusChangedToConnected = true;
             }
@@ -445,7 +445,7 @@ namespace TunnelUI.ViewModel
                 // The lock clears only when the daemon reaches the requested end state: CONNECTED
                 // for an enable, DISCONNECTED for a disable. CONNECTING or any other state keeps
                 // it held until the timeout.
-                var reached = this.toggleTargetEnable ? actual == VPN_STATE.VPN_STATE_CONNECTED : actual == VPN_STATE.VPN_STATE_DISCONNECTED;
+                var reached = this.toggleTargetEnable ? actual == VPN_STATE.VPN_CONNECTED : actual == VPN_STATE.VPN_DISCONNECTED;
                 // The timeout is checked only when polling runs, every 1.5 s plus the cost of a
                 // cycle, so the lock can outlive 10 s. For example, a toggle at t=0 whose target
                 // is never reached unlocks on the first poll at or after t=10 s, around t=10.5 s
@@ -461,14 +461,14 @@ namespace TunnelUI.ViewModel
             // request. The view learns of it from the polling loop's notification.
             if (!this.isToggleInProgress)
             {
-                this.isTunnelEnabled = this.TunnelModel.TunnelState == TUNNEL_STATE.VPN_TUNNEL_ENABLE;
+                this.isTunnelEnabled = this.TunnelModel.TunnelState == TUNNEL_STATE.ENABLED;
             }
 
             this.connectionStatus = this.TunnelModel.TunnelConnectionStatus;
             this.configurationStatus = this.TunnelModel.TunnelConfigurationStatus;
             this.Tunnelview.UpdateSysTray();
 
-            if (this.TunnelModel.TunnelConfigurationStatus != PROFILE_CONF_STATUS.PROFILE_VALID)
+            if (this.TunnelModel.TunnelConfigurationStatus != PROFILE_CONF_STATUS.SUCCESS)
             {
                 this.UpdateNotConfiguredState();
             }
@@ -562,7 +562,7 @@ namespace TunnelUI.ViewModel
                         // Only an explicit ERROR result unlocks at once. Any other result leaves
                         // the lock to UpdateTunnelUI, which clears it when the target state is
                         // seen or after ToggleLockTimeoutSeconds.
-                        if (result == TUNNEL_STATE.VPN_TUNNEL_ERROR)
+                        if (result == TUNNEL_STATE.ERROR)
                         {
                             Logger.ErrorLog("ToggleTunnelGuarded: ToggleTunnel returned ERROR");
                             // Unlock immediately on error
@@ -643,8 +643,8 @@ namespace TunnelUI.ViewModel
         /// </summary>
         internal static Style UpdateConnectionStatusImage(Style greenImage, Style grayImage, VPN_STATE connectionStatus, PROFILE_CONF_STATUS configurationStatus)
         {
-            return (configurationStatus != PROFILE_CONF_STATUS.PROFILE_VALID) ? grayImage :
-                (connectionStatus == VPN_STATE.VPN_STATE_CONNECTED || connectionStatus == VPN_STATE.VPN_STATE_CONNECTING) ? greenImage :
+            return (configurationStatus != PROFILE_CONF_STATUS.SUCCESS) ? grayImage :
+                (connectionStatus == VPN_STATE.VPN_CONNECTED || connectionStatus == VPN_STATE.VPN_CONNECTING) ? greenImage :
                 grayImage;
         }
 
@@ -653,11 +653,11 @@ namespace TunnelUI.ViewModel
         /// </summary>
         private void UpdateTrayIcon()
         {
-            var greenIconConnectionStates = new[] { VPN_STATE.VPN_STATE_CONNECTED, VPN_STATE.VPN_STATE_CONNECTING };
+            var greenIconConnectionStates = new[] { VPN_STATE.VPN_CONNECTED, VPN_STATE.VPN_CONNECTING };
 
             // An invalid profile always shows gray, whatever the connection state.
             var shouldBeGreenIcon =
-                this.configurationStatus == PROFILE_CONF_STATUS.PROFILE_VALID &&
+                this.configurationStatus == PROFILE_CONF_STATUS.SUCCESS &&
                 greenIconConnectionStates.Contains(this.connectionStatus);
 
             this.TrayIcon.Icon = shouldBeGreenIcon ? Properties.Resources.ws1Tunnel : Properties.Resources.ws1TunnelGray;
@@ -676,21 +676,21 @@ namespace TunnelUI.ViewModel
             this.connectionStatusLabel = resourceManager.GetString("NotConfiguredStatus");
 
             var certificateMask =
-                PROFILE_CONF_STATUS.PROFILE_INVALID_CLIENT_CERT |
-                PROFILE_CONF_STATUS.PROFILE_INVALID_SERVER_CERT_VALIDATION_FAILED;
+                PROFILE_CONF_STATUS.CLIENT_CERT_ABSENT |
+                PROFILE_CONF_STATUS.SERVER_INVALID_CERT_CHAIN;
 
             var serverCertificateMask =
-                PROFILE_CONF_STATUS.PROFILE_INVALID_SERVER_CERT_VALIDATION_FAILED |
-                PROFILE_CONF_STATUS.PROFILE_INVALID_SERVER_CERT_UNTRUSTED;
+                PROFILE_CONF_STATUS.SERVER_INVALID_CERT_CHAIN |
+                PROFILE_CONF_STATUS.SERVER_CERT_ABSENT;
 
-            var clientCertificateMask = PROFILE_CONF_STATUS.PROFILE_INVALID_CLIENT_CERT;
+            var clientCertificateMask = PROFILE_CONF_STATUS.CLIENT_CERT_ABSENT;
 
             // The branch order matters: the first match wins. These three flags take priority over
             // every certificate-specific message below.
             if ((this.TunnelModel.TunnelConfigurationStatus &
-                 (PROFILE_CONF_STATUS.PROFILE_INVALID_CLIENT_CERT_OR_VALIDATION_FAILED |
-                  PROFILE_CONF_STATUS.PROFILE_INVALID_SERVER_CERT_ERROR |
-                  PROFILE_CONF_STATUS.PROFILE_INVALID_INVALID_PINNED_SERVER_CERT)) != 0)
+                 (PROFILE_CONF_STATUS.INTERNAL_ERROR |
+                  PROFILE_CONF_STATUS.INTERNAL_ERROR |
+                  PROFILE_CONF_STATUS.INTERNAL_ERROR)) != 0)
             {
                 this.connectionStatusDescription = resourceManager.GetString("NotConfiguredDescription");
             }
@@ -699,8 +699,8 @@ namespace TunnelUI.ViewModel
                 this.connectionStatusDescription = resourceManager.GetString("NotConfiguredCertificateDescription");
             }
             else if (this.TunnelModel.TunnelConfigurationStatus.HasFlag(serverCertificateMask) ||
-                     this.TunnelModel.TunnelConfigurationStatus.HasFlag(PROFILE_CONF_STATUS.PROFILE_INVALID_SERVER_CERT_VALIDATION_FAILED) ||
-                     this.TunnelModel.TunnelConfigurationStatus.HasFlag(PROFILE_CONF_STATUS.PROFILE_INVALID_SERVER_CERT_UNTRUSTED))
+                     this.TunnelModel.TunnelConfigurationStatus.HasFlag(PROFILE_CONF_STATUS.SERVER_INVALID_CERT_CHAIN) ||
+                     this.TunnelModel.TunnelConfigurationStatus.HasFlag(PROFILE_CONF_STATUS.SERVER_CERT_ABSENT))
             {
                 this.connectionStatusDescription = resourceManager.GetString("NotConfiguredServerCertificateDescription");
             }
@@ -708,7 +708,7 @@ namespace TunnelUI.ViewModel
             {
                 this.connectionStatusDescription = resourceManager.GetString("NotConfiguredClientCertificateDescription");
             }
-            else if ((this.TunnelModel.TunnelConfigurationStatus & (PROFILE_CONF_STATUS.PROFILE_INVALID_CONFIG_ERROR | PROFILE_CONF_STATUS.PROFILE_INVALID_CONFIG_REJECTED | PROFILE_CONF_STATUS.PROFILE_INVALID_CONFIG_UNKNOWN_ERROR)) != 0)
+            else if ((this.TunnelModel.TunnelConfigurationStatus & (PROFILE_CONF_STATUS.DTR_INVALID | PROFILE_CONF_STATUS.DTR_EMPTY | PROFILE_CONF_STATUS.DTR_ABSENT)) != 0)
             {
                 this.connectionStatusDescription = resourceManager.GetString("NotConfiguredTrafficRulesDescription");
             }
@@ -724,50 +724,50 @@ namespace TunnelUI.ViewModel
             this.connectionStatusLabel = resourceManager.GetString("ConnectionDisconnected");
             this.connectionStatusDescription = resourceManager.GetString("ConnectionMessage");
 
-            if (this.TunnelModel.TunnelConnectionStatus == VPN_STATE.VPN_STATE_CONNECTING)
+            if (this.TunnelModel.TunnelConnectionStatus == VPN_STATE.VPN_CONNECTING)
             {
                 this.connectionStatusLabel = resourceManager.GetString("ConnectionConnecting");
             }
-            else if (this.TunnelModel.TunnelConnectionStatus == VPN_STATE.VPN_STATE_CONNECTED)
+            else if (this.TunnelModel.TunnelConnectionStatus == VPN_STATE.VPN_CONNECTED)
             {
                 this.connectionStatusLabel = resourceManager.GetString("ConnectionConnected");
                 this.connectionStatusDescription = string.Empty;
             }
-            else if (this.TunnelModel.TunnelConnectionStatus == VPN_STATE.VPN_STATE_DISCONNECTED)
+            else if (this.TunnelModel.TunnelConnectionStatus == VPN_STATE.VPN_DISCONNECTED)
             {
                 switch (this.TunnelModel.TunnelDisconnectReason)
                 {
-                    case VPN_DISCONNECTED_REASON.VPN_REASON_SAML_AUTH_FAILED:
+                    case VPN_DISCONNECTED_REASON.VPN_SAML_AUTH_FAILED:
                         this.connectionStatusDescription = resourceManager.GetString("ConnectionMessageSAMLAuthFailed");
                         break;
-                    case VPN_DISCONNECTED_REASON.VPN_REASON_DNS_FAILED:
+                    case VPN_DISCONNECTED_REASON.VPN_SERVER_DNS_FAILED:
                         this.connectionStatusDescription = resourceManager.GetString("ConnectionMessageDNSFailed");
                         break;
-                    case VPN_DISCONNECTED_REASON.VPN_REASON_SERVER_UNREACHABLE:
+                    case VPN_DISCONNECTED_REASON.VPN_SERVER_NOT_REACHABLE:
                         this.connectionStatusDescription = resourceManager.GetString("ConnectionMessageServerNotReachable");
                         break;
-                    case VPN_DISCONNECTED_REASON.VPN_REASON_SSL_HANDSHAKE_FAILED:
+                    case VPN_DISCONNECTED_REASON.VPN_SSL_HANDSHAKE_FAILURE:
                         this.connectionStatusDescription = resourceManager.GetString("ConnectionMessageSSLHandshakeFailed");
                         break;
-                    case VPN_DISCONNECTED_REASON.VPN_REASON_CONFIG_FETCH_FAILED:
+                    case VPN_DISCONNECTED_REASON.VPN_CONFIG_FETCH_FAILED:
                         this.connectionStatusDescription = resourceManager.GetString("ConnectionMessageConfigFetchFailed");
                         break;
-                    case VPN_DISCONNECTED_REASON.VPN_REASON_WHITE_LIST_CHECK_FAILED:
+                    case VPN_DISCONNECTED_REASON.VPN_WHITELIST_CHECK_FAILED:
                         this.connectionStatusDescription = resourceManager.GetString("ConnectionMessageWhiteListCheckFailed");
                         break;
-                    case VPN_DISCONNECTED_REASON.VPN_REASON_WHITE_LIST_DEVICE_BLOCKED:
+                    case VPN_DISCONNECTED_REASON.MULTI_AUTH_FAILURE_BLOCKED:
                         this.connectionStatusDescription = resourceManager.GetString("ConnectionMessageWhiteListDeviceBlocked");
                         break;
-                    case VPN_DISCONNECTED_REASON.VPN_REASON_DEVICE_REVOKED:
+                    case VPN_DISCONNECTED_REASON.MULTI_AUTH_FAILURE_CERT_REVOKED:
                         this.connectionStatusDescription = resourceManager.GetString("ConnectionMessageDeviceRevoked");
                         break;
-                    case VPN_DISCONNECTED_REASON.VPN_REASON_SERVER_API_FAILURE:
+                    case VPN_DISCONNECTED_REASON.MULTI_AUTH_FAILURE_API_FAILED:
                         this.connectionStatusDescription = resourceManager.GetString("ConnectionMessageServerAPIFailure");
                         break;
-                    case VPN_DISCONNECTED_REASON.VPN_REASON_DEVICE_NOT_COMPLIANT:
+                    case VPN_DISCONNECTED_REASON.VPN_DEVICE_NOT_COMPLIANT:
                         this.connectionStatusDescription = resourceManager.GetString("ConnectionMessageDeviceNotCompliant");
                         break;
-                    case VPN_DISCONNECTED_REASON.VPN_REASON_ON_TRUSTED_NETWORK:
+                    case VPN_DISCONNECTED_REASON.VPN_CONNECTED_TO_TRUSTED_NETWORK:
                         {
                             // ResourceManager.GetString returns null for a missing key, so a
                             // missing or blank "ConnectionIdle" falls back to the "Disconnected"
@@ -777,10 +777,10 @@ namespace TunnelUI.ViewModel
                         }
                         this.connectionStatusDescription = resourceManager.GetString("ConnectionMessageOnTrustedNetwork");
                         break;
-                    case VPN_DISCONNECTED_REASON.VPN_REASON_TUNNEL_DISABLED:
+                    case VPN_DISCONNECTED_REASON.VPN_TUNNEL_DISABLED:
                         this.connectionStatusDescription = resourceManager.GetString("ConnectionMessageTunnelDisabled");
                         break;
-                    case VPN_DISCONNECTED_REASON.VPN_REASON_TUNNEL_SERVICE_NOT_RUNNING:
+                    case VPN_DISCONNECTED_REASON.VPN_TUNNEL_SYSTEM_SERVICE_NOT_RUNNING:
                         this.connectionStatusDescription = resourceManager.GetString("ConnectionMessageTunnelServiceNotRunning");
                         break;
                 }
@@ -931,11 +931,11 @@ namespace TunnelUI.ViewModel
                 .Select(s => s.Trim())
                 .Where(s => !string.IsNullOrEmpty(s));
 
-            if (trafficAction.Equals(TRAFFIC_ACTION.BLOCK.ToString(), StringComparison.OrdinalIgnoreCase))
+            if (trafficAction.Equals(VPN_ACTION.BLOCK.ToString(), StringComparison.OrdinalIgnoreCase))
             {
                 blockedDomains.AddRange(cleanDomains);
             }
-            else if (trafficAction.Equals(TRAFFIC_ACTION.TUNNEL.ToString(), StringComparison.OrdinalIgnoreCase))
+            else if (trafficAction.Equals(VPN_ACTION.TUNNEL.ToString(), StringComparison.OrdinalIgnoreCase))
             {
                 managedDomains.AddRange(cleanDomains);
             }
@@ -1150,7 +1150,7 @@ namespace TunnelUI.ViewModel
                             return;
                         }
 
-                        if (this.TunnelIpcClient.GetConnectionState() == VPN_STATE.VPN_STATE_CONNECTED)
+                        if (this.TunnelIpcClient.GetConnectionState() == VPN_STATE.VPN_CONNECTED)
                         {
                             Logger.DebugLog("Tunnel is connected; skipping captive portal check.");
                             PostCaptivePortalAuthenticationHandling();
@@ -1158,14 +1158,14 @@ namespace TunnelUI.ViewModel
                         }
 
                         var disconnectReason = this.TunnelIpcClient.GetDisconnectReason();
-                        if (disconnectReason == VPN_DISCONNECTED_REASON.VPN_REASON_ON_TRUSTED_NETWORK)
+                        if (disconnectReason == VPN_DISCONNECTED_REASON.VPN_CONNECTED_TO_TRUSTED_NETWORK)
                         {
                             Logger.DebugLog("Connected to trusted network; skipping captive portal check.");
                             PostCaptivePortalAuthenticationHandling();
                             return;
                         }
 
-                        if (disconnectReason == VPN_DISCONNECTED_REASON.VPN_REASON_TUNNEL_DISABLED)
+                        if (disconnectReason == VPN_DISCONNECTED_REASON.VPN_TUNNEL_DISABLED)
                         {
                             Logger.DebugLog("Tunnel is disabled; skipping captive portal check.");
                             PostCaptivePortalAuthenticationHandling();

@@ -156,12 +156,12 @@ namespace TunnelUI.ViewModel
             {
                 DownloadStatus = TunnelModel.GetDownloadStatus();
                 TUNNEL_CONFIG_STATE downloadState = Util.GetConfigState(DownloadStatus);
-                if (downloadState == TUNNEL_CONFIG_STATE.TUNNEL_CONFIG_COMPLETE)
+                if (downloadState == TUNNEL_CONFIG_STATE.VPN_CONFIG_SUCCESS_ALL)
                 {
                     returnStatus = true;
                     break;
                 }
-                else if(downloadState == TUNNEL_CONFIG_STATE.TUNNEL_CONFIG_FAILED)
+                else if(downloadState == TUNNEL_CONFIG_STATE.VPN_CONFIG_FAILED)
                 {
                     break;
                 }

@@ -318,7 +318,7 @@ namespace EvviNoTunnelUI.View
             TrayMenu.MenuItems.Add(tunnelstatus);
             // Only one of the two debug items is added. It shows Debug Off when the current level
             // is at or above DEBUG, and Debug On otherwise.
-            if ((int)(Logger.LogLevel) >= (int)LOG_LEVEL.DEBUG)
+            if ((int)(Logger.LogLevel) >= (int)LOG_LEVEL.LOG_LVL_DEBUG)
             {
                 debugoff = new MenuItem()
                 {
@@ -342,7 +342,7 @@ namespace EvviNoTunnelUI.View
             KERNEL_TRACE_STATE kernelTraceState = ViewModel.GetKernelTraceState();
             // An UNKNOWN trace state does not overwrite the last known state, so a failed query
             // keeps the previous menu choice.
-            if (kernelTraceState != KERNEL_TRACE_STATE.KERNEL_TRACE_STATE_UNKNOWN)
+            if (kernelTraceState != KERNEL_TRACE_STATE.KERNEL_TRACE_ERROR)
                 ViewModel.TunnelModel.KernelTracerStarted = kernelTraceState;
             if (ViewModel.TunnelModel.KernelTracerEnableMenu == true)
             {
@@ -363,7 +363,7 @@ namespace EvviNoTunnelUI.View
                 };
                 tunnelStop.Click += SystemTrayKernelTraceStop_Click;
 
-                if (ViewModel.TunnelModel.KernelTracerStarted == KERNEL_TRACE_STATE.KERNEL_TRACE_STATE_STARTED)
+                if (ViewModel.TunnelModel.KernelTracerStarted == KERNEL_TRACE_STATE.KERNEL_TRACE_STRATED)
                 {
                     TrayMenu.MenuItems.Add(tunnelStop);
                 }
@@ -395,7 +395,7 @@ namespace EvviNoTunnelUI.View
                 toggleTunnelOn.Enabled = !ViewModel.IsToggleInProgress;
                 toggleTunnelOff.Enabled = !ViewModel.IsToggleInProgress;
 
-                if (ViewModel.TunnelModel.TunnelState == TUNNEL_STATE.TUNNEL_STATE_ENABLED)
+                if (ViewModel.TunnelModel.TunnelState == TUNNEL_STATE.ENABLED)
                 {
                     TrayMenu.MenuItems.Add(toggleTunnelOff);
                 }
@@ -447,7 +447,7 @@ namespace EvviNoTunnelUI.View
 
         private void SystemTrayLogDebugOff_Click(object sender, EventArgs e)
         {
-            LOG_LEVEL logLevel = VPNCommon.LOG_LEVEL.INFO;
+            LOG_LEVEL logLevel = VPNCommon.LOG_LEVEL.LOG_LVL_INFO;
             // Turning debug off sets the level to Warning, not Info. The local logger, the menu
             // and the diagnostics page change only if the view model accepted the new level.
             logLevel = Util.GetLogLevel("Warning");
@@ -469,7 +469,7 @@ namespace EvviNoTunnelUI.View
         {
             try
             {
-                LOG_LEVEL logLevel = VPNCommon.LOG_LEVEL.INFO;
+                LOG_LEVEL logLevel = VPNCommon.LOG_LEVEL.LOG_LVL_INFO;
                 logLevel = Util.GetLogLevel("Debug");
                 if (ViewModel != null)
                 {
@@ -495,7 +495,7 @@ namespace EvviNoTunnelUI.View
                 Logger.DebugLog("SystemTrayKernelTraceStop_Click::StartStopKernelTrace");
                 // The state is re-queried only when the start/stop call returned a known state.
                 // The menu is rebuilt either way.
-                if (ViewModel.StartStopKernelTrace(false) != KERNEL_TRACE_STATE.KERNEL_TRACE_STATE_UNKNOWN)
+                if (ViewModel.StartStopKernelTrace(false) != KERNEL_TRACE_STATE.KERNEL_TRACE_ERROR)
                 {
                     ViewModel.GetKernelTraceState();
                 }
@@ -512,7 +512,7 @@ namespace EvviNoTunnelUI.View
             if (ViewModel != null)
             {
                 Logger.DebugLog("SystemTrayKernelTraceStart_Click::StartStopKernelTrace");
-                if (ViewModel.StartStopKernelTrace(true) != KERNEL_TRACE_STATE.KERNEL_TRACE_STATE_UNKNOWN)
+                if (ViewModel.StartStopKernelTrace(true) != KERNEL_TRACE_STATE.KERNEL_TRACE_ERROR)
                 {
                     ViewModel.GetKernelTraceState();
                 }
