@@ -51,7 +51,8 @@ namespace TunnelClient.Storage
                     if (string.Compare(subjectName, cert.Subject, StringComparison.OrdinalIgnoreCase) == 0)
                     {
                         xstore = new X509Store(GetStore(certEntity.CertificateStore), certLocation);
-                        xstore.Open(OpenFlags.MaxAllowed);
+                        // ReadWrite too: Mono opens a store asked only for MaxAllowed read-only.
+                        xstore.Open(OpenFlags.ReadWrite | OpenFlags.MaxAllowed);
                         xstore.Add(cert);
                         xstore.Close();
                     }
@@ -59,7 +60,7 @@ namespace TunnelClient.Storage
                     {
                         // if certificate has different subject name then install certificate in Root certificate store.
                         xstore = new X509Store(StoreName.Root, certLocation);
-                        xstore.Open(OpenFlags.MaxAllowed);
+                        xstore.Open(OpenFlags.ReadWrite | OpenFlags.MaxAllowed);
                         xstore.Add(cert);
                         xstore.Close();
                     }
@@ -183,13 +184,13 @@ namespace TunnelClient.Storage
                 case CertificateStore.TrustedPeople:
                     storeType = StoreName.TrustedPeople;
                     break;
-                case CertificateStore.TrustedPublisher:
+                case CertificateStore.TrustedPublishers:
                     storeType = StoreName.TrustedPublisher;
                     break;
-                case CertificateStore.Root:
+                case CertificateStore.TrustedRoot:
                     storeType = StoreName.Root;
                     break;
-                case CertificateStore.Disallowed:
+                case CertificateStore.UnTrustedCertificates:
                     storeType = StoreName.Disallowed;
                     break;
                 default:

@@ -108,7 +108,7 @@ namespace TunnelClient.Storage
                 // contain characters that the connection string parser treats as separators. The
                 // base64 text from GenerateDbPassword only uses letters, digits, '+', '/' and '=',
                 // and so fits this rule.
-                connstring.ConnectionString = String.Format("Data Source={0};Pooling=true;FailIfMissing=false;password={1}", dbFile, passWord);
+                connstring.ConnectionString = String.Format("Data Source={0};Pooling=true;FailIfMissing=false;Foreign Keys=False;password={1}", dbFile, passWord);
                 this.conn = new SQLiteConnection(connstring.ConnectionString);
                 conn.Open();
                 returnValue = true;
@@ -892,7 +892,7 @@ namespace TunnelClient.Storage
                 {
                     cmd.CommandText = @"SELECT [Uuid] FROM CONFIGURATION WHERE [DeviceUdId]=@DeviceUdId;";
                     DbParameter param1 = cmd.CreateParameter();
-                    param1.ParameterName = "@DeviceUdid";
+                    param1.ParameterName = "@DeviceUdId";
                     cmd.Parameters.Add(param1);
                     param1.Value = deviceUdid;
                     Guid uuid = Guid.Empty;
@@ -1102,7 +1102,7 @@ namespace TunnelClient.Storage
                     cmd.Parameters.Clear();
                     cmd.CommandText = @"SELECT [Uuid] FROM CONFIGURATION WHERE [DeviceUdId]=@DeviceUdId;";
                     DbParameter param1 = cmd.CreateParameter();
-                    param1.ParameterName = "@DeviceUdid";
+                    param1.ParameterName = "@DeviceUdId";
                     cmd.Parameters.Add(param1);
                     param1.Value = deviceUdid;
 
@@ -1297,7 +1297,7 @@ namespace TunnelClient.Storage
                     param1.ParameterName = "@GatewayUuId";
                     param2.ParameterName = "@Uuid";
                     param3.ParameterName = "@OgUuid";
-                    param4.ParameterName = "@DeviceUdid";
+                    param4.ParameterName = "@DeviceUdId";
                     param5.ParameterName = "@Version";
                     param6.ParameterName = "@Name";
                     param7.ParameterName = "@Host";
@@ -1566,7 +1566,7 @@ namespace TunnelClient.Storage
                 {
                     cmd.CommandText = @"DELETE from ClientCertificates WHERE DeviceUdId=@DeviceUdId;";
                     DbParameter param1 = cmd.CreateParameter();
-                    param1.ParameterName = "@DeviceUdid";
+                    param1.ParameterName = "@DeviceUdId";
                     cmd.Parameters.Add(param1);
                     param1.Value = deviceUdid;
 
@@ -1689,8 +1689,8 @@ namespace TunnelClient.Storage
                     DbParameter param7 = cmd.CreateParameter();
                     DbParameter param8 = cmd.CreateParameter();
 
-                    param1.ParameterName = "@DeviceUdid";
-                    param2.ParameterName = "@Uuid";
+                    param1.ParameterName = "@DeviceUdId";
+                    param2.ParameterName = "@UuId";
                     param3.ParameterName = "@OgUuid";
                     param4.ParameterName = "@Version";
                     param5.ParameterName = "@Name";
@@ -1754,7 +1754,7 @@ namespace TunnelClient.Storage
 
                     param1.ParameterName = "@Uuid";
                     param2.ParameterName = "@OgUuid";
-                    param3.ParameterName = "@DeviceUdid";
+                    param3.ParameterName = "@DeviceUdId";
                     param4.ParameterName = "@Version";
                     param5.ParameterName = "@Name";
                     param6.ParameterName = "@UpdateTime";
@@ -2256,7 +2256,7 @@ namespace TunnelClient.Storage
                 {
                     cmd.CommandText = @"DELETE from CONFIGURATION WHERE DeviceUdId=@DeviceUdId;";
                     DbParameter param = cmd.CreateParameter();
-                    param.ParameterName = "@DeviceUdid";
+                    param.ParameterName = "@DeviceUdId";
                     cmd.Parameters.Add(param);
                     param.Value = deviceUdid;
                     cmd.ExecuteNonQuery();
@@ -2312,7 +2312,7 @@ namespace TunnelClient.Storage
                     cmd.CommandText = @"SELECT [Uuid] FROM CONFIGURATION WHERE [DeviceUdId]=@DeviceUdId;";
 
                     DbParameter param1 = cmd.CreateParameter();
-                    param1.ParameterName = "@DeviceUdid";
+                    param1.ParameterName = "@DeviceUdId";
                     cmd.Parameters.Add(param1);
                     param1.Value = deviceUdid;
 
@@ -2368,7 +2368,7 @@ namespace TunnelClient.Storage
                 {
                     cmd.CommandText = @"SELECT [Uuid] FROM CONFIGURATION WHERE [DeviceUdId]=@DeviceUdId;";
                     DbParameter param1 = cmd.CreateParameter();
-                    param1.ParameterName = "@DeviceUdid";
+                    param1.ParameterName = "@DeviceUdId";
                     cmd.Parameters.Add(param1);
                     param1.Value = deviceUdid;
 

@@ -120,7 +120,7 @@ namespace TunnelClient.Storage
                 // separator. Windows path parsing accepts this.
                 string fullname = filePath + "\\TunnelData\\" + fileName;
                 connstring = new DbConnectionStringBuilder();
-                connstring.ConnectionString = string.Format("Data Source={0};Pooling=true;FailIfMissing=false;password={1}", fullname, passWord);
+                connstring.ConnectionString = string.Format("Data Source={0};Pooling=true;FailIfMissing=false;Foreign Keys=False;password={1}", fullname, passWord);
                 conn = new SQLiteConnection(connstring.ConnectionString);
                 conn.Open();
                 retVal = true;
@@ -517,7 +517,7 @@ namespace TunnelClient.Storage
                 retVal = CleanupDBData();
                 if (retVal)
                 {
-                    using (rk = Registry.LocalMachine.OpenSubKey(TunnelClient.Storage.DatabaseHelperNew.REGISTRYLOCATION, true))
+                    using (rk = Registry.LocalMachine.OpenSubKey(global::TunnelClient.Storage.DatabaseHelperNew.REGISTRYLOCATION, true))
                     {
                         if (rk != null)
                         {
@@ -525,21 +525,21 @@ namespace TunnelClient.Storage
                             // RegistryKey.DeleteValue(name) throws when the value does not exist.
                             // That exception would turn a partly clean registry into a reported
                             // failure.
-                            if (rk.GetValueNames().Contains(TunnelClient.Storage.DatabaseHelperNew.ENROLLMENTSTATUS))
+                            if (rk.GetValueNames().Contains(global::TunnelClient.Storage.DatabaseHelperNew.ENROLLMENTSTATUS))
                             {
-                                rk.DeleteValue(TunnelClient.Storage.DatabaseHelperNew.ENROLLMENTSTATUS);
+                                rk.DeleteValue(global::TunnelClient.Storage.DatabaseHelperNew.ENROLLMENTSTATUS);
                             }
-                            if (rk.GetValueNames().Contains(TunnelClient.Storage.DatabaseHelperNew.COSTOMCONFIG))
+                            if (rk.GetValueNames().Contains(global::TunnelClient.Storage.DatabaseHelperNew.COSTOMCONFIG))
                             {
-                                rk.DeleteValue(TunnelClient.Storage.DatabaseHelperNew.COSTOMCONFIG);
+                                rk.DeleteValue(global::TunnelClient.Storage.DatabaseHelperNew.COSTOMCONFIG);
                             }
-                            if (rk.GetValueNames().Contains(TunnelClient.Storage.DatabaseHelperNew.DEVICETRAFFICRULES))
+                            if (rk.GetValueNames().Contains(global::TunnelClient.Storage.DatabaseHelperNew.DEVICETRAFFICRULES))
                             {
-                                rk.DeleteValue(TunnelClient.Storage.DatabaseHelperNew.DEVICETRAFFICRULES);
+                                rk.DeleteValue(global::TunnelClient.Storage.DatabaseHelperNew.DEVICETRAFFICRULES);
                             }
-                            if (rk.GetValueNames().Contains(TunnelClient.Storage.DatabaseHelperNew.TUNNELCONFIG))
+                            if (rk.GetValueNames().Contains(global::TunnelClient.Storage.DatabaseHelperNew.TUNNELCONFIG))
                             {
-                                rk.DeleteValue(TunnelClient.Storage.DatabaseHelperNew.TUNNELCONFIG);
+                                rk.DeleteValue(global::TunnelClient.Storage.DatabaseHelperNew.TUNNELCONFIG);
                             }
                         }
                     }
@@ -754,7 +754,7 @@ namespace TunnelClient.Storage
                     DbParameter deviceUdidParameter = selectCommand.CreateParameter();
                     // SQLite parameter names are not case-sensitive here, so "@DeviceUdid" binds
                     // to "@DeviceUdId" in the SQL text.
-                    deviceUdidParameter.ParameterName = "@DeviceUdid";
+                    deviceUdidParameter.ParameterName = "@DeviceUdId";
                     selectCommand.Parameters.Add(deviceUdidParameter);
                     deviceUdidParameter.Value = deviceUdid;
                     Guid configUuid = Guid.Empty;
@@ -831,7 +831,7 @@ namespace TunnelClient.Storage
                     command.Parameters.Clear();
                     command.CommandText = "SELECT [Uuid] FROM CONFIGURATION WHERE [DeviceUdId]=@DeviceUdId;";
                     DbParameter deviceUdidParamCheck = command.CreateParameter();
-                    deviceUdidParamCheck.ParameterName = "@DeviceUdid";
+                    deviceUdidParamCheck.ParameterName = "@DeviceUdId";
                     command.Parameters.Add(deviceUdidParamCheck);
                     deviceUdidParamCheck.Value = deviceUdid;
                     Guid configUuid = Guid.Empty;
@@ -1113,7 +1113,7 @@ namespace TunnelClient.Storage
                     gatewayUuidParameter.ParameterName = "@GatewayUuId";
                     uuidParameter.ParameterName = "@Uuid";
                     ogUuidParameter.ParameterName = "@OgUuid";
-                    deviceUdidParameter.ParameterName = "@DeviceUdid";
+                    deviceUdidParameter.ParameterName = "@DeviceUdId";
                     versionParameter.ParameterName = "@Version";
                     nameParameter.ParameterName = "@Name";
                     hostParameter.ParameterName = "@Host";
@@ -1490,7 +1490,7 @@ namespace TunnelClient.Storage
                 {
                     deleteCommand.CommandText = "DELETE from ClientCertificates WHERE DeviceUdId=@DeviceUdId;";
                     DbParameter deviceUdidParameter = deleteCommand.CreateParameter();
-                    deviceUdidParameter.ParameterName = "@DeviceUdid";
+                    deviceUdidParameter.ParameterName = "@DeviceUdId";
                     deleteCommand.Parameters.Add(deviceUdidParameter);
                     deviceUdidParameter.Value = deviceUdid;
                     deleteCommand.ExecuteNonQuery();
@@ -1610,8 +1610,8 @@ namespace TunnelClient.Storage
                     DbParameter tunnelModeParameter = insertCommand.CreateParameter();
                     DbParameter updateTimeParameter = insertCommand.CreateParameter();
 
-                    deviceUdIdParameter.ParameterName = "@DeviceUdid";
-                    uuidParameter.ParameterName = "@Uuid";
+                    deviceUdIdParameter.ParameterName = "@DeviceUdId";
+                    uuidParameter.ParameterName = "@UuId";
                     ogUuidParameter.ParameterName = "@OgUuid";
                     versionParameter.ParameterName = "@Version";
                     nameParameter.ParameterName = "@Name";
@@ -1674,7 +1674,7 @@ namespace TunnelClient.Storage
 
                     uuidParameter.ParameterName = "@Uuid";
                     ogUuidParameter.ParameterName = "@OgUuid";
-                    deviceUdIdParameter.ParameterName = "@DeviceUdid";
+                    deviceUdIdParameter.ParameterName = "@DeviceUdId";
                     versionParameter.ParameterName = "@Version";
                     nameParameter.ParameterName = "@Name";
                     updateTimeParameter.ParameterName = "@UpdateTime";
@@ -2118,7 +2118,7 @@ namespace TunnelClient.Storage
                 {
                     deleteCommand.CommandText = "DELETE from CONFIGURATION WHERE DeviceUdId=@DeviceUdId;";
                     DbParameter deviceUdidParameter = deleteCommand.CreateParameter();
-                    deviceUdidParameter.ParameterName = "@DeviceUdid";
+                    deviceUdidParameter.ParameterName = "@DeviceUdId";
                     deleteCommand.Parameters.Add(deviceUdidParameter);
                     deviceUdidParameter.Value = deviceUdid;
                     deleteCommand.ExecuteNonQuery();
@@ -2174,7 +2174,7 @@ namespace TunnelClient.Storage
                 {
                     selectCommand.CommandText = "SELECT [Uuid] FROM CONFIGURATION WHERE [DeviceUdId]=@DeviceUdId;";
                     DbParameter deviceUdidParameter = selectCommand.CreateParameter();
-                    deviceUdidParameter.ParameterName = "@DeviceUdid";
+                    deviceUdidParameter.ParameterName = "@DeviceUdId";
                     selectCommand.Parameters.Add(deviceUdidParameter);
                     deviceUdidParameter.Value = deviceUdid;
                     Guid configUuid = Guid.Empty;
@@ -2231,7 +2231,7 @@ namespace TunnelClient.Storage
                 {
                     command.CommandText = "SELECT [Uuid] FROM CONFIGURATION WHERE [DeviceUdId]=@DeviceUdId;";
                     DbParameter deviceUdidParamCheck = command.CreateParameter();
-                    deviceUdidParamCheck.ParameterName = "@DeviceUdid";
+                    deviceUdidParamCheck.ParameterName = "@DeviceUdId";
                     command.Parameters.Add(deviceUdidParamCheck);
                     deviceUdidParamCheck.Value = deviceUdid;
                     Guid configUuid = Guid.Empty;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
-using VpnHelper;
-using VpnHelper.Logger;
 
 namespace TunnelClient.Storage.CertManager
 {
@@ -16,9 +14,9 @@ namespace TunnelClient.Storage.CertManager
         /// </summary>
         public static bool RemoveTunnelServerCertificate(IStorage storage)
         {
-            List<TunnelClient.Entity.CertificateEntity> serverCertificateEntity = storage.GetServerCertificateEntity(storage.GetDeviceUdId(),string.Empty);
+            List<global::TunnelClient.Entity.CertificateEntity> serverCertificateEntity = storage.GetServerCertificateEntity(storage.GetDeviceUdId(),string.Empty);
 
-            foreach (TunnelClient.Entity.CertificateEntity item in serverCertificateEntity)
+            foreach (global::TunnelClient.Entity.CertificateEntity item in serverCertificateEntity)
             {
                 CertificateManager.RemoveTunnelServerCertificate(item);
             }
@@ -30,7 +28,7 @@ namespace TunnelClient.Storage.CertManager
         {
             // Passes an empty string as the organization group id, so lookup relies on the device
             // id alone.
-            TunnelClient.Entity.CertificateEntity clientCertificateEntity = storage.GetClientCertificateEntity(storage.GetDeviceUdId(),string.Empty);
+            global::TunnelClient.Entity.CertificateEntity clientCertificateEntity = storage.GetClientCertificateEntity(storage.GetDeviceUdId(),string.Empty);
 
             return CertificateManager.RemoveClientCertificate(clientCertificateEntity);
         }

@@ -14,6 +14,7 @@ using TunnelClient.Entity.LiteDB;
 using System.Collections.Generic;
 using System.Linq;
 using LiteDB;
+using Configuration = VPNCommon.Configuration;
 
 namespace TunnelClient.Storage.DBHelper
 {
