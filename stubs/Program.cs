@@ -3,7 +3,9 @@
 // folder, started here and stopped when the program is interrupted.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
+using VPNCommon;
 
 namespace StandIns
 {
@@ -14,6 +16,13 @@ namespace StandIns
             var running = new List<IDisposable>();
             var stop = new ManualResetEvent(false);
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
+            var settingsFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "standins.json");
+
+            var server = new DeviceManagementServer(DeviceManagementServer.Load(settingsFile));
+            running.Add(server);
+            // The client finds the discovery service through this setting.
+            Util.UpdateRegistryKeyStringValue(Constants.REGISTRY_LOCATION, Constants.REG_DISCOVERYSERVICEURL, server.Url);
+            Console.WriteLine("Device-management server: {0}", server.Url);
 
             Console.WriteLine("Stand-ins running: {0}", running.Count);
             stop.WaitOne();

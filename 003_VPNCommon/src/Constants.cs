@@ -168,6 +168,7 @@ namespace VPNCommon
         public const string REG_CUSTOMCONGIFURATION         = "CustomConfiguration";
         public const string REG_TUNNELCONFIGSYNCURL         = "TunnelConfigurationSyncEndpointUrl";
         public const string REG_TUNNELCONFIGSYNCINTERVAL    = "TunnelConfigurationSyncInterval";
+        public const string REG_DISCOVERYSERVICEURL         = "DiscoveryServiceUrl";
 
         //--------------------------- OS Info ---------------------------
         public const string OS_REGISTRY_LOCATION            = "HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion";

@@ -53,6 +53,34 @@ namespace Enrollment.Entity
         /// to be able to close enrollment dilaog
         /// </summary>
         EnrollmentInProgress = 122,
+        /// <summary>
+        /// server step: the server and group are known, ask for the group identifier
+        /// </summary>
+        ServerUrl = ValidateGroupIdentifier,
+        /// <summary>
+        /// server step: the group signs in with user name and password
+        /// </summary>
+        Credential = 2,
+        /// <summary>
+        /// server step: the group signs in through the SAML identity provider
+        /// </summary>
+        ExternalBrowser = DoSamlAuthentication,
+        /// <summary>
+        /// server step: the SAML identity provider page opens in the wizard
+        /// </summary>
+        EmbeddedBrowser = SamlRedirectionPage,
+        /// <summary>
+        /// server step: the answer carries the TokenUrl whose one-time token enrolls the device
+        /// </summary>
+        HandleAuthAndEnrollAsync = ValidateAuthenticationToken,
+        /// <summary>
+        /// local request to enroll the user that the SAML identity provider signed in
+        /// </summary>
+        EnrollSamlUser = CheckEnrollmentStatus,
+        /// <summary>
+        /// local request to go back to the email enrollment page
+        /// </summary>
+        WizardCompleteText = EmailEnrollmentPage,
     }
 
     /// <summary>

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
 using System.Threading.Tasks;
 using VPNCommon;
 
@@ -27,7 +29,11 @@ namespace AgentEnrollment.WebApi
             // Requests are only signed when a token string is present, even if TokenBytes is set.
             if (request.IsHmac && !string.IsNullOrEmpty(request.Token))
             {
-                awRequest.SignPayload(request.Url, "GET", request.DeviceUid, request.Token, string.Empty, null, request.BundleId, request.TokenBytes);
+                awRequest.SignPayload(request.Url, "GET", request.DeviceUid, request.Token, string.Empty, null, request.BundleId, request.TokenBytes, request.ServerDateTime);
+            }
+            else if (!string.IsNullOrEmpty(request.UserName))
+            {
+                awRequest.Request.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(request.UserName + ":" + request.Password)));
             }
             try
             {

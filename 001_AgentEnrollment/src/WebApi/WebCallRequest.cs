@@ -81,7 +81,8 @@ namespace AgentEnrollment.WebApi
         }
 
         /// <summary>
-        /// UserName, Password, ContentType and DataBytes are not read by WebCall.GetDataAsync.
+        /// ContentType and DataBytes are not read by WebCall.GetDataAsync; UserName and Password
+        /// go out as Basic authorization on a request that is not signed.
         /// </summary>
         public Uri Url { get; set; }
         public string UserName { get; set; }
@@ -91,6 +92,11 @@ namespace AgentEnrollment.WebApi
         public byte[] TokenBytes { get; set; }
         public string BundleId { get; set; }
         public string DeviceUid { get; set; }
+        /// <summary>
+        /// The clock a signed request is dated with; DateTime.MinValue, the default, means the
+        /// local clock.
+        /// </summary>
+        public DateTime ServerDateTime { get; set; }
         /// <summary>
         /// Starts empty, but any constructor taking extraHeaders or the setter may replace it with
         /// null; AddExtraHeaders accepts both null and empty.

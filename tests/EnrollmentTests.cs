@@ -1,0 +1,139 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using System.Web;
+using AgentEnrollment.Processor;
+using AgentEnrollment.WebApi;
+using Enrollment.Entity;
+using Microsoft.Win32;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using StandIns;
+using VPNCommon;
+using Xunit;
+
+namespace TunnelClient.Tests
+{
+    /// <summary>
+    /// Each test starts the device-management server stand-in on a free loopback port, points the
+    /// discovery setting at it, and stops it after.
+    /// </summary>
+    public class EnrollmentTests : IDisposable
+    {
+        private const string DeviceUid = "DEVICE-TEST";
+        private readonly DeviceManagementServer server;
+
+        public EnrollmentTests()
+        {
+            var settings = DeviceManagementServer.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "standins.json"));
+            settings.Port = FreePort();
+            server = new DeviceManagementServer(settings);
+            Util.UpdateRegistryKeyStringValue(Constants.REGISTRY_LOCATION, Constants.REG_DISCOVERYSERVICEURL, server.Url);
+        }
+
+        public void Dispose()
+        {
+            server.Dispose();
+            using (var key = Registry.LocalMachine.OpenSubKey(Constants.REGISTRY_LOCATION, true))
+            {
+                key?.DeleteValue(Constants.REG_DISCOVERYSERVICEURL, false);
+            }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public async Task DiscoveryByEmailDomainGivesTheServerAndGroup()
+        {
+            var found = await EnrollmentProcessor.DiscoveryHostGroupAsync("Corp.test");
+            var unknown = await EnrollmentProcessor.DiscoveryHostGroupAsync("unknown.test");
+
+            Assert.True(found.Success);
+            var entity = JsonConvert.DeserializeObject<AutoDiscoveryResponseEntity>(found.Response);
+            Assert.Equal((int)EnrollmentRequestType.ServerUrl, entity.NextStep.Type);
+            Assert.Equal(server.Url, entity.ServerUrl);
+            Assert.Equal("CORP", entity.GroupId);
+            Assert.False(unknown.Success);
+        }
+
+        [Fact]
+        public async Task ServerUrlIsCheckedAndAnUnreachableServerFails()
+        {
+            var reached = await EnrollmentProcessor.ValidateServer(server.Url);
+            var unreachable = await EnrollmentProcessor.ValidateServer("http://127.0.0.1:" + FreePort());
+
+            Assert.True(reached.Success);
+            var entity = JsonConvert.DeserializeObject<AutoDiscoveryResponseEntity>(reached.Response);
+            Assert.Equal((int)EnrollmentRequestType.ServerUrl, entity.NextStep.Type);
+            Assert.Equal(server.Url, entity.ServerUrl);
+            Assert.False(unreachable.Success);
+            Assert.Equal(string.Empty, unreachable.Response);
+        }
+
+        [Fact]
+        public async Task GroupIdentifierIsCheckedAndAWrongOneFails()
+        {
+            var valid = await EnrollmentProcessor.ValidateGroupIdentifier(server.Url, "CORP");
+            var wrong = await EnrollmentProcessor.ValidateGroupIdentifier(server.Url, "WRONG");
+
+            Assert.True(valid.Success);
+            var step = JObject.Parse(valid.Response);
+            Assert.Equal((int)EnrollmentRequestType.Credential, step["NextStep"].Value<int>("Type"));
+            Assert.Equal("CORP", step.Value<string>("GroupId"));
+            Assert.False(wrong.Success);
+            Assert.Equal("The group identifier is not valid.", wrong.Response);
+        }
+
+        [Fact]
+        public async Task CredentialsEnrollTheDeviceAndBadOnesGiveTheErrorKey()
+        {
+            var enrolled = await EnrollmentProcessor.EnrollWithCredentials(server.Url, "CORP", DeviceUid, "alice", "alice-password");
+            var refused = await EnrollmentProcessor.EnrollWithCredentials(server.Url, "CORP", DeviceUid, "alice", "wrong");
+
+            Assert.True(enrolled.Success);
+            Assert.Equal(DeviceUid, enrolled.deviceUdid);
+            var entity = JsonConvert.DeserializeObject<SimpleEnrollmentEntityResponse>(enrolled.Response);
+            Assert.False(string.IsNullOrEmpty(entity.AWHMACKey));
+            Assert.Equal("alice", entity.Username);
+            Assert.False(refused.Success);
+            Assert.Equal(1, refused.ErrorCode);
+            Assert.Equal("SERVER_STATUS_CODE_AUTH_1001", refused.Response);
+        }
+
+        [Fact]
+        public async Task OneTimeTokenEnrollsTheDeviceOnce()
+        {
+            var login = await WebCallWrapper.WebCall.GetDataAsync(new WebCallRequest(new Uri(server.Url + "/enrollment/login?groupid=CORP")) { UserName = "alice", Password = "alice-password" });
+            var tokenUrl = JObject.Parse(login.ResponseContent).Value<string>("TokenUrl");
+            var token = HttpUtility.ParseQueryString(new Uri(tokenUrl).Query)["token"];
+
+            var enrolled = await EnrollmentProcessor.GetHMACFromToken(server.Url, DeviceUid, token);
+            var again = await EnrollmentProcessor.GetHMACFromToken(server.Url, DeviceUid, token);
+
+            Assert.True(enrolled.Success);
+            Assert.Equal(DeviceUid, enrolled.deviceUdid);
+            Assert.False(string.IsNullOrEmpty(JsonConvert.DeserializeObject<SimpleEnrollmentEntityResponse>(enrolled.Response).AWHMACKey));
+            Assert.False(again.Success);
+        }
+
+        [Fact]
+        public async Task UnenrollIsAcceptedWithTheDevicesHmacOnly()
+        {
+            var enrolled = await EnrollmentProcessor.EnrollWithCredentials(server.Url, "CORP", DeviceUid, "alice", "alice-password");
+            var hmac = JsonConvert.DeserializeObject<SimpleEnrollmentEntityResponse>(enrolled.Response).AWHMACKey;
+
+            Assert.False(EnrollmentProcessor.UnenrollDevice(DateTime.MinValue, server.Url, hmac + "x", DeviceUid));
+            Assert.True(EnrollmentProcessor.UnenrollDevice(DateTime.MinValue, server.Url, hmac, DeviceUid));
+            Assert.False(EnrollmentProcessor.UnenrollDevice(DateTime.MinValue, server.Url, hmac, DeviceUid));
+        }
+    }
+}
