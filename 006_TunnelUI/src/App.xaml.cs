@@ -8,6 +8,7 @@ namespace TunnelUI
     using System.Windows;
     using System.Windows.Threading;
     using VPNCommon;
+    using Application = System.Windows.Application;
     using EvviNoTunnelUI.View;
 
     /// <summary>

@@ -14,6 +14,7 @@ namespace TunnelUI
     using ViewModel;
     using Pages;
     using VPNCommon;
+    using Application = System.Windows.Application;
 
     /// <summary>
     /// Interaction logic for EnrollmentWindows.xaml
@@ -289,6 +290,10 @@ namespace TunnelUI
             {                
                 Application.Current.Shutdown();
             }
+
+            // Raises Closing, whose handler tears the view model's IPC client down; the pages'
+            // proxy sets it up again on their next call.
+            base.OnClosing(e);
         }
 
         #region ControlEvents
@@ -512,6 +517,8 @@ namespace TunnelUI
             switch (requestType)
             {
                 case EnrollmentRequestType.WizardCompleteText:
+                    // One null argument: the page's only constructor takes an optional server URL.
+                    args = new object[1];
                     type = typeof(EmailEnrollmentPage);
                     break;
                 case EnrollmentRequestType.ExternalBrowser:

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using IPCInterface;
-using TunnelGrpc;
 using VPNCommon;
 
 namespace TunnelUI.Model

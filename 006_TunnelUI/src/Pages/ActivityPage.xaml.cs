@@ -74,9 +74,9 @@ namespace TunnelUI.Pages
                     viewModel.PropertyChanged += ViewModelOnPropertyChanged;
                 }
 
-                // A null view model counts as Unknown, which falls through to the disconnected
+                // A null view model counts as disconnected, which gives the disconnected
                 // text.
-                if ((viewModel != null ? viewModel.ConnectionStatus : TunnelConnectStatus.Unknown) == TunnelConnectStatus.Connected)
+                if ((viewModel != null ? viewModel.ConnectionStatus : VPN_STATE.VPN_DISCONNECTED) == VPN_STATE.VPN_CONNECTED)
                 {
                     lastConnectedTime = GetConnectedSinceFromService();
                     UpdateUptime();
@@ -99,7 +99,7 @@ namespace TunnelUI.Pages
             {
                 try
                 {
-                    if ((viewModel != null ? viewModel.ConnectionStatus : TunnelConnectStatus.Unknown) == TunnelConnectStatus.Connected)
+                    if ((viewModel != null ? viewModel.ConnectionStatus : VPN_STATE.VPN_DISCONNECTED) == VPN_STATE.VPN_CONNECTED)
                     {
                         // Keeps an existing start time so repeated Connected notifications do not
                         // reset the uptime to zero.

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Navigation;
-using TunnelUI.Resources;
+using TunnelUI.Resources.ResourceManager;
 
 namespace TunnelUI.Pages
 {
@@ -16,7 +16,7 @@ namespace TunnelUI.Pages
         /// Shown by the list style's empty-state template whenever a list has no items, including
         /// when the search filter hides every entry.
         /// </summary>
-        public string EmptyStateMessage { get; } = ResourceManager.GlobalizationResourceManager.GetValue("NoDestinationsConfigured");
+        public string EmptyStateMessage { get; } = GlobalizationResourceManager.GetValue("NoDestinationsConfigured");
 
 
         private string searchText = string.Empty;
@@ -47,7 +47,7 @@ namespace TunnelUI.Pages
             InitializeComponent();
 
             ApplicationName = app.ApplicationName;
-            PageTitle = string.IsNullOrEmpty(type) ? ResourceManager.GlobalizationResourceManager.GetValue("AccessDetails") : ResourceManager.GlobalizationResourceManager.GetValue("Destinations");
+            PageTitle = string.IsNullOrEmpty(type) ? GlobalizationResourceManager.GetValue("AccessDetails") : GlobalizationResourceManager.GetValue("Destinations");
 
             // Convert lists to ObservableCollection so the CollectionView reflects any change
             managed = new ObservableCollection<string>(app.ManagedDomains ?? new List<string>());

@@ -7,6 +7,7 @@ using TunnelUI.Resources;
 using TunnelUI.ViewModel;
 using AgentEnrollment;
 using VPNCommon;
+using Application = System.Windows.Application;
 namespace TunnelUI.Pages
 {
     /// <summary>

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using AgentEnrollment;
 using AgentEnrollment.WebApi;
-using TunnelUI.Resources;
+using TunnelUI.Resources.ResourceManager;
 
 namespace TunnelUI.Pages
 {
@@ -30,7 +30,7 @@ namespace TunnelUI.Pages
             }
             if (!success)
             {
-                TunnelEnrollmentHeader.Text = ResourceManager.GlobalizationResourceManager.GetValue("ErrorOccurred");
+                TunnelEnrollmentHeader.Text = GlobalizationResourceManager.GetValue("ErrorOccurred");
                 TunnelEnrollmentHeader.Foreground = Brushes.Red;
             }
             TunnelEnrollmentStatus.Text = TunnelUI.Resources.ResourceManager.GlobalizationResourceManager.GetValue(message);

@@ -11,6 +11,7 @@ using TunnelUI.Resources.ResourceManager;
 using IPCInterface;
 using TunnelUI.ViewModel;
 using VPNCommon;
+using Application = System.Windows.Application;
 
 namespace TunnelUI.Pages
 {

@@ -10,6 +10,7 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Timers;
 using VPNCommon;
+using Application = System.Windows.Application;
 
 namespace TunnelUI.Pages
 {

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using TunnelUI.Resources;
 using VPNCommon;
+using Application = System.Windows.Application;
 namespace TunnelUI.Pages
 {
     /// <summary>

@@ -12,14 +12,13 @@ using System.Diagnostics;
 using IPCInterface;
 using Enrollment.Entity;
 using VPNCommon;
-using TunnelUI.Resources;
+using TunnelUI.Resources.ResourceManager;
 using System.IO;
 using System.Windows.Interop;
 using VPNCommon.FileSystem;
 using System.Runtime.Remoting;
 using System.Runtime.InteropServices;
 using Grpc.Net.Client;
-using TunnelGrpc;
 using System.Threading;
 using VPNUtils;
 using TunnelUI.ViewModel;
@@ -148,7 +147,7 @@ namespace TunnelUI.View
                 SyncConfig.IsEnabled = false;
                 SyncText.Foreground = Brushes.DimGray;
                 SyncImage.Source = new BitmapImage(new Uri("/Resources/Icons/Refresh/refresh-gray.png", UriKind.Relative));
-                LastUpdate.Content = ResourceManager.GlobalizationResourceManager.GetValue("SyncInProgress");
+                LastUpdate.Content = GlobalizationResourceManager.GetValue("SyncInProgress");
                 LastUpdate.Foreground = Brushes.Gray;
                 // Runs the token request off the UI thread. IsBackground lets the process exit
                 // without waiting for it.
@@ -214,20 +213,20 @@ namespace TunnelUI.View
                             SyncConfig.IsEnabled = true;
                             // The success path never resets this text, so after one failure the
                             // link keeps reading Retry.
-                            SyncText.Text = ResourceManager.GlobalizationResourceManager.GetValue("Retry");
+                            SyncText.Text = GlobalizationResourceManager.GetValue("Retry");
                             SyncText.Foreground = Brushes.DodgerBlue;
                             SyncImage.Source = new BitmapImage(new Uri("/Resources/Icons/Refresh/refresh.png", UriKind.Relative));
-                            LastUpdate.Content = ResourceManager.GlobalizationResourceManager.GetValue("ErrorOccurred");
+                            LastUpdate.Content = GlobalizationResourceManager.GetValue("ErrorOccurred");
                             LastUpdate.Foreground = Brushes.Red;
                         }
                     }
                     else
                     {
                         SyncConfig.IsEnabled = true;
-                        SyncText.Text = ResourceManager.GlobalizationResourceManager.GetValue("Retry");
+                        SyncText.Text = GlobalizationResourceManager.GetValue("Retry");
                         SyncText.Foreground = Brushes.DodgerBlue;
                         SyncImage.Source = new BitmapImage(new Uri("/Resources/Icons/Refresh/refresh.png", UriKind.Relative));
-                        LastUpdate.Content = string.IsNullOrWhiteSpace(statusMessage) ? ResourceManager.GlobalizationResourceManager.GetValue("HMACNotFound") : ResourceManager.GlobalizationResourceManager.GetValue(statusMessage);
+                        LastUpdate.Content = string.IsNullOrWhiteSpace(statusMessage) ? GlobalizationResourceManager.GetValue("HMACNotFound") : GlobalizationResourceManager.GetValue(statusMessage);
                         LastUpdate.Foreground = Brushes.Red;
                     }
                 });
@@ -348,7 +347,7 @@ namespace TunnelUI.View
             // DateTime.MinValue means no sync has happened yet.
             if (lastSyncDateTime.Equals(DateTime.MinValue))
             {
-                LastUpdate.Content = ResourceManager.GlobalizationResourceManager.GetValue("InitialSyncRequired");
+                LastUpdate.Content = GlobalizationResourceManager.GetValue("InitialSyncRequired");
                 return;
             }
 
@@ -359,7 +358,7 @@ namespace TunnelUI.View
 
             if (string.IsNullOrWhiteSpace(lastUpdate))
             {
-                LastUpdate.Content = ResourceManager.GlobalizationResourceManager.GetValue("ErrorOccurred");
+                LastUpdate.Content = GlobalizationResourceManager.GetValue("ErrorOccurred");
                 return;
             }
 
@@ -367,7 +366,7 @@ namespace TunnelUI.View
             // 5 followed by the localized text for key "minutes". Tokens after the second are
             // ignored, and a single word is looked up whole as a key.
             var lastUpdateArray = lastUpdate.Split(' ');
-            LastUpdate.Content = lastUpdateArray != null && lastUpdateArray.Length > 1 ? $"{lastUpdateArray[0]} {ResourceManager.GlobalizationResourceManager.GetValue(lastUpdateArray[1])}" : ResourceManager.GlobalizationResourceManager.GetValue(lastUpdate);
+            LastUpdate.Content = lastUpdateArray != null && lastUpdateArray.Length > 1 ? $"{lastUpdateArray[0]} {GlobalizationResourceManager.GetValue(lastUpdateArray[1])}" : GlobalizationResourceManager.GetValue(lastUpdate);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.IO;
 using VPNCommon;
+using Application = System.Windows.Application;
 using Microsoft.Web.WebView2.Core;
 using System.Net.Http;
 using IPCInterface;

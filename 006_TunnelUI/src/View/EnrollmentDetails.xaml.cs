@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using TunnelUI.Model;
 using VPNCommon;
 using IPCInterface;
-using IPCInterface.GrpcClient;
 using TunnelGrpc;
 using VPNUtils;
 

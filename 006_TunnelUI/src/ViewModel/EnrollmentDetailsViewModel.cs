@@ -138,7 +138,7 @@ namespace TunnelUI.ViewModel
             // outcome.
             _ = Task.Factory.StartNew(() =>
             {
-                TunnelModel.UnenrollDevice(fromGui: true);
+                TunnelModel.UnenrollDevice(status: true);
             });
         }
         public void SetEnrollmentStatus()

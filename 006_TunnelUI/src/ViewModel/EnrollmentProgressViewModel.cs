@@ -1,7 +1,6 @@
 using AgentEnrollment.EnrollmentInfo;
 using AgentEnrollment.Processor;
 using AgentEnrollment.WebApi;
-using AWControlGui;
 using IPCInterface;
 using System;
 using System.Linq;
@@ -11,7 +10,6 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using TunnelUI.Model;
 using TunnelUI.Pages;
-using VPNClientCommunication;
 using VPNCommon;
 using VPNUtils;
 

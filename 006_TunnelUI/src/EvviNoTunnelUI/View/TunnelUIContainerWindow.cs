@@ -18,6 +18,7 @@ using Microsoft.Win32;
 using NotifyIcon = System.Windows.Forms.NotifyIcon;
 using ContextMenu = System.Windows.Forms.ContextMenu;
 using MenuItem = System.Windows.Forms.MenuItem;
+using Application = System.Windows.Application;
 
 namespace EvviNoTunnelUI.View
 {
@@ -77,9 +78,9 @@ namespace EvviNoTunnelUI.View
             //add system tray to the windows
             TrayIcon.ContextMenu = TrayMenu;
             DataContext = ViewModel;
-            //for stc kiosk mode, we don't have UI and need to exit the app if one requested. 
-            //with close action, vmwareviewmodel class will close the app
-            if (Configuration.GetInstance().IsStcMode() && ViewModel.CloseAction == null) 
+            //when the service tells the UI to exit (e.g. the device is not enrolled), the view
+            //model's polling closes the app with this close action
+            if (ViewModel.CloseAction == null) 
             {
                 ViewModel.CloseAction = () => Application.Current.Shutdown();
             }
