@@ -232,6 +232,16 @@ namespace TunnelUI.Pages
             }
         }
 
+        /// <summary>
+        /// The switch asks the view model for the guarded toggle, then lets the window rebuild its
+        /// tray menu.
+        /// </summary>
+        private void TunnelToggleSwitch_Click(object sender, RoutedEventArgs e)
+        {
+            viewModel.IsTunnelEnabled = TunnelToggleSwitch.IsChecked == true;
+            toggleTunnel();
+        }
+
         private void SearchTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
             ApplyFilter(SearchTextBox.Text);

@@ -19,12 +19,8 @@ namespace TunnelUI.ViewModel
 
         public LoginCredentialPageViewModel(LoginCredentialPage view, IIPCController tunnelIpcClient)
         {
-            LoginCredentialView = view;
             TunnelIpcClient = tunnelIpcClient;
         }
-
-        /// <summary>Gets or sets The login credential page.</summary>
-        public LoginCredentialPage LoginCredentialView { get; set; }
 
         public string Server { get; set; }
 

@@ -13,11 +13,7 @@ namespace TunnelUI.ViewModel
     {
         public ValidateGroupIdentifierViewModel(ValidateGroupIdentifier view)
         {
-            ValidateGroupIdentifierView = view;
         }
-
-        /// <summary>Gets or sets The group identifier page.</summary>
-        public ValidateGroupIdentifier ValidateGroupIdentifierView { get; set; }
 
         public string ServerUrl { get; set; }
 
