@@ -16,10 +16,11 @@ namespace TunnelUI.ViewModel
     public class LoginCredentialPageViewModel : IEnrollmentHandler
     {
         private static readonly Log4Net Logger = Log4Net.GetLogger();
+        private readonly IIPCController tunnelIpcClient;
 
         public LoginCredentialPageViewModel(LoginCredentialPage view, IIPCController tunnelIpcClient)
         {
-            TunnelIpcClient = tunnelIpcClient;
+            this.tunnelIpcClient = tunnelIpcClient;
         }
 
         public string Server { get; set; }
@@ -29,8 +30,6 @@ namespace TunnelUI.ViewModel
         public string UserName { get; set; }
 
         public string Password { get; set; }
-
-        private IIPCController TunnelIpcClient { get; }
 
         /// <summary>
         /// On failure Response is the resource key of the server's error, e.g.
@@ -44,7 +43,7 @@ namespace TunnelUI.ViewModel
                 retVal = await EnrollmentProcessor.EnrollWithCredentials(Server, GroupId, EnrollmentInfoProvider.Instance.GetDeviceUid(), UserName, Password);
                 if (retVal.Success == true)
                 {
-                    var enrollment = new EnrollmentProgressViewModel(TunnelIpcClient, string.Empty, Server, GroupId);
+                    var enrollment = new EnrollmentProgressViewModel(this.tunnelIpcClient, string.Empty, Server, GroupId);
                     if (await enrollment.SaveEnrollmentSettings(Server, GroupId, string.Empty, retVal.deviceUdid, retVal.Response) == false)
                     {
                         Logger.ErrorLog("Failed to save Hmac token");
