@@ -3,9 +3,10 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build TunnelClient.sln -c Release -nologo -v q
-# bin/run is the run's own folder: Mono's machine registry (HKLM) and the user's DPAPI keys
-# (XDG_CONFIG_HOME/.mono/keypairs) live there.
-export MONO_REGISTRY_PATH="$PWD/bin/run/registry" XDG_CONFIG_HOME="$PWD/bin/run/config"
-mkdir -p "$MONO_REGISTRY_PATH"
+# bin/run is the run's own folder: Mono's machine registry (HKLM), the user's DPAPI keys
+# (XDG_CONFIG_HOME/.mono/keypairs) and the named pipes (Unix sockets in TMPDIR) live there.
+export MONO_REGISTRY_PATH="$PWD/bin/run/registry" XDG_CONFIG_HOME="$PWD/bin/run/config" TMPDIR="$PWD/bin/run/tmp"
+rm -rf "$TMPDIR"
+mkdir -p "$MONO_REGISTRY_PATH" "$TMPDIR"
 mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
   bin/Release/TunnelClient.Tests.dll -parallel none -noshadow "$@"

@@ -24,6 +24,10 @@ namespace StandIns
             Util.UpdateRegistryKeyStringValue(Constants.REGISTRY_LOCATION, Constants.REG_DISCOVERYSERVICEURL, server.Url);
             Console.WriteLine("Device-management server: {0}", server.Url);
 
+            var hubSettings = HubHost.Load(settingsFile);
+            running.Add(new HubHost(hubSettings));
+            Console.WriteLine("Hub: pipes {0} and {1}", hubSettings.HostPipe, hubSettings.SystemIpcPipe);
+
             Console.WriteLine("Stand-ins running: {0}", running.Count);
             stop.WaitOne();
             for (int i = running.Count - 1; i >= 0; i--)

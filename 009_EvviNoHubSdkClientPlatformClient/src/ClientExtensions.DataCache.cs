@@ -24,7 +24,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 			// Settings travel as an event rather than a request, so the returned flag only reports
 			// the publish and not whether the cache accepted the settings.
 			return client.PublishEventAsync<CacheSettings>(CacheAction<CacheActionType>.CreateString(CacheActionType.SetCacheSettings, cacheName), settings,
-				apply: true);
+				waitSent: true);
 		}
 
 		#region Delete Data
@@ -90,7 +90,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 			// With no data name the request names only the cache; what comes back then depends on
 			// the cache side, and a missing value yields whatever PublishRequest returns for no
 			// content.
-			return client.PublishRequest<object, _DataType>(CacheAction<CacheActionType>.CreateString(CacheActionType.Get, cacheName, dataName));
+			return client.PublishRequest<object, _DataType>(CacheAction<CacheActionType>.CreateString(CacheActionType.Get, cacheName, dataName), null);
 		}
 		/// <summary>
 		/// Asynchronously retrieves a value from a cache.
@@ -103,7 +103,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 		public static Task<_DataType> GetDataAsync<_DataType>(this IClient client,
 			string cacheName, string dataName = default)
 		{
-			return client.PublishRequestAsync<object, _DataType>(CacheAction<CacheActionType>.CreateString(CacheActionType.Get, cacheName, dataName));
+			return client.PublishRequestAsync<object, _DataType>(CacheAction<CacheActionType>.CreateString(CacheActionType.Get, cacheName, dataName), null);
 		}
 		#endregion
 

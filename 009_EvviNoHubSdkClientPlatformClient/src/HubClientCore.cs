@@ -4,6 +4,8 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
+using MongoDB.Bson;
+using Nito.AsyncEx;
 using EvviNo.Hub.Sdk.ClientPlatform.Api;
 using EvviNo.Hub.Sdk.ClientPlatform.CommonUtilities;
 
@@ -11,7 +13,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 {
 	public delegate Task ConnectionChangedEvent(bool connected);
 
-	public delegate bool ValidateHostEvent();
+	public delegate Task<bool> ValidateHostEvent(Microsoft.Win32.SafeHandles.SafePipeHandle pipeHandle, bool assemblyValidated);
 
 	public abstract class HubClientCore<_PluginType, _RemoteMessageInterface> : IClient, IStoppable
 		where _PluginType : IClientPlugin

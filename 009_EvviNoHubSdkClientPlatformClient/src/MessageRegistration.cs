@@ -1,3 +1,4 @@
+using MongoDB.Bson;
 using Newtonsoft.Json;
 
 using EvviNo.Hub.Sdk.ClientPlatform.Api;

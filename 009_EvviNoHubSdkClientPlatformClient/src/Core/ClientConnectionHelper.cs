@@ -2,6 +2,7 @@ using EvviNo.Hub.Sdk.ClientPlatform.Api;
 using EvviNo.Hub.Sdk.ClientPlatform.CommonUtilities;
 using Google.Protobuf;
 using Microsoft.Extensions.Logging;
+using MongoDB.Bson;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

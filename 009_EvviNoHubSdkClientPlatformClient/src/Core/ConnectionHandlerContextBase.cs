@@ -10,12 +10,17 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
     /// PreviousContext, so the "Last" values are read from that context, not stored here. With no
     /// previous context, LastErrorMessage is null and LastConnectionState is Disconnected.
     /// </summary>
-    public abstract class ConnectionHandlerContextBase
+    public abstract class ConnectionHandlerContextBase : IConnectionHandlerContext
     {
         /// <summary>
         /// Gets or sets the computed ConnectionId
         /// </summary>
         public abstract string ConnectionId { get; set; }
+
+        /// <summary>
+        /// Gets the <see cref="CancellationTokenSource"/> of this run's connection
+        /// </summary>
+        public abstract CancellationTokenSource ConnectionCancellation { get; }
 
         /// <summary>
         /// The previous context

@@ -7,10 +7,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using IpcProtoages = EvviNo.Hub.Sdk.ClientPlatform.Api;
 using Microsoft.Extensions.Logging;
+using MongoDB.Bson;
 using EvviNo.Hub.Sdk.ClientPlatform.Api;
 using static EvviNo.Hub.Sdk.ClientPlatform.CommonUtilities.Utils;
 using static EvviNo.Hub.Sdk.ClientPlatform.CommonUtilities.WaitHandleExtensions;
 using EvviNo.Hub.Sdk.ClientPlatform.CommonUtilities;
+using EvviNo.Hub.Sdk.ClientPlatform.CommonUtilities.Security;
 
 namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
 {
@@ -355,7 +357,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
                             // A rotated secret is committed only after the host accepted the
                             // connect, so the old secret stays in use if the connect fails.
                             // NewClientSecret is then cleared, so the rotation is not sent again.
-                            if (connectRequest.NewClientSecret != null)
+                            if (!connectRequest.NewClientSecret.IsNullOrEmpty())
                             {
                                 if (_client.Settings.Security == null)
                                 {
@@ -376,6 +378,8 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
                                 context.NewConnectionState = IpcProtoages.HostConnectionState.ProcessRejected;
                                 throw new ConnectionFailedException("Connect failed. Id is null.");
                             }
+                            this.ConnectionId = context.ConnectionId;
+                            this.SetConnectionState(IpcProtoages.HostConnectionState.Connected);
                             Logger.LogDebug("{clientLocation} | {connectResponseId} | {protocol} | {currentMethod} | Connect Response Received. Blocking connection loop until stream completes.",
                                 _client.Location, connectResponse.Id, this.Protocol, GetCurrentMethod());
 
@@ -424,7 +428,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
                     // becomes ExceptionAuth, and anything else becomes ConnectionClosed.
                     if (context.NewConnectionState == HostConnectionState.Unknown)
                     {
-                        if (context.AuthStatus == Status.Unavailable)
+                        if (context.AuthStatus == AuthenticationStatus.Unavailable)
                         {
                             context.NewConnectionState = HostConnectionState.ExceptionAuth;
                         }

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Threading.Tasks.Dataflow;
 using Google.Protobuf;
 using Microsoft.Extensions.Logging;
+using MongoDB.Bson;
 using EvviNo.Hub.Sdk.ClientPlatform.Api;
 using EvviNo.Hub.Sdk.ClientPlatform.Client.Core;
 using EvviNo.Hub.Sdk.ClientPlatform.CommonUtilities;
@@ -992,8 +993,8 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.NamedPipes.Protocol
 		}
 
 		/// <summary>
-		/// Returns uint.MaxValue when there is no pipe, no message or no data in the reply. When an
-		/// exception is caught, the final return yields default, which is 0.
+		/// Returns uint.MaxValue, the error mask, when there is no pipe, no message, no data in the
+		/// reply, or an exception.
 		/// </summary>
 		public override async Task<uint> GetMessageRegistrationMaskAsync(HubMessage message)
 		{
@@ -1038,7 +1039,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.NamedPipes.Protocol
 					_client.Location, ConnectionId, Protocol, Utils.GetCurrentMethod(), (DateTime.UtcNow - startTime).TotalMilliseconds);
 			}
 
-			return default;
+			return uint.MaxValue;
 		}
 
 		/// <summary>
