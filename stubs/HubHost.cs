@@ -6,7 +6,10 @@
 //     the client's location), subscribe and unsubscribe, is-subscribed and the subscription mask,
 //     routes events to every other connected client with a matching subscription and requests to
 //     the first one that answers, and answers "RequestHmac" itself with a token: HMAC-SHA256 under
-//     its key of the connection's location and the requestor app id.
+//     its key of the connection's location and the requestor app id. It keeps the data cache in
+//     memory: the commands $cacheCmd.<action>/<cache>/<data> (SetCacheSettings, Set, Get,
+//     DataExists, DeleteData) and, on Set and DeleteData, the event $cacheEvt.DataUpdate/<cache>/
+//     <data> with the data and its hash to every subscribed client.
 //   SystemIpcPipe ("TaskSchedulerIpcProcessor")  012's IpcHelperLite pipe server: a client-settings
 //     request (JSON or base64 protobuf) gets certificates for its location, written as a
 //     ClientSettingsResponse to HKLM ...\Tunnel\HubCommunication value HubClientSettings, and the
@@ -69,6 +72,8 @@ namespace StandIns
         private readonly byte[] key;
         private readonly CancellationTokenSource stopping = new CancellationTokenSource();
         private readonly ConcurrentDictionary<Connection, bool> connections = new ConcurrentDictionary<Connection, bool>();
+        private readonly ConcurrentDictionary<string, ConcurrentDictionary<string, HubData>> caches = new ConcurrentDictionary<string, ConcurrentDictionary<string, HubData>>();
+        private readonly ConcurrentDictionary<string, CacheSettings> cacheSettings = new ConcurrentDictionary<string, CacheSettings>();
         private readonly IpcHelperLite systemIpc;
         private readonly Task hosting;
         private readonly Task systemIpcServing;
@@ -289,10 +294,26 @@ namespace StandIns
             foreach (var subscription in request.Subscriptions)
             {
                 connection.Subscriptions[subscription.Id] = new RegistrationItem(subscription);
-                response.Subscriptions.Add(new SubscriptionStatus { Id = subscription.Id, Subscribed = true });
+                response.Subscriptions.Add(new SubscriptionStatus { Id = subscription.Id, Subscribed = true, ConditionRecord = ConditionRecord(subscription.Condition) });
             }
 
             return response;
+        }
+
+        /// <summary>
+        /// A data condition as the client matches it: the hash of the data to match.
+        /// </summary>
+        private static DataConditionRecord ConditionRecord(DataCondition condition)
+        {
+            switch (condition?.ValueCase)
+            {
+                case DataCondition.ValueOneofCase.DataMatch:
+                    return new DataConditionRecord { DataMatchHash = condition.DataMatch.CreateHash() };
+                case DataCondition.ValueOneofCase.DataNotMatch:
+                    return new DataConditionRecord { DataNotMatchHash = condition.DataNotMatch.CreateHash() };
+                default:
+                    return null;
+            }
         }
 
         private SubscribeRespsonse Unsubscribe(Connection connection, UnsubscribeRequest request)
@@ -351,6 +372,11 @@ namespace StandIns
                     return new HubResponse { Id = message.Id, Status = MessageStatus.Complete, Content = new HubData { MessageValue = Any.Pack(token) } };
                 }
 
+                if (message.IsCacheMessage())
+                {
+                    return await CacheAsync(message).ConfigureAwait(false);
+                }
+
                 var handlers = Subscribers(publisher, message.Name, message.Destination)
                     .Where(x => x.Subscription.Notify == message.Notify).Select(x => x.Connection).Distinct().ToList();
                 if (!message.Wait)
@@ -380,12 +406,67 @@ namespace StandIns
                     }
                 }
 
-                return new HubResponse { Id = message.Id, Status = MessageStatus.NotFound, ErrorMessage = "No handler answered." };
+                // A Before notification that no handler ended lets the request go on.
+                return new HubResponse { Id = message.Id, Status = message.Notify == NotifyType.Before ? MessageStatus.NotProcessed : MessageStatus.NotFound };
             }
             catch (Exception exception)
             {
                 return new HubResponse { Id = message.Id, Status = MessageStatus.Error, ErrorMessage = exception.Message };
             }
+        }
+
+        private async Task<HubResponse> CacheAsync(HubMessage message)
+        {
+            var command = CacheAction<CacheActionType>.Parse(message.Name);
+            var cache = caches.GetOrAdd(command.CacheName, name => new ConcurrentDictionary<string, HubData>());
+            var response = new HubResponse { Id = message.Id, Status = MessageStatus.Success };
+            switch (command.CommandType)
+            {
+                case CacheActionType.SetCacheSettings:
+                    cacheSettings[command.CacheName] = message.Content.MessageValue.Unpack<CacheSettings>();
+                    break;
+                case CacheActionType.Set:
+                    cache[command.DataName] = message.Content;
+                    response.Content = new HubData { StringValue = message.Content.CreateHash() };
+                    await DataUpdatedAsync(command.CacheName, command.DataName, message.Content).ConfigureAwait(false);
+                    break;
+                case CacheActionType.Get:
+                    response.Content = cache.TryGetValue(command.DataName, out var data) ? data : null;
+                    response.Status = data != null ? MessageStatus.Success : MessageStatus.NotFound;
+                    break;
+                case CacheActionType.DataExists:
+                    response.Status = cache.ContainsKey(command.DataName) ? MessageStatus.Success : MessageStatus.NotFound;
+                    break;
+                case CacheActionType.DeleteData:
+                    // Without a data name the whole cache goes.
+                    var names = string.IsNullOrEmpty(command.DataName) ? cache.Keys.ToList() : new List<string> { command.DataName };
+                    var deleted = names.Where(name => cache.TryRemove(name, out _)).ToList();
+                    response.Status = deleted.Any() ? MessageStatus.Success : MessageStatus.NotFound;
+                    foreach (var name in deleted)
+                    {
+                        await DataUpdatedAsync(command.CacheName, name, null).ConfigureAwait(false);
+                    }
+                    break;
+                default:
+                    response.Status = MessageStatus.BadRequest;
+                    break;
+            }
+
+            return response;
+        }
+
+        /// <summary>
+        /// Tells every subscribed client, the one that changed the data too, of its new value.
+        /// </summary>
+        private Task DataUpdatedAsync(string cacheName, string dataName, HubData data)
+        {
+            var update = new HubMessage { Id = Guid.NewGuid().ToString("N"), Name = CacheAction<CacheEventType>.CreateString(CacheEventType.DataUpdate, cacheName, dataName), Content = data };
+            if (data != null)
+            {
+                update.Properties["hash"] = data.CreateHash();
+            }
+
+            return PublishAsync(null, update);
         }
 
         private Task SendAsync(Connection connection, HubMessage message)

@@ -351,11 +351,11 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 
 			foreach (var item in list)
 			{
-				// The incoming registration is cast to the same handler type as the stored item.
+				// A duplicate has the stored item's handler type and the same handler.
 				var evtRegistration = item as MessageRegistration<HubEventHandler>;
 				if (evtRegistration != null)
 				{
-					if (((MessageRegistration<HubEventHandler>)registration).Handler == evtRegistration.Handler)
+					if ((registration as MessageRegistration<HubEventHandler>)?.Handler == evtRegistration.Handler)
 					{
 						return true;
 					}
@@ -365,7 +365,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 				var reqRegistration = item as MessageRegistration<HubRequestHandler>;
 				if (reqRegistration != null)
 				{
-					if (((MessageRegistration<HubRequestHandler>)registration).Handler == reqRegistration.Handler)
+					if ((registration as MessageRegistration<HubRequestHandler>)?.Handler == reqRegistration.Handler)
 					{
 						return true;
 					}
@@ -406,9 +406,11 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 		{
 			using (await _handlersSync.LockAsync().ConfigureAwait(false))
 			{
-				// The local result is not checked here, so remote subscription and the returned Id
-				// follow even for a rejected registration.
-				RegisterHandlerCommon(registration);
+				// On a rejected registration nothing is sent remotely and null is returned.
+				if (RegisterHandlerCommon(registration) == false)
+				{
+					return null;
+				}
 			}
 
 			if (_remoteHandler != null)

@@ -47,8 +47,12 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
             return _handler.Start();
         }
 
+        /// <summary>
+        /// The client drops its handlers when it stops, so the registrations go too.
+        /// </summary>
         public Task StopAsync()
         {
+            _registrations.Clear();
             return _handler?.StopAsync() ?? Task.CompletedTask;
         }
 
@@ -101,7 +105,9 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
 
         /// <summary>
         /// A message the Hub sends runs this client's local handlers only: marked Replayed, the
-        /// client neither notifies nor sends it on. A request's response goes back to the Hub.
+        /// client neither notifies nor sends it on. Only request handlers answer a request: without
+        /// one, the event handlers run and the Hub hears NotProcessed, so that it goes on to its
+        /// next handler. A request's response goes back to the Hub.
         /// </summary>
         public async Task OnStreamMessageReceived(object context, string connectionId, HubMessage message, CancellationTokenSource cancellation)
         {
@@ -109,16 +115,23 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
             await Task.Yield();
             try
             {
+                var request = message.Wait;
                 message.Status = MessageStatus.Replayed;
-                if (!message.Wait)
+                var response = new HubResponse { Status = MessageStatus.NotProcessed };
+                if (request && _registrations.Values.Any(x => x.MsgType == MessageType.Request && x.Matches(message)))
+                {
+                    response = await Client.PublishRequestAsync(message).ConfigureAwait(false);
+                }
+                else
                 {
                     await Client.PublishEventAsync(message).ConfigureAwait(false);
-                    return;
                 }
 
-                var response = await Client.PublishRequestAsync(message).ConfigureAwait(false);
-                response.Id = message.Id;
-                await _handler.WriteMessageStreamResponse(context, response).ConfigureAwait(false);
+                if (request)
+                {
+                    response.Id = message.Id;
+                    await _handler.WriteMessageStreamResponse(context, response).ConfigureAwait(false);
+                }
             }
             catch (Exception ex)
             {
