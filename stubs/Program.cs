@@ -26,6 +26,8 @@ namespace StandIns
 
             var hubSettings = HubHost.Load(settingsFile);
             running.Add(new HubHost(hubSettings));
+            // The service asks the Hub for an HMAC token only while the agent reports itself started.
+            Util.UpdateRegistryKeyStringValue(Constants.HUB_UEM_REGISTRY_KEY, Constants.HUB_UEM_AGENT_STATUS, Constants.Started);
             Console.WriteLine("Hub: pipes {0} and {1}", hubSettings.HostPipe, hubSettings.SystemIpcPipe);
 
             Console.WriteLine("Stand-ins running: {0}", running.Count);
