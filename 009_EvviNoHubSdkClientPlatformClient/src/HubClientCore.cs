@@ -4,6 +4,8 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
+using MongoDB.Bson;
+using Nito.AsyncEx;
 using EvviNo.Hub.Sdk.ClientPlatform.Api;
 using EvviNo.Hub.Sdk.ClientPlatform.CommonUtilities;
 
@@ -11,7 +13,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 {
 	public delegate Task ConnectionChangedEvent(bool connected);
 
-	public delegate bool ValidateHostEvent();
+	public delegate Task<bool> ValidateHostEvent(Microsoft.Win32.SafeHandles.SafePipeHandle pipeHandle, bool assemblyValidated);
 
 	public abstract class HubClientCore<_PluginType, _RemoteMessageInterface> : IClient, IStoppable
 		where _PluginType : IClientPlugin
@@ -349,11 +351,11 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 
 			foreach (var item in list)
 			{
-				// The incoming registration is cast to the same handler type as the stored item.
+				// A duplicate has the stored item's handler type and the same handler.
 				var evtRegistration = item as MessageRegistration<HubEventHandler>;
 				if (evtRegistration != null)
 				{
-					if (((MessageRegistration<HubEventHandler>)registration).Handler == evtRegistration.Handler)
+					if ((registration as MessageRegistration<HubEventHandler>)?.Handler == evtRegistration.Handler)
 					{
 						return true;
 					}
@@ -363,7 +365,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 				var reqRegistration = item as MessageRegistration<HubRequestHandler>;
 				if (reqRegistration != null)
 				{
-					if (((MessageRegistration<HubRequestHandler>)registration).Handler == reqRegistration.Handler)
+					if ((registration as MessageRegistration<HubRequestHandler>)?.Handler == reqRegistration.Handler)
 					{
 						return true;
 					}
@@ -404,9 +406,11 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 		{
 			using (await _handlersSync.LockAsync().ConfigureAwait(false))
 			{
-				// The local result is not checked here, so remote subscription and the returned Id
-				// follow even for a rejected registration.
-				RegisterHandlerCommon(registration);
+				// On a rejected registration nothing is sent remotely and null is returned.
+				if (RegisterHandlerCommon(registration) == false)
+				{
+					return null;
+				}
 			}
 
 			if (_remoteHandler != null)
