@@ -151,7 +151,7 @@ namespace BradaDor
         {
             try
             {
-                _ = EvviNoTunnel.OnSamlUIError();
+                EvviNoTunnel.OnSamlUIError();
                 return true;
             }
             catch (Exception ex)
@@ -346,7 +346,7 @@ namespace BradaDor
         public TrafficRules GetDeviceTrafficRules()
         {
             TrafficRules returnValue = default;
-            ConfigurationValidator.ValidateDeviceTrafficRulesEx(ref returnValue, Util.IsInteractiveUserLoggedIn() && Util.IsUserProfileEnable());
+            ConfigurationValidator.ValidateDeviceTrafficRulesEx(out returnValue, Util.IsInteractiveUserLoggedIn() && Util.IsUserProfileEnable());
             return returnValue;
         }
 

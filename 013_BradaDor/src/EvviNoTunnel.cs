@@ -538,8 +538,8 @@ namespace BradaDor
             if (command == radiusDialog)
             {
                 Logger.DebugLog("Received RadiusDialog command");
-                var commandLine = "C:\\Program Files\\Renvivan\\EvviNo Tunnel\\TunnelUI.exe RadiusDialog";
                 var applicationPath = "C:\\Program Files\\Renvivan\\EvviNo Tunnel\\TunnelUI.exe";
+                var commandLine = $"\"{applicationPath}\" RadiusDialog {configurationManager.GetKey()}";
                 StartInteractiveProcessTest(applicationPath, commandLine);
             }
         }
