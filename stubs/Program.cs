@@ -18,11 +18,15 @@ namespace StandIns
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
             var settingsFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "standins.json");
 
-            var server = new DeviceManagementServer(DeviceManagementServer.Load(settingsFile));
+            var settings = DeviceManagementServer.Load(settingsFile);
+            var server = new DeviceManagementServer(settings);
             running.Add(server);
             // The client finds the discovery service through this setting.
             Util.UpdateRegistryKeyStringValue(Constants.REGISTRY_LOCATION, Constants.REG_DISCOVERYSERVICEURL, server.Url);
             Console.WriteLine("Device-management server: {0}", server.Url);
+
+            running.Add(new TunnelGateway(settings));
+            Console.WriteLine("Tunnel gateway: 127.0.0.1:{0}", settings.GatewayPort);
 
             Console.WriteLine("Stand-ins running: {0}", running.Count);
             stop.WaitOne();

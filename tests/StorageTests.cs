@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Enrollment.Entity;
@@ -37,21 +38,25 @@ namespace TunnelClient.Tests
             if (!opened)
             {
                 OpenNewStores();
+                opened = true;
             }
             Sqlite.DeleteEnrollmentData();
             Lite.CleanupDBData();
         }
 
-        private static void OpenNewStores()
+        internal static void OpenNewStores()
         {
             DatabaseHelper.DeleteInstance();
+            // LiteDbHelper has no DeleteInstance: a new one forgets the key it read before.
+            Lite.CloseDbConnection();
+            typeof(LiteDbHelper).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Registry.LocalMachine.DeleteSubKeyTree(Constants.REGISTRY_DB_LOCATION, false);
             Registry.LocalMachine.DeleteSubKeyTree(Constants.REGISTRY_LITEDB_LOCATION, false);
             File.Delete(SqliteFile);
             File.Delete(LiteDbFile);
+            File.Delete(LiteDbFile.Replace(".db", "-log.db"));
             Assert.True(Sqlite.InitDB());
             Assert.True(Lite.InitDB());
-            opened = true;
         }
 
         private static SimpleEnrollmentEntityResponseExt Enrollment()
