@@ -25,6 +25,12 @@ namespace StandIns
             Util.UpdateRegistryKeyStringValue(Constants.REGISTRY_LOCATION, Constants.REG_DISCOVERYSERVICEURL, server.Url);
             Console.WriteLine("Device-management server: {0}", server.Url);
 
+            var hubSettings = HubHost.Load(settingsFile);
+            running.Add(new HubHost(hubSettings));
+            // The service asks the Hub for an HMAC token only while the agent reports itself started.
+            Util.UpdateRegistryKeyStringValue(Constants.HUB_UEM_REGISTRY_KEY, Constants.HUB_UEM_AGENT_STATUS, Constants.Started);
+            Console.WriteLine("Hub: pipes {0} and {1}", hubSettings.HostPipe, hubSettings.SystemIpcPipe);
+
             running.Add(new TunnelGateway(settings));
             Console.WriteLine("Tunnel gateway: 127.0.0.1:{0}", settings.GatewayPort);
 
