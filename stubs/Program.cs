@@ -18,7 +18,8 @@ namespace StandIns
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
             var settingsFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "standins.json");
 
-            var server = new DeviceManagementServer(DeviceManagementServer.Load(settingsFile));
+            var settings = DeviceManagementServer.Load(settingsFile);
+            var server = new DeviceManagementServer(settings);
             running.Add(server);
             // The client finds the discovery service through this setting.
             Util.UpdateRegistryKeyStringValue(Constants.REGISTRY_LOCATION, Constants.REG_DISCOVERYSERVICEURL, server.Url);
@@ -29,6 +30,9 @@ namespace StandIns
             // The service asks the Hub for an HMAC token only while the agent reports itself started.
             Util.UpdateRegistryKeyStringValue(Constants.HUB_UEM_REGISTRY_KEY, Constants.HUB_UEM_AGENT_STATUS, Constants.Started);
             Console.WriteLine("Hub: pipes {0} and {1}", hubSettings.HostPipe, hubSettings.SystemIpcPipe);
+
+            running.Add(new TunnelGateway(settings));
+            Console.WriteLine("Tunnel gateway: 127.0.0.1:{0}", settings.GatewayPort);
 
             Console.WriteLine("Stand-ins running: {0}", running.Count);
             stop.WaitOne();
