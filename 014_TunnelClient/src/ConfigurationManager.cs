@@ -86,6 +86,11 @@ namespace TunnelClient
             }
             key = Convert.ToBase64String(random);
             HandleSessionChangeEvent();
+            if (Util.IsInteractiveUserLoggedIn())
+            {
+                // The user in session at start gets the UI with this run's key, as at logon.
+                OnUserLoggedIn(true);
+            }
             registrySnapshot = ReadRegistrySnapshot();
             UpdateConfigurationFromRegistryOnRegistryChanged(false);
             registryTimer = new Timer(_ => OnRegistryPoll(), null, RegistryPollTime, RegistryPollTime);
@@ -225,8 +230,7 @@ namespace TunnelClient
             var userToken = IntPtr.Zero;
             if (new ImpersonationHelper().GetCurrentUserToken(ref userToken))
             {
-                // The UI is installed beside the service (Constants.TUNNELUI_PATH on Windows).
-                var uiPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TunnelUI.exe");
+                var uiPath = Constants.TUNNELUI_PATH;
                 var pi = new ProcessInfo { PInfo = new Util.PROCESS_INFORMATION() };
                 if (ClientRunTimeAdapter.StartInteractiveProcess(userToken, uiPath, "\"" + uiPath + "\" " + key, ref pi) != ClientRunTimeAdapter.TRUE)
                 {

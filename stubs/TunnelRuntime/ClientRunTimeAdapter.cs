@@ -69,7 +69,9 @@ namespace TunnelClient
                             cmdLine.StartsWith(appPath) ? cmdLine.Substring(appPath.Length) : cmdLine;
             try
             {
-                var process = Process.Start(new ProcessStartInfo(appPath, arguments.Trim()) { UseShellExecute = false });
+                // A Windows path names a file under the working directory here: "C:\A\b.exe" is "C:/A/b.exe".
+                var program = Path.GetFullPath(appPath.Replace('\\', Path.DirectorySeparatorChar));
+                var process = Process.Start(new ProcessStartInfo(program, arguments.Trim()) { UseShellExecute = false });
                 pi.PInfo.HProcess = new IntPtr(process.Id);
                 pi.PInfo.DwProcessId = process.Id;
                 return TRUE;
