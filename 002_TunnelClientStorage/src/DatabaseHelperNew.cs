@@ -752,8 +752,6 @@ namespace TunnelClient.Storage
                 {
                     selectCommand.CommandText = "SELECT [Uuid] FROM CONFIGURATION WHERE [DeviceUdId]=@DeviceUdId;";
                     DbParameter deviceUdidParameter = selectCommand.CreateParameter();
-                    // SQLite parameter names are not case-sensitive here, so "@DeviceUdid" binds
-                    // to "@DeviceUdId" in the SQL text.
                     deviceUdidParameter.ParameterName = "@DeviceUdId";
                     selectCommand.Parameters.Add(deviceUdidParameter);
                     deviceUdidParameter.Value = deviceUdid;
