@@ -136,22 +136,15 @@ namespace VPNCommon
 
         /// <summary>
         /// Reads an XML document stored as a string or as lines of a multi-string value and
-        /// deserializes it; a missing value gives default(T). addProductKeyPrefix puts keyPath
-        /// under the product key, and decrypt opens the text with the stored ProtectionKey.
+        /// deserializes it; a missing value gives default(T).
         /// </summary>
         public static T DeserializeXmlFromRegistry<T>(string keyPath, string valueName, object defaultValue, Type type, bool addProductKeyPrefix, bool decrypt)
         {
-            var path = addProductKeyPrefix ? Constants.PARENT_REGISTRY_LOCATION + "\\" + keyPath : keyPath;
-            var value = FetchConfigurationFromRegistry(path, valueName, defaultValue, type, false);
+            var value = FetchConfigurationFromRegistry(keyPath, valueName, defaultValue, type, false);
             var xml = value is string[] lines ? string.Join(Environment.NewLine, lines) : value as string;
             if (string.IsNullOrWhiteSpace(xml))
             {
                 return default(T);
-            }
-
-            if (decrypt)
-            {
-                xml = ProtectionHelper.DecryptString(Convert.ToString(GetRegistryValue(Constants.REGISTRY_LOCATION, Constants.PROTECTION_KEY)), xml);
             }
 
             using (var reader = new StringReader(xml))
