@@ -82,7 +82,7 @@ namespace StandIns
         {
             this.settings = settings;
             key = Convert.FromBase64String(settings.Key);
-            systemIpc = new IpcHelperLite(new CommonFileLogger("HubHost.log", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs")));
+            systemIpc = new IpcHelperLite(new CommonFileLogger("HubHost.log", Path.Combine(Environment.CurrentDirectory, "Logs")));
             systemIpcServing = systemIpc.RunPipeServer<IpcEntity, IpcResponse>(settings.SystemIpcPipe,
                 (name, helper) => Task.FromResult(new NamedPipeServerStream(name, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous)),
                 OnSystemRequest, false, stopping.Token);
