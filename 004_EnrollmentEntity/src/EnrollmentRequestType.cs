@@ -76,7 +76,7 @@ namespace Enrollment.Entity
         /// <summary>
         /// local request to enroll the user that the SAML identity provider signed in
         /// </summary>
-        EnrollSamlUser = CheckEnrollmentStatus,
+        EnrollSamlUser = HandleAuthAndEnrollAsync,
         /// <summary>
         /// local request to go back to the email enrollment page
         /// </summary>

@@ -6,16 +6,16 @@ namespace Enrollment.Entity
     /// </summary>
     public class WebHandlerRequest<T1, T2, T3, T4>
     {
-        public WebHandlerRequest(T1 nextStep, T2 data, T3 serverUrl, T4 groupId)
+        public WebHandlerRequest(T1 nextStep, T2 tokenUrl, T3 serverUrl, T4 groupId)
         {
             NextStep = nextStep;
-            Data = data;
+            TokenUrl = tokenUrl;
             ServerUrl = serverUrl;
             GroupId = groupId;
         }
 
         public T1 NextStep { get; set; }
-        public T2 Data { get; set; }
+        public T2 TokenUrl { get; set; }
         public T3 ServerUrl { get; set; }
         public T4 GroupId { get; set; }
     }
