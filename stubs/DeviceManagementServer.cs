@@ -6,6 +6,8 @@
 //   /enrollment/health               the server's version
 //   /enrollment/group?groupid=G      how the group signs in
 //   /enrollment/login?groupid=G      Basic user name and password, answered with a one-time token
+//   /enrollment/saml?groupid=G&username=U&password=P   the identity provider's page of a SAML
+//                                    group: a redirect to the wizard's callback with a one-time token
 //   /enrollment/token?token=T&deviceuid=U   enrolls the device and answers its HMAC key
 //   /enrollment/unenroll             signed by the device's HMAC key
 //   /tunnel/configuration            signed by the device's HMAC key: its tunnel profile
@@ -40,6 +42,8 @@ namespace StandIns
             public Dictionary<string, string> Domains { get; set; }
             /// <summary>Group identifier to user name to password.</summary>
             public Dictionary<string, Dictionary<string, string>> Groups { get; set; }
+            /// <summary>The groups that sign in through the identity provider page.</summary>
+            public List<string> SamlGroups { get; set; }
             /// <summary>Device UDID to the enrolled device.</summary>
             public Dictionary<string, Device> Devices { get; set; }
             /// <summary>The tunnel profile; the gateway and the group's ids are filled per device.</summary>
@@ -101,6 +105,10 @@ namespace StandIns
                     var answer = Answer(context.Request);
                     var body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(answer.Value, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }));
                     context.Response.StatusCode = answer.Key;
+                    if (answer.Key == 302)
+                    {
+                        context.Response.RedirectLocation = (string)answer.Value;
+                    }
                     context.Response.ContentType = "application/json";
                     context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();
@@ -129,9 +137,17 @@ namespace StandIns
                 case "/enrollment/group":
                     return !settings.Groups.ContainsKey(groupId)
                         ? Fail(404, "The group identifier is not valid.", null)
-                        : Ok(new { NextStep = Step(EnrollmentRequestType.Credential), authenticationType = "NORMAL", ServerUrl = Url, GroupId = groupId });
+                        : settings.SamlGroups.Contains(groupId)
+                            ? Ok(new { NextStep = Step(EnrollmentRequestType.EmbeddedBrowser), authenticationType = "SAML", RedirectUrl = Url + "/enrollment/saml?groupid=" + Uri.EscapeDataString(groupId), ServerUrl = Url, GroupId = groupId })
+                            : Ok(new { NextStep = Step(EnrollmentRequestType.Credential), authenticationType = "NORMAL", ServerUrl = Url, GroupId = groupId });
                 case "/enrollment/login":
                     return Login(request.Headers["Authorization"], groupId);
+                case "/enrollment/saml":
+                    var userName = query["username"] ?? string.Empty;
+                    var samlToken = Token(groupId, userName, query["password"]);
+                    return samlToken == null
+                        ? Fail(401, "The user name or password is not valid.", "1001")
+                        : new KeyValuePair<int, object>(302, "awbfs://samlauthentication/?userid=" + Uri.EscapeDataString(userName) + "&token=" + samlToken);
                 case "/enrollment/token":
                     return Enroll(query["token"], query["deviceuid"]);
                 case "/enrollment/unenroll":
@@ -154,12 +170,11 @@ namespace StandIns
             {
                 credentials = Encoding.UTF8.GetString(Convert.FromBase64String(authorization.Substring(6))).Split(new[] { ':' }, 2);
             }
-            if (!settings.Groups.TryGetValue(groupId, out var users) || !users.TryGetValue(credentials[0], out var password) || password != credentials[1])
+            var token = Token(groupId, credentials[0], credentials[1]);
+            if (token == null)
             {
                 return Fail(401, "The user name or password is not valid.", "1001");
             }
-            var token = Guid.NewGuid().ToString("N");
-            tokens[token] = new Device { GroupId = groupId, UserName = credentials[0] };
             return Ok(new
             {
                 NextStep = Step(EnrollmentRequestType.HandleAuthAndEnrollAsync),
@@ -167,6 +182,20 @@ namespace StandIns
                 ServerUrl = Url,
                 GroupId = groupId
             });
+        }
+
+        /// <summary>
+        /// A one-time token for a user of the group whose password matches, else null.
+        /// </summary>
+        private string Token(string groupId, string userName, string password)
+        {
+            if (!settings.Groups.TryGetValue(groupId, out var users) || !users.TryGetValue(userName, out var stored) || stored != password)
+            {
+                return null;
+            }
+            var token = Guid.NewGuid().ToString("N");
+            tokens[token] = new Device { GroupId = groupId, UserName = userName };
+            return token;
         }
 
         private KeyValuePair<int, object> Enroll(string token, string deviceUid)
