@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using System.Web;
@@ -11,6 +12,7 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using StandIns;
+using TunnelUI.ViewModel;
 using VPNCommon;
 using Xunit;
 
@@ -40,6 +42,7 @@ namespace TunnelClient.Tests
             {
                 key?.DeleteValue(Constants.REG_DISCOVERYSERVICEURL, false);
             }
+            Registry.LocalMachine.DeleteSubKeyTree(Constants.DeviceUdidRegistryKeyPathV2, false);
         }
 
         internal static int FreePort()
@@ -123,6 +126,35 @@ namespace TunnelClient.Tests
             Assert.Equal(DeviceUid, enrolled.deviceUdid);
             Assert.False(string.IsNullOrEmpty(JsonConvert.DeserializeObject<SimpleEnrollmentEntityResponse>(enrolled.Response).AWHMACKey));
             Assert.False(again.Success);
+        }
+
+        [Fact]
+        public async Task SamlGroupSignsInAtItsIdentityProviderAndTheWizardsCallbackEnrollsTheDevice()
+        {
+            var group = JObject.Parse((await EnrollmentProcessor.ValidateGroupIdentifier(server.Url, "SAML")).Response);
+            Assert.Equal((int)EnrollmentRequestType.EmbeddedBrowser, group["NextStep"].Value<int>("Type"));
+            string callback;
+            using (var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+            {
+                var signedIn = await browser.GetAsync(group.Value<string>("RedirectUrl") + "&username=bob&password=bob-password");
+                Assert.Equal(HttpStatusCode.Redirect, signedIn.StatusCode);
+                callback = signedIn.Headers.Location.AbsoluteUri;
+            }
+            Assert.StartsWith("awbfs://samlauthentication/?userid=bob&token=", callback);
+
+            // What SamlAuthPage hands the wizard, read as GetMappedControl and InvokeCallBackAfterProcess read it.
+            var request = JObject.Parse(JsonConvert.SerializeObject(new WebHandlerRequest<WebHandlerRequestType<EnrollmentRequestType>, string, string, string>(
+                new WebHandlerRequestType<EnrollmentRequestType>(EnrollmentRequestType.EnrollSamlUser), callback, group.Value<string>("ServerUrl"), group.Value<string>("GroupId")), Formatting.Indented));
+            Assert.Equal((int)EnrollmentRequestType.HandleAuthAndEnrollAsync, request["NextStep"].Value<int>("Type"));
+            Assert.Equal(callback, request.Value<string>("TokenUrl"));
+
+            // The EnrollmentProgress page's view model spends the token; with no service here its
+            // save through IPC fails after the device is enrolled.
+            Util.UpdateRegistryKeyStringValue(Constants.DeviceUdidRegistryKeyPathV2, Constants.UdidV2KeyName, DeviceUid);
+            var enrolled = await new EnrollmentProgressViewModel(null, request.Value<string>("TokenUrl"), request.Value<string>("ServerUrl"), request.Value<string>("GroupId")).ProcessRequest();
+            Assert.Equal("Failed to save Hmac token", enrolled.Response);
+            Assert.Equal(DeviceUid, enrolled.deviceUdid);
+            Assert.False((await EnrollmentProcessor.GetHMACFromToken(server.Url, DeviceUid, callback.Substring(callback.IndexOf("token=") + 6))).Success);
         }
 
         [Fact]
