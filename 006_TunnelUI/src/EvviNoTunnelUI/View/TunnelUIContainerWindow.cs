@@ -86,6 +86,7 @@ namespace EvviNoTunnelUI.View
             }
             Loaded += BradaDorWindow_Loaded;
             Closing += ViewModel.OnWindowClosing;
+            Closed += (s, e) => ViewModel.OnWindowClosing(s, null);
 
             activityPage = new ActivityPage(ViewModel, new System.Action(ToggletunnelCallback));
             ContentFrame.Navigate(activityPage);
