@@ -132,12 +132,13 @@ namespace TunnelClient.Tests
         {
             var model = new BradaDorModel(tunnelIpcClient, null);
             bool? found = null;
+            var lastSync = model.GetLastSyncTime();
 
             Assert.True(model.ProcessHmacTokenRequest((hmacFound, statusMessage) => found = hmacFound));
             Assert.True(found);
             Assert.True(model.SetEnrollmentStatus(true));
             Assert.True(await model.GetDownloadStatusAsync());
-            Assert.True(model.GetLastSyncTime() > DateTime.Now.AddMinutes(-5));
+            ServiceFixture.WaitFor(() => model.GetLastSyncTime() > lastSync);
         }
 
         [Fact]

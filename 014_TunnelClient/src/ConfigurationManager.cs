@@ -121,6 +121,7 @@ namespace TunnelClient
         /// </summary>
         public void StartConfigFetch()
         {
+            configState = TUNNEL_CONFIG_STATE.VPN_CONFIG_START_CONFIG_FETCH;
             Task.Run(() => FetchConfiguration());
         }
 
