@@ -173,7 +173,7 @@ namespace TunnelClient
 
             var tunnelConfiguration = Util.DeserializeXmlFromRegistry<TunnelConfiguration>(Constants.REGISTRY_LOCATION, Constants.REG_TUNNELCONGIFURATION, null, typeof(string[]), false, false);
             config[Configuration.C_TUNNELCONFIG_FRIENDLY_NAME] = tunnelConfiguration?.ConnectionName ?? string.Empty;
-            if (tunnelConfiguration == null)
+            if (tunnelConfiguration == null || tunnelConfiguration.Server.LastIndexOf(':') < 0)
             {
                 config[Configuration.C_PORT] = "0";
             }
