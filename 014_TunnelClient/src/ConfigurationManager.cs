@@ -262,10 +262,10 @@ namespace TunnelClient
             exit = true;
             enrollmentWait?.Cancel();
             registryTimer?.Dispose();
-            syncTimer?.Dispose();
             lock (fetchLock)
             {
             }
+            syncTimer?.Dispose();
         }
 
         private void FetchConfiguration()
