@@ -242,8 +242,7 @@ namespace TunnelUI.Model
         /// </summary>
         public KERNEL_TRACE_STATE StartKernelTrace(bool bStartStop)
         {
-            // KTS_SERVER_ERROR is only the starting value; a thrown call reports KTS_UNKNOWN
-            // instead.
+            // A thrown call reports KERNEL_TRACE_ERROR, the starting value.
             KERNEL_TRACE_STATE       nRetValue = KERNEL_TRACE_STATE.KERNEL_TRACE_ERROR;
 
             try

@@ -685,7 +685,7 @@ namespace TunnelUI.ViewModel
 
             var clientCertificateMask = PROFILE_CONF_STATUS.CLIENT_CERT_ABSENT;
 
-            // The branch order matters: the first match wins. These three flags take priority over
+            // The branch order matters: the first match wins. INTERNAL_ERROR takes priority over
             // every certificate-specific message below.
             if ((this.TunnelModel.TunnelConfigurationStatus &
                  (PROFILE_CONF_STATUS.INTERNAL_ERROR |
