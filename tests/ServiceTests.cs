@@ -4,15 +4,25 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using AgentEnrollment.Processor;
+using AgentEnrollment.WebApi;
 using Enrollment.Entity;
 using IPCInterface;
 using Microsoft.Win32;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using StandIns;
+using TunnelUI.IPC;
+using TunnelUI.Model;
+using TunnelUI.ViewModel;
 using VPNCommon;
 using Xunit;
 using Xunit.Abstractions;
@@ -134,149 +144,207 @@ namespace TunnelClient.Tests
         }
     }
 
+    /// <summary>
+    /// The service's jobs and the UI's that reach it, called as the UI calls them: through the
+    /// UI's Remoting client with the key the service gave the UI (its transport when VpnMode is
+    /// "filter"), its models and its wizard's view models. They follow one device from before its
+    /// enrollment to after its unenrollment. The wizard's view models take their WPF page in the
+    /// constructor, which Mono cannot load, so they are made without it.
+    /// </summary>
     [TestCaseOrderer("TunnelClient.Tests.ByMethodName", "TunnelClient.Tests")]
     public class ServiceTests : IClassFixture<ServiceFixture>
     {
         private readonly ServiceFixture fixture;
-        private readonly IIPCController service;
+        private readonly IIPCController tunnelIpcClient;
 
         public ServiceTests(ServiceFixture fixture)
         {
             this.fixture = fixture;
-            service = fixture.Service;
+            tunnelIpcClient = new TunnelIpcClient(fixture.Key).GetIPCController();
         }
 
         private string ServerUrl => "http://127.0.0.1:" + fixture.Settings.Port;
 
+        private static T WithoutPage<T>()
+        {
+            return (T)FormatterServices.GetUninitializedObject(typeof(T));
+        }
+
         [Fact]
         public void A_BeforeEnrollmentNothingIsConfiguredAndTheUiExits()
         {
-            Assert.False(service.GetEnrollmentStatus());
-            Assert.Equal(TUNNEL_CONFIG_STATE.VPN_CONFIG_NOT_INITIALIZED, service.GetConfigState());
-            Assert.Equal(VPN_STATE.VPN_DISCONNECTED, service.GetConnectionState());
-            Assert.Equal(VPN_DISCONNECTED_REASON.VPN_TUNNEL_DISCONNECT_REASON_UNKNOWN, service.GetDisconnectReason());
-            Assert.Equal(TUNNEL_STATE.ENABLED, service.GetTunnelState());
-            Assert.Equal(DateTime.MinValue, service.GetLastSyncTime());
-            Assert.Equal(DateTime.MinValue, service.GetConnectedSinceUtc());
-            Assert.Empty(service.GetRecentActivity().RecentActivityList);
+            Assert.False(tunnelIpcClient.GetEnrollmentStatus());
+            Assert.Equal(TUNNEL_CONFIG_STATE.VPN_CONFIG_NOT_INITIALIZED, tunnelIpcClient.GetConfigState());
+            Assert.Equal(VPN_STATE.VPN_DISCONNECTED, tunnelIpcClient.GetConnectionState());
+            Assert.Equal(VPN_DISCONNECTED_REASON.VPN_TUNNEL_DISCONNECT_REASON_UNKNOWN, tunnelIpcClient.GetDisconnectReason());
+            Assert.Equal(TUNNEL_STATE.ENABLED, tunnelIpcClient.GetTunnelState());
+            Assert.Equal(DateTime.MinValue, tunnelIpcClient.GetLastSyncTime());
+            Assert.Equal(DateTime.MinValue, tunnelIpcClient.GetConnectedSinceUtc());
+            Assert.Empty(tunnelIpcClient.GetRecentActivity().RecentActivityList);
             Assert.Equal(PROFILE_CONF_STATUS.DTR_ABSENT | PROFILE_CONF_STATUS.TC_ABSENT | PROFILE_CONF_STATUS.SERVER_CERT_ABSENT | PROFILE_CONF_STATUS.CLIENT_CERT_ABSENT,
-                service.ValidateDeviceConfigurationStatus());
-            Assert.True(service.ExitUI());
-            Assert.Equal(ServiceFixture.DeviceUdid, service.GetDeviceUdid());
+                tunnelIpcClient.ValidateDeviceConfigurationStatus());
+            Assert.True(tunnelIpcClient.ExitUI());
+            Assert.Equal(ServiceFixture.DeviceUdid, tunnelIpcClient.GetDeviceUdid());
             Assert.NotEmpty(fixture.Key);
         }
 
         [Fact]
-        public void B_EnrollmentSettingsAreSavedWithTheKeyAndTheStatusStartsTheFetch()
+        public async Task B_WizardEnrollsFromTheEmailThroughGroupAndCredentialsAndTheServiceFetchesTheProfile()
         {
-            var settings = JsonConvert.SerializeObject(new SimpleEnrollmentEntityResponse
-            {
-                AWHMACKey = fixture.Settings.Devices[ServiceFixture.DeviceUdid].HmacKey, Username = "alice", UserId = "1", StatusCode = "0"
-            });
-            Assert.False(service.SaveEnrollmentSettings(ServerUrl, "CORP", "alice@corp.test", ServiceFixture.DeviceUdid, ProtectionHelper.EncryptString("not the key", settings)));
-            Assert.Null(service.GetEnrolledDeviceDetails());
+            Util.UpdateRegistryKeyStringValue(Constants.DeviceUdidRegistryKeyPathV2, Constants.UdidV2KeyName, ServiceFixture.DeviceUdid);
+            // The e-mail step: EmailEnrollmentPageViewModel keeps its WPF page in a field, so Mono
+            // can't load it; for "alice@corp.test" its ProcessRequest makes this call.
+            var step = JObject.Parse((await EnrollmentProcessor.DiscoveryHostGroupAsync("corp.test")).Response);
+            Assert.Equal((int)EnrollmentRequestType.ServerUrl, step["NextStep"].Value<int>("Type"));
 
-            Assert.True(service.SaveEnrollmentSettings(ServerUrl, "CORP", "alice@corp.test", ServiceFixture.DeviceUdid, ProtectionHelper.EncryptString(fixture.Key, settings)));
-            var details = service.GetEnrolledDeviceDetails();
+            var group = WithoutPage<ValidateGroupIdentifierViewModel>();
+            group.ServerUrl = step.Value<string>("ServerUrl");
+            group.GroupId = step.Value<string>("GroupId");
+            step = JObject.Parse((await group.ProcessRequest()).Response);
+            Assert.Equal((int)EnrollmentRequestType.Credential, step["NextStep"].Value<int>("Type"));
+
+            var login = WithoutPage<LoginCredentialPageViewModel>();
+            typeof(LoginCredentialPageViewModel).GetField("tunnelIpcClient", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(login, tunnelIpcClient);
+            login.Server = step.Value<string>("ServerUrl");
+            login.GroupId = step.Value<string>("GroupId");
+            login.UserName = "alice";
+            login.Password = "wrong";
+            WebHandlerResponse refused = await login.ProcessRequest();
+            Assert.False(refused.Success);
+            Assert.Equal("SERVER_STATUS_CODE_AUTH_1001", refused.Response);
+            // Settings encrypted with another key than the service gave the UI are refused.
+            var settings = JsonConvert.SerializeObject(new SimpleEnrollmentEntityResponse { AWHMACKey = fixture.Settings.Devices[ServiceFixture.DeviceUdid].HmacKey, Username = "alice" });
+            Assert.False(new TunnelIpcClient("not the key").GetIPCController().SaveEnrollmentSettings(ServerUrl, "CORP", "alice@corp.test", ServiceFixture.DeviceUdid, settings));
+            Assert.Null(tunnelIpcClient.GetEnrolledDeviceDetails());
+
+            login.Password = "alice-password";
+            Assert.True((await login.ProcessRequest()).Success);
+            var details = tunnelIpcClient.GetEnrolledDeviceDetails();
             Assert.Equal(new[] { ServerUrl, "CORP", "alice" }, new[] { details.EnrollmentServer, details.GroupID, details.UserName });
 
-            Assert.True(service.SetEnrollmentStatus(1));
-            Assert.True(service.GetEnrollmentStatus());
-            ServiceFixture.WaitFor(() => service.GetConfigState() == TUNNEL_CONFIG_STATE.VPN_CONFIG_SUCCESS_ALL);
-            ServiceFixture.WaitFor(() => service.GetConnectionState() == VPN_STATE.VPN_CONNECTED);
+            // The wizard's end: the enrollment status, then the profile download it waits for.
+            var wizard = new EnrollmentWindowsModel(tunnelIpcClient, null);
+            Assert.True(wizard.SetEnrollmentStatus(true));
+            Assert.True(wizard.GetEnrollmentStatus());
+            ServiceFixture.WaitFor(() => Util.GetConfigState(wizard.GetDownloadStatus()) == TUNNEL_CONFIG_STATE.VPN_CONFIG_SUCCESS_ALL);
+            ServiceFixture.WaitFor(() => tunnelIpcClient.GetConnectionState() == VPN_STATE.VPN_CONNECTED);
         }
 
         [Fact]
-        public void C_AfterTheFetchTheStatusRulesProfilesAndFlagsAreServed()
+        public void C_TrayWindowReadsTheStatusThroughItsModel()
         {
-            Assert.True(service.GetLastSyncTime() > DateTime.Now.AddMinutes(-5));
-            Assert.True(service.GetConnectedSinceUtc() > DateTime.UtcNow.AddMinutes(-5));
-            Assert.NotNull(service.GetRecentActivity().RecentActivityList);
-            Assert.Equal("Corp", service.GetConnectionName());
-            Assert.Equal("127.0.0.1", service.GetTunnelServerUrl());
-            Assert.Equal(ServerUrl, service.GetManagementServerUrl());
+            var model = new BradaDorModel(tunnelIpcClient, null);
+            // The status reads of one poll of the tray window (BradaDorViewModel.UpdateTunnelUI).
+            model.GetConnectionStatus();
+            model.GetTunnelState();
 
-            var rules = service.GetDeviceTrafficRules();
-            Assert.Equal(nameof(TUNNEL_MODE.PERAPP_TUNNEL), rules.TunnelMode);
-            Assert.Equal("*.corp.test", rules.TrafficRuleList.Single().Destination);
-            Assert.Equal("curl", rules.TrafficRuleList.Single().Applications.ApplicationList.Single().FriendlyName);
+            Assert.Equal(VPN_STATE.VPN_CONNECTED, model.TunnelConnectionStatus);
+            Assert.Equal(TUNNEL_STATE.ENABLED, model.TunnelState);
+            Assert.Equal("Corp", model.GetConnectionName());
+            Assert.True(model.GetLastSyncTime() > DateTime.Now.AddMinutes(-5));
+            Assert.True(tunnelIpcClient.GetConnectedSinceUtc() > DateTime.UtcNow.AddMinutes(-5));
+            Assert.Equal("127.0.0.1", tunnelIpcClient.GetTunnelServerUrl());
+            Assert.Equal(ServerUrl, tunnelIpcClient.GetManagementServerUrl());
+        }
+
+        [Fact]
+        public void D_ExitUiAndTheFeatureFlagsFollowTheProfile()
+        {
+            var model = new BradaDorModel(tunnelIpcClient, null);
+            model.GetKernelTracingConfig();
+            model.GetToggleTunnelConfig();
+            model.GetHideAccessPaneConfig();
+
+            Assert.True(model.KernelTracerEnableMenu);
+            Assert.True(model.TunnelToggleMenu);
+            Assert.False(model.HideAccessPane);
+            Assert.False(model.GetExitStatus());
+            Assert.True(tunnelIpcClient.GetDesktopNotificationFlag());
+            Assert.False(tunnelIpcClient.IsCaptivePortalDetectionEnabled());
+            Assert.Equal(Constants.Mdm, tunnelIpcClient.GetConfigMode());
+        }
+
+        [Fact]
+        public void E_TrafficRulesConfigurationStatusAndProfilesAfterTheFetch()
+        {
+            var model = new BradaDorModel(tunnelIpcClient, null);
+            model.GetTrafficRules();
+            model.GetConfigurationStatus();
+
+            Assert.Equal(nameof(TUNNEL_MODE.PERAPP_TUNNEL), model.TunnelTrafficRules.TunnelMode);
+            Assert.Equal("*.corp.test", model.TunnelTrafficRules.TrafficRuleList.Single().Destination);
+            Assert.Equal("curl", model.TunnelTrafficRules.TrafficRuleList.Single().Applications.ApplicationList.Single().FriendlyName);
             // The stand-in server sends no gateway certificate and issues no client certificate.
-            Assert.Equal(PROFILE_CONF_STATUS.SERVER_CERT_ABSENT | PROFILE_CONF_STATUS.CLIENT_CERT_ABSENT, service.ValidateDeviceConfigurationStatus());
+            Assert.Equal(PROFILE_CONF_STATUS.SERVER_CERT_ABSENT | PROFILE_CONF_STATUS.CLIENT_CERT_ABSENT, model.TunnelConfigurationStatus);
 
-            var profiles = service.GetProfileFriendlyNames();
+            var profiles = tunnelIpcClient.GetProfileFriendlyNames();
             Assert.Equal(new[] { "Corp" }, profiles.Item1);
             Assert.Equal("Corp", profiles.Item2);
-            Assert.True(service.SetActiveProfile("Corp"));
-            Assert.False(service.SetActiveProfile("Unknown"));
-            Assert.Equal("Corp", service.GetProfileFriendlyNames().Item2);
-
-            Assert.False(service.ExitUI());
-            Assert.True(service.GetKernelTracingConfig());
-            Assert.True(service.GetToggleTunnelConfig());
-            Assert.False(service.GetHideAccessPaneConfig());
-            Assert.True(service.GetDesktopNotificationFlag());
-            Assert.False(service.IsCaptivePortalDetectionEnabled());
-            Assert.Equal(Constants.Mdm, service.GetConfigMode());
+            Assert.True(tunnelIpcClient.SetActiveProfile("Corp"));
+            Assert.False(tunnelIpcClient.SetActiveProfile("Unknown"));
+            Assert.Equal("Corp", tunnelIpcClient.GetProfileFriendlyNames().Item2);
         }
 
         [Fact]
-        public void D_ToggleSwitchesTheTunnelOffAndOn()
+        public void F_DebugLoggingFromTheTrayMenuSetsTheServicesLogLevel()
         {
-            Assert.Equal(TUNNEL_STATE.ENABLED_TO_DISABLED, service.ToggleTunnel(0));
-            ServiceFixture.WaitFor(() => service.GetDisconnectReason() == VPN_DISCONNECTED_REASON.VPN_TUNNEL_DISABLED);
-            Assert.Equal(VPN_STATE.VPN_DISCONNECTED, service.GetConnectionState());
-            Assert.Equal(TUNNEL_STATE.DISABLED, service.GetTunnelState());
-
-            Assert.Equal(TUNNEL_STATE.DISABLED_TO_ENABLED, service.ToggleTunnel(1));
-            ServiceFixture.WaitFor(() => service.GetConnectionState() == VPN_STATE.VPN_CONNECTED);
-            Assert.Equal(TUNNEL_STATE.ENABLED, service.GetTunnelState());
-        }
-
-        [Fact]
-        public void E_UnenrollCallsTheServerEmptiesTheStoresAndStopsTheTunnel()
-        {
-            Assert.True(service.UnenrollDevice(1));
-
-            Assert.Null(service.GetEnrolledDeviceDetails());
-            Assert.Equal(DateTime.MinValue, service.GetLastSyncTime());
-            Assert.Equal(VPN_STATE.VPN_DISCONNECTED, service.GetConnectionState());
-            // Nothing is left to unenroll with.
-            Assert.False(service.UnenrollDevice(1));
-        }
-
-        [Fact]
-        public void F_WithoutStoredHmacTheTokenComesFromTheHub()
-        {
-            Assert.True(service.ProcessHmacTokenRequest(out var status));
-            Assert.Equal("TokenFound", status);
-        }
-
-        [Fact]
-        public void LogLevelIsSetAndReadBack()
-        {
-            var level = service.GetLogLevel();
+            var model = new BradaDorModel(tunnelIpcClient, null);
+            var level = tunnelIpcClient.GetLogLevel();
             try
             {
-                Assert.True(service.SetTunnelLogLevel(LOG_LEVEL.LOG_LVL_DEBUG));
-                ServiceFixture.WaitFor(() => service.GetLogLevel() == LOG_LEVEL.LOG_LVL_DEBUG);
+                Assert.True(model.SetLogLevel(Util.GetLogLevel("Debug")));
+                ServiceFixture.WaitFor(() =>
+                {
+                    model.GetLogLevel();
+                    return model.TunnelLogLvl == LOG_LEVEL.LOG_LVL_DEBUG;
+                });
             }
             finally
             {
-                service.SetTunnelLogLevel(level);
+                model.SetLogLevel(level);
             }
         }
 
         [Fact]
-        public void KernelTraceStartsAndStops()
+        public void G_KernelTraceFromTheTrayMenuStartsAndStops()
         {
-            Assert.Equal(KERNEL_TRACE_STATE.KERNEL_TRACE_STRATED, service.StartStopKernelTracing(1));
-            Assert.Equal(KERNEL_TRACE_STATE.KERNEL_TRACE_STRATED, service.GetKernelTraceSessionState());
-            Assert.Equal(KERNEL_TRACE_STATE.KERNEL_TRACE_STOPPED, service.StartStopKernelTracing(0));
-            Assert.Equal(KERNEL_TRACE_STATE.KERNEL_TRACE_STOPPED, service.GetKernelTraceSessionState());
+            var model = new BradaDorModel(tunnelIpcClient, null);
+
+            Assert.Equal(KERNEL_TRACE_STATE.KERNEL_TRACE_STRATED, model.StartKernelTrace(true));
+            model.GetKernelTraceStatus();
+            Assert.Equal(KERNEL_TRACE_STATE.KERNEL_TRACE_STRATED, model.KernelTracerStarted);
+            Assert.Equal(KERNEL_TRACE_STATE.KERNEL_TRACE_STOPPED, model.StartKernelTrace(false));
+            model.GetKernelTraceStatus();
+            Assert.Equal(KERNEL_TRACE_STATE.KERNEL_TRACE_STOPPED, model.KernelTracerStarted);
         }
 
         [Fact]
-        public void DiagnosticsAreExportedIntoAFolderAndZipped()
+        public void H_TunnelToggleFromTheTrayMenuSwitchesItOffAndOn()
+        {
+            var model = new BradaDorModel(tunnelIpcClient, null);
+
+            Assert.Equal(TUNNEL_STATE.ENABLED_TO_DISABLED, model.ToggleTunnel(false));
+            ServiceFixture.WaitFor(() =>
+            {
+                model.GetConnectionStatus();
+                return model.TunnelDisconnectReason == VPN_DISCONNECTED_REASON.VPN_TUNNEL_DISABLED;
+            });
+            Assert.Equal(VPN_STATE.VPN_DISCONNECTED, model.TunnelConnectionStatus);
+            model.GetTunnelState();
+            Assert.Equal(TUNNEL_STATE.DISABLED, model.TunnelState);
+
+            Assert.Equal(TUNNEL_STATE.DISABLED_TO_ENABLED, model.ToggleTunnel(true));
+            ServiceFixture.WaitFor(() =>
+            {
+                model.GetConnectionStatus();
+                return model.TunnelConnectionStatus == VPN_STATE.VPN_CONNECTED;
+            });
+            model.GetTunnelState();
+            Assert.Equal(TUNNEL_STATE.ENABLED, model.TunnelState);
+        }
+
+        [Fact]
+        public void I_DiagnosticsAreExportedIntoAFolderAndZipped()
         {
             var folder = Path.Combine(StorageTests.RunFolder, "diagnostics");
             var export = Path.Combine(folder, "tunnel_temp");
@@ -287,9 +355,9 @@ namespace TunnelClient.Tests
             }
             Directory.CreateDirectory(export);
 
-            Assert.True(service.ExportRegistries(export));
-            Assert.True(service.ExportNetworkInformation(export));
-            Assert.True(service.ZipIt(export, zip));
+            Assert.True(tunnelIpcClient.ExportRegistries(export));
+            Assert.True(tunnelIpcClient.ExportNetworkInformation(export));
+            Assert.True(tunnelIpcClient.ZipIt(export, zip));
 
             var registry = File.ReadAllText(Path.Combine(export, "TunnelReg.txt"));
             Assert.Contains("[HKEY_LOCAL_MACHINE\\SOFTWARE\\EvviNo Tunnel\\Tunnel]", registry, StringComparison.OrdinalIgnoreCase);
@@ -301,7 +369,55 @@ namespace TunnelClient.Tests
             {
                 Assert.Equal(new[] { "DnsClientServerAddressInfo.txt", "IpconfigAllInfo.txt", "RoutePrintInfo.txt", "TunnelReg.txt" }, archive.Entries.Select(e => e.FullName).OrderBy(n => n));
             }
-            Assert.False(service.ExportRegistries("diagnostics"));
+            Assert.False(tunnelIpcClient.ExportRegistries("diagnostics"));
+        }
+
+        [Fact]
+        public async Task J_PolicySyncGetsTheHmacTokenThenTheProfile()
+        {
+            var model = new BradaDorModel(tunnelIpcClient, null);
+            bool? found = null;
+            var lastSync = model.GetLastSyncTime();
+
+            Assert.True(model.ProcessHmacTokenRequest((hmacFound, statusMessage) => found = hmacFound));
+            Assert.True(found);
+            Assert.True(model.SetEnrollmentStatus(true));
+            Assert.True(await model.GetDownloadStatusAsync());
+            ServiceFixture.WaitFor(() => model.GetLastSyncTime() > lastSync);
+        }
+
+        [Fact]
+        public void K_UnenrollCallsTheServerEmptiesTheStoresAndTheUiExits()
+        {
+            var model = new BradaDorModel(tunnelIpcClient, null);
+
+            Assert.True(model.UnenrollDevice(true));
+
+            Assert.Null(model.GetEnrolledDeviceDetails());
+            Assert.False(model.GetEnrollmentStatus());
+            Assert.True(model.GetExitStatus());
+            Assert.Equal(DateTime.MinValue, model.GetLastSyncTime());
+            Assert.Equal(VPN_STATE.VPN_DISCONNECTED, tunnelIpcClient.GetConnectionState());
+            // Nothing is left to unenroll with.
+            Assert.False(model.UnenrollDevice(true));
+        }
+
+        [Fact]
+        public void L_WithoutStoredHmacTheTokenComesFromTheHub()
+        {
+            Assert.True(tunnelIpcClient.ProcessHmacTokenRequest(out var status));
+            Assert.Equal("TokenFound", status);
+        }
+
+        [Fact]
+        public void OverTheGrpcTransportTheStatusReadsTheServiceAsNotRunning()
+        {
+            var model = new BradaDorModel(new TunnelGrpcClient(fixture.Key).GetIPCController(), null);
+
+            model.GetConnectionStatus();
+
+            Assert.Equal(VPN_STATE.VPN_DISCONNECTED, model.TunnelConnectionStatus);
+            Assert.Equal(VPN_DISCONNECTED_REASON.VPN_TUNNEL_SYSTEM_SERVICE_NOT_RUNNING, model.TunnelDisconnectReason);
         }
 
         [Fact]
@@ -309,7 +425,7 @@ namespace TunnelClient.Tests
         {
             Assert.Equal(0, fixture.Stop());
             Assert.Contains("SetServiceStatus: STOPPED", fixture.Output);
-            Assert.Throws<System.Runtime.Remoting.RemotingException>(() => service.GetConfigMode());
+            Assert.IsType<RemotingException>(Assert.Throws<TargetInvocationException>(() => tunnelIpcClient.GetConfigMode()).InnerException);
         }
     }
 }

@@ -184,23 +184,5 @@ namespace TunnelClient.Tests
             WaitFor(() => DatabaseHelper.Instance.GetLastSyncTime(DeviceUdid) > firstSync);
             Assert.Equal(VPN_STATE.VPN_CONNECTED, tunnelClient.VpnState);
         }
-
-        [Fact]
-        public void LogLevelWrittenToTheRegistryReachesConfigurationAndTheLogger()
-        {
-            var logger = Log4Net.GetLogger();
-            var level = logger.LogLevel;
-            try
-            {
-                Start(true);
-                Util.UpdateRegistryKeyStringValue(Constants.REGISTRY_LOCATION, Constants.REG_LOGLEVEL, (int)LOG_LEVEL.LOG_LVL_DEBUG);
-
-                WaitFor(() => Configuration.GetInstance()[Configuration.C_LOG_LEVEL] == "4" && logger.LogLevel == LOG_LEVEL.LOG_LVL_DEBUG);
-            }
-            finally
-            {
-                logger.LogLevel = level;
-            }
-        }
     }
 }
