@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using AgentEnrollment.EnrollmentInfo;
+using AgentEnrollment.Processor;
 using AgentEnrollment.WebApi;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -173,13 +174,13 @@ namespace TunnelClient
 
             var tunnelConfiguration = Util.DeserializeXmlFromRegistry<TunnelConfiguration>(Constants.REGISTRY_LOCATION, Constants.REG_TUNNELCONGIFURATION, null, typeof(string[]), false, false);
             config[Configuration.C_TUNNELCONFIG_FRIENDLY_NAME] = tunnelConfiguration?.ConnectionName ?? string.Empty;
-            if (tunnelConfiguration == null || tunnelConfiguration.Server.LastIndexOf(':') < 0)
+            var separator = tunnelConfiguration?.Server.LastIndexOf(':') ?? -1;
+            if (separator < 0)
             {
                 config[Configuration.C_PORT] = "0";
             }
             else
             {
-                var separator = tunnelConfiguration.Server.LastIndexOf(':');
                 config[Configuration.C_TUNNEL_SERVER_ADDRESS] = tunnelConfiguration.Server.Substring(0, separator);
                 config[Configuration.C_PORT] = tunnelConfiguration.Server.Substring(separator + 1);
                 config[Configuration.C_DEVICE_ID] = tunnelConfiguration.DeviceUid;
@@ -282,7 +283,7 @@ namespace TunnelClient
                     return;
                 }
                 var enrollment = DatabaseHelper.Instance.GetSimpleEnrollmentEntity();
-                var endpoint = (enrollment.serverUrl.Contains("://") ? enrollment.serverUrl : "https://" + enrollment.serverUrl).TrimEnd('/') + "/" + TunnelConfigurationPath + Constants.DeviceContextParam;
+                var endpoint = EnrollmentProcessor.GetUri(enrollment.serverUrl, TunnelConfigurationPath + Constants.DeviceContextParam).AbsoluteUri;
                 configState = TUNNEL_CONFIG_STATE.VPN_CONFIG_START_CONFIG_FETCH;
                 Logger.InfoLog("ConfigurationManager:: fetching the tunnel profile from {0}", endpoint);
                 var response = WebCallWrapper.WebCall.GetDataAsync(new WebCallRequest(new Uri(endpoint), enrollment.enrollmentEntity.AWHMACKey, true, EnrollmentInfoProvider.Instance.GetBundleId(), enrollment.deviceUdid)).Result;
@@ -382,7 +383,10 @@ namespace TunnelClient
             using (var registryKey = Registry.LocalMachine.OpenSubKey(Constants.REGISTRY_LOCATION))
             {
                 return registryKey == null ? string.Empty : string.Join("\n", registryKey.GetValueNames().Select(name =>
-                    name + "=" + (registryKey.GetValue(name) is string[] lines ? string.Join("\n", lines) : Convert.ToString(registryKey.GetValue(name)))));
+                {
+                    var value = registryKey.GetValue(name);
+                    return name + "=" + (value is string[] lines ? string.Join("\n", lines) : Convert.ToString(value));
+                }));
             }
         }
 

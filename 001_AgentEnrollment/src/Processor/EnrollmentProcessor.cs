@@ -114,7 +114,7 @@ namespace AgentEnrollment.Processor
         /// <summary>
         /// A server given without a scheme is reached over https.
         /// </summary>
-        private static Uri GetUri(string server, string pathAndQuery)
+        public static Uri GetUri(string server, string pathAndQuery)
         {
             return new Uri((server.Contains("://") ? server : "https://" + server).TrimEnd('/') + "/" + pathAndQuery);
         }
