@@ -33,7 +33,7 @@ namespace EvviNo.Hub.HubApi
         {
             // Index into the file's message types in declaration order. It must follow this
             // message's position in the schema file.
-            get { return global::EvviNo.Hub.HubApi.HubClientApiPayloadsReflection.Descriptor.MessageTypes[2]; }
+            get { return global::EvviNo.Hub.HubApi.HubClientApiPayloadsReflection.Descriptor.MessageTypes[3]; }
         }
 
         [DebuggerNonUserCode]
