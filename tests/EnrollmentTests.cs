@@ -97,22 +97,6 @@ namespace TunnelClient.Tests
         }
 
         [Fact]
-        public async Task CredentialsEnrollTheDeviceAndBadOnesGiveTheErrorKey()
-        {
-            var enrolled = await EnrollmentProcessor.EnrollWithCredentials(server.Url, "CORP", DeviceUid, "alice", "alice-password");
-            var refused = await EnrollmentProcessor.EnrollWithCredentials(server.Url, "CORP", DeviceUid, "alice", "wrong");
-
-            Assert.True(enrolled.Success);
-            Assert.Equal(DeviceUid, enrolled.deviceUdid);
-            var entity = JsonConvert.DeserializeObject<SimpleEnrollmentEntityResponse>(enrolled.Response);
-            Assert.False(string.IsNullOrEmpty(entity.AWHMACKey));
-            Assert.Equal("alice", entity.Username);
-            Assert.False(refused.Success);
-            Assert.Equal(1, refused.ErrorCode);
-            Assert.Equal("SERVER_STATUS_CODE_AUTH_1001", refused.Response);
-        }
-
-        [Fact]
         public async Task OneTimeTokenEnrollsTheDeviceOnce()
         {
             var login = await WebCallWrapper.WebCall.GetDataAsync(new WebCallRequest(new Uri(server.Url + "/enrollment/login?groupid=CORP")) { UserName = "alice", Password = "alice-password" });

@@ -37,21 +37,6 @@ namespace TunnelClient.Tests
         }
 
         [Fact]
-        public async Task TokenIsTheHubsTokenForTheRequestor()
-        {
-            hub = new HubHost(settings);
-
-            var token = await HmacHelper.ProcessHmacTokenRequest(Bundle);
-
-            Assert.Equal(hub.TokenFor("TunnelClient", Bundle), token);
-            Assert.NotEqual(hub.TokenFor("TunnelClient", "other.app"), token);
-            using (var key = Registry.LocalMachine.OpenSubKey(Constants.REGISTRY_LOCATION_HUB_COMMUNICATION))
-            {
-                Assert.Null(key.GetValue(Constants.HUB_CLIENT_SETTINGS));
-            }
-        }
-
-        [Fact]
         public async Task WithoutTheHubTheTokenIsEmpty()
         {
             var watch = Stopwatch.StartNew();

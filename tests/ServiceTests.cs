@@ -211,6 +211,7 @@ namespace TunnelClient.Tests
             login.Password = "wrong";
             WebHandlerResponse refused = await login.ProcessRequest();
             Assert.False(refused.Success);
+            Assert.Equal(1, refused.ErrorCode);
             Assert.Equal("SERVER_STATUS_CODE_AUTH_1001", refused.Response);
             // Settings encrypted with another key than the service gave the UI are refused.
             var settings = JsonConvert.SerializeObject(new SimpleEnrollmentEntityResponse { AWHMACKey = fixture.Settings.Devices[ServiceFixture.DeviceUdid].HmacKey, Username = "alice" });
@@ -378,6 +379,8 @@ namespace TunnelClient.Tests
             var model = new BradaDorModel(tunnelIpcClient, null);
             bool? found = null;
             var lastSync = model.GetLastSyncTime();
+            // The sync time is stored to the second: this sync falls in a later one than the last.
+            Thread.Sleep(1000);
 
             Assert.True(model.ProcessHmacTokenRequest((hmacFound, statusMessage) => found = hmacFound));
             Assert.True(found);
@@ -407,6 +410,10 @@ namespace TunnelClient.Tests
         {
             Assert.True(tunnelIpcClient.ProcessHmacTokenRequest(out var status));
             Assert.Equal("TokenFound", status);
+            using (var key = Registry.LocalMachine.OpenSubKey(Constants.REGISTRY_LOCATION_HUB_COMMUNICATION))
+            {
+                Assert.Null(key.GetValue(Constants.HUB_CLIENT_SETTINGS));
+            }
         }
 
         [Fact]

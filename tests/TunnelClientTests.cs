@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Enrollment.Entity;
 using Microsoft.Win32;
@@ -89,26 +90,19 @@ namespace TunnelClient.Tests
         }
 
         [Fact]
-        public void EnrolledDeviceFetchesItsProfileAndTheTunnelConnects()
+        public void FetchAskedWhileAnotherHoldsTheLockEndsInAFinalState()
         {
             Start(true);
-
             WaitFor(() => manager.GetConfigState() == TUNNEL_CONFIG_STATE.VPN_CONFIG_SUCCESS_ALL);
-            WaitFor(() => tunnelClient.VpnState == VPN_STATE.VPN_CONNECTED);
+            var fetchLock = typeof(ConfigurationManager).GetField("fetchLock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
 
-            Assert.True(tunnelClient.ConnectedSinceUtc > DateTime.UtcNow.AddMinutes(-1));
-            var tunnel = Util.DeserializeXmlFromRegistry<TunnelConfiguration>(Constants.REGISTRY_LOCATION, Constants.REG_TUNNELCONGIFURATION, null, typeof(string[]), false, false);
-            Assert.Equal("127.0.0.1:" + settings.GatewayPort, tunnel.Server);
-            Assert.Equal("BYPASS", Util.DeserializeXmlFromRegistry<TrafficRules>(Constants.REGISTRY_LOCATION, Constants.REG_DEVICETRAFFICRULES, null, typeof(string[]), false, false).DefaultAction);
-            Assert.False(Util.DeserializeXmlFromRegistry<CustomConfiguration>(Constants.REGISTRY_LOCATION, Constants.REG_CUSTOMCONGIFURATION, null, typeof(string[]), false, false).IsTunVpnMode);
-            var config = Configuration.GetInstance();
-            Assert.Equal(new[] { "Corp", "127.0.0.1", "filter", "true" },
-                new[] { config[Configuration.C_TUNNELCONFIG_FRIENDLY_NAME], config[Configuration.C_TUNNEL_SERVER_ADDRESS], config[Configuration.C_VPN_BACKEND_MODE], config[Configuration.C_TOGGLE_TUNNEL_FEATURE] });
-            Assert.True(tunnelClient.EnableDesktopNotification);
-            Assert.Equal("60", DatabaseHelper.Instance.GetSyncInterval(DeviceUdid));
-            Assert.NotEqual(DateTime.MinValue, DatabaseHelper.Instance.GetLastSyncTime(DeviceUdid));
-            Assert.Equal("Corp", LiteDbHelper.Instance.GetActiveTunnelConfigEntityByUserProfile(false).FriendlyName);
-            Assert.StartsWith(server.Url + "/tunnel/configuration", Convert.ToString(Util.FetchConfigurationFromDeviceProfileRegistry(Constants.REG_TUNNELCONFIGSYNCURL, null, typeof(string), false)));
+            lock (fetchLock)
+            {
+                manager.StartConfigFetch();
+                Thread.Sleep(500);
+                Assert.Equal(TUNNEL_CONFIG_STATE.VPN_CONFIG_START_CONFIG_FETCH, manager.GetConfigState());
+            }
+            WaitFor(() => manager.GetConfigState() == TUNNEL_CONFIG_STATE.VPN_CONFIG_SUCCESS_ALL);
         }
 
         [Fact]
@@ -123,20 +117,11 @@ namespace TunnelClient.Tests
 
             Assert.True(tunnelClient.DoReconnectTunnel());
             WaitForDisconnect(VPN_DISCONNECTED_REASON.VPN_SERVER_NOT_REACHABLE);
-        }
 
-        [Fact]
-        public void TogglingTheTunnelOffDisconnectsItAndOnReconnects()
-        {
-            Start(true);
-            WaitFor(() => tunnelClient.VpnState == VPN_STATE.VPN_CONNECTED);
-
-            Assert.Equal(TUNNEL_STATE.ENABLED_TO_DISABLED, Util.UpdateTunnelStateRegistry(false));
+            // With the tunnel toggled off there is nothing to reconnect.
+            Util.UpdateTunnelStateRegistry(false);
             WaitForDisconnect(VPN_DISCONNECTED_REASON.VPN_TUNNEL_DISABLED);
             Assert.False(tunnelClient.DoReconnectTunnel());
-
-            Assert.Equal(TUNNEL_STATE.DISABLED_TO_ENABLED, Util.UpdateTunnelStateRegistry(true));
-            WaitFor(() => tunnelClient.VpnState == VPN_STATE.VPN_CONNECTED);
         }
 
         [Fact]

@@ -118,7 +118,7 @@ namespace TunnelClient
         }
 
         /// <summary>
-        /// Fetches the profile on a thread of its own; a fetch that is running already is let be.
+        /// Fetches the profile on a thread of its own, after the fetch that is running, if any.
         /// </summary>
         public void StartConfigFetch()
         {
@@ -271,10 +271,7 @@ namespace TunnelClient
 
         private void FetchConfiguration()
         {
-            if (!Monitor.TryEnter(fetchLock))
-            {
-                return;
-            }
+            Monitor.Enter(fetchLock);
             try
             {
                 if (exit || !Util.GetEnrollmentStatus())
