@@ -67,7 +67,7 @@ namespace TunnelUI.Model
         /// </summary>
         public void GetConnectionStatus()
         {
-            // Starts as NOTCONNECTED so that a failed IPC call leaves the model disconnected
+            // Starts as VPN_DISCONNECTED so that a failed IPC call leaves the model disconnected
             // instead of keeping a stale state.
             var status = VPN_STATE.VPN_DISCONNECTED;
             try
@@ -417,8 +417,7 @@ namespace TunnelUI.Model
         /// 
         public TUNNEL_STATE ToggleTunnel(bool toggleTunnel)
         {
-            // Any thrown IPC call reports the service as not available, the same as the starting
-            // value.
+            // Any thrown IPC call reports ERROR, the same as the starting value.
             TUNNEL_STATE    nRetValue = TUNNEL_STATE.ERROR;
             try
             {
@@ -573,7 +572,8 @@ namespace TunnelUI.Model
         /// </summary>
         public TUNNEL_CONFIG_STATE GetDownloadStatus()
         {
-            // A failed read reports STARTED, so the polling loop keeps waiting instead of ending.
+            // A failed read reports VPN_CONFIG_IN_PROGRESS, so the polling loop keeps waiting
+            // instead of ending.
             TUNNEL_CONFIG_STATE retVal = TUNNEL_CONFIG_STATE.VPN_CONFIG_IN_PROGRESS;
             try
             {

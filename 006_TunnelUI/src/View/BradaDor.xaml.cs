@@ -198,7 +198,8 @@ namespace TunnelUI.View
 
             // We want to read the fresh kernel trace state before we decide to show the menu options 
                 VPNCommon.KERNEL_TRACE_STATE kernel_trace_state = ViewModel.GetKernelTraceState();
-                // An UNKNOWN reply keeps the last known trace state rather than overwriting it.
+                // A KERNEL_TRACE_ERROR reply keeps the last known trace state rather than
+                // overwriting it.
                 if (kernel_trace_state != VPNCommon.KERNEL_TRACE_STATE.KERNEL_TRACE_ERROR)
                 {
                     ViewModel.TunnelModel.KernelTracerStarted = kernel_trace_state;
@@ -230,8 +231,8 @@ namespace TunnelUI.View
                     kernelTraceStopMenu.Click += SystemTrayKernelTraceStop_Click;
 
 
-                    // The stop item is shown only while tracing has STARTED; any other state
-                    // offers start.
+                    // The stop item is shown only while tracing is KERNEL_TRACE_STRATED; any other
+                    // state offers start.
                     if (ViewModel.TunnelModel.KernelTracerStarted == VPNCommon.KERNEL_TRACE_STATE.KERNEL_TRACE_STRATED)
                     {
                         TrayMenu.MenuItems.Add(kernelTraceStopMenu);
@@ -266,7 +267,7 @@ namespace TunnelUI.View
 
                         stopTunnelMenu.Click += SystemTrayDisableTunnel_Click;
 
-                        // The tunnel item offers disable while the tunnel is ON and enable
+                        // The tunnel item offers disable while the tunnel is ENABLED and enable
                         // otherwise.
                         if (ViewModel.TunnelModel.TunnelState == VPNCommon.TUNNEL_STATE.ENABLED)
                         {

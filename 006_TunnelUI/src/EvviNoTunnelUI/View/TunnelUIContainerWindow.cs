@@ -342,8 +342,8 @@ namespace EvviNoTunnelUI.View
             }
 
             KERNEL_TRACE_STATE kernelTraceState = ViewModel.GetKernelTraceState();
-            // An UNKNOWN trace state does not overwrite the last known state, so a failed query
-            // keeps the previous menu choice.
+            // A KERNEL_TRACE_ERROR trace state does not overwrite the last known state, so a
+            // failed query keeps the previous menu choice.
             if (kernelTraceState != KERNEL_TRACE_STATE.KERNEL_TRACE_ERROR)
                 ViewModel.TunnelModel.KernelTracerStarted = kernelTraceState;
             if (ViewModel.TunnelModel.KernelTracerEnableMenu == true)
