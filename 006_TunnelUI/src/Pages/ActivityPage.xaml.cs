@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using TunnelUI.Model;
 using TunnelUI.Resources.ResourceManager;
 using TunnelUI.ViewModel;
 using VPNCommon;
@@ -240,6 +241,43 @@ namespace TunnelUI.Pages
         {
             viewModel.IsTunnelEnabled = TunnelToggleSwitch.IsChecked == true;
             toggleTunnel();
+        }
+
+        /// <summary>
+        /// Fills the profile switcher each time the page is shown.
+        /// </summary>
+        private void ActivityPage_Loaded(object sender, RoutedEventArgs e)
+        {
+            RefreshProfiles();
+        }
+
+        /// <summary>
+        /// Only a pick of a profile other than the active one (the entry with the image) switches.
+        /// Refilling the list clears the selection and then selects the active entry; both land
+        /// here and switch nothing.
+        /// </summary>
+        private void GatewayComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (GatewayComboBox.SelectedItem is ProfileFriendlyNameModel profile && profile.Image == null)
+            {
+                try
+                {
+                    viewModel.SetActiveProfile(profile.Text);
+                }
+                catch (Exception ex)
+                {
+                    Logger.ErrorLog("SetActiveProfile failed:{0}", ex);
+                }
+                // Refilled whatever the result, so the list shows the profile the service has
+                // active.
+                RefreshProfiles();
+            }
+        }
+
+        private void RefreshProfiles()
+        {
+            viewModel.InitProfilesFriendlyNames();
+            GatewayComboBox.SelectedItem = viewModel.ProfileFriendlyNameModels.FirstOrDefault(x => x.Image != null);
         }
 
         private void SearchTextBox_TextChanged(object sender, TextChangedEventArgs e)
