@@ -8,6 +8,8 @@ cd "$(dirname "$0")"
 BIN="$PWD/bin/Release"
 RUN="$PWD/bin/run"
 export MONO_REGISTRY_PATH="$RUN/registry" XDG_CONFIG_HOME="$RUN/config" TMPDIR="$RUN/tmp"
+# The stand-ins for the Windows commands ipconfig and route come first.
+export PATH="$PWD/stubs/commands:$PATH"
 unset MONO_IOMAP
 mkdir -p "$MONO_REGISTRY_PATH" "$XDG_CONFIG_HOME" "$TMPDIR"
 cd "$RUN"

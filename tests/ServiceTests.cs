@@ -344,6 +344,14 @@ namespace TunnelClient.Tests
             Assert.Equal(TUNNEL_STATE.ENABLED, model.TunnelState);
         }
 
+        private static string Run(string command, string arguments)
+        {
+            using (var process = Process.Start(new ProcessStartInfo(command, arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                return process.StandardOutput.ReadToEnd();
+            }
+        }
+
         [Fact]
         public void I_DiagnosticsAreExportedIntoAFolderAndZipped()
         {
@@ -363,9 +371,10 @@ namespace TunnelClient.Tests
             var registry = File.ReadAllText(Path.Combine(export, "TunnelReg.txt"));
             Assert.Contains("[HKEY_LOCAL_MACHINE\\SOFTWARE\\EvviNo Tunnel\\Tunnel]", registry, StringComparison.OrdinalIgnoreCase);
             Assert.Contains("\"DiscoveryServiceUrl\"=\"" + ServerUrl + "\"", registry);
-            Assert.Contains("inet ", File.ReadAllText(Path.Combine(export, "IpconfigAllInfo.txt")));
-            Assert.NotEmpty(File.ReadAllText(Path.Combine(export, "RoutePrintInfo.txt")));
-            Assert.Equal(File.ReadAllText("/etc/resolv.conf"), File.ReadAllText(Path.Combine(export, "DnsClientServerAddressInfo.txt")));
+            Assert.Equal(Run("ipconfig", "/all"), File.ReadAllText(Path.Combine(export, "IpconfigAllInfo.txt")));
+            Assert.Equal(Run("route", "print"), File.ReadAllText(Path.Combine(export, "RoutePrintInfo.txt")));
+            var dns = File.ReadAllText(Path.Combine(export, "DnsClientServerAddressInfo.txt"));
+            Assert.All(File.ReadLines("/etc/resolv.conf").Where(l => l.StartsWith("nameserver")), l => Assert.Contains(l.Split()[1], dns));
             using (var archive = ZipFile.OpenRead(zip))
             {
                 Assert.Equal(new[] { "DnsClientServerAddressInfo.txt", "IpconfigAllInfo.txt", "RoutePrintInfo.txt", "TunnelReg.txt" }, archive.Entries.Select(e => e.FullName).OrderBy(n => n));

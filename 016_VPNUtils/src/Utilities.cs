@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Text;
 using Microsoft.Win32;
 using TunnelClient.Storage.DBHelper;
@@ -20,7 +21,6 @@ namespace VPNUtils
         private static readonly Log4Net Logger = Log4Net.GetLogger();
         private const string PublicAppType = "PUBLIC";
         private const string PackagePathValue = "Path";
-        private const string ResolverFile = "/etc/resolv.conf";
 
         public static bool IsPublicApp(string type)
         {
@@ -161,27 +161,32 @@ namespace VPNUtils
         }
 
         /// <summary>
-        /// The DNS servers and search domains of this machine.
+        /// The DNS server addresses of each network interface.
         /// </summary>
         public static void ExportDnsClientServerAddressInfo(string outFile)
         {
-            File.Copy(ResolverFile, LocalPath(outFile), true);
+            var text = new StringBuilder();
+            foreach (var networkInterface in NetworkInterface.GetAllNetworkInterfaces())
+            {
+                text.AppendLine(networkInterface.Name + ": " + string.Join(", ", networkInterface.GetIPProperties().DnsAddresses));
+            }
+            File.WriteAllText(LocalPath(outFile), text.ToString());
         }
 
         /// <summary>
-        /// The interfaces and their addresses, as ipconfig /all gives them on Windows.
+        /// The interfaces and their addresses, as ipconfig /all gives them.
         /// </summary>
         public static void ExportIpconfigAllInformation(string outFile)
         {
-            ExportCommandOutput(outFile, "ip", "address show");
+            ExportCommandOutput(outFile, "ipconfig", "/all");
         }
 
         /// <summary>
-        /// The routing tables, as route print gives them on Windows.
+        /// The routing tables, as route print gives them.
         /// </summary>
         public static void ExportRoutePrintInformation(string outFile)
         {
-            ExportCommandOutput(outFile, "ip", "route show table all");
+            ExportCommandOutput(outFile, "route", "print");
         }
 
         private static void ExportCommandOutput(string outFile, string command, string arguments)
