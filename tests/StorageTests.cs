@@ -123,6 +123,7 @@ namespace TunnelClient.Tests
                 Assert.Equal(Udid, Lite.GetDeviceUdid());
                 Assert.True(Lite.StoreHmac("H2"));
                 Assert.Equal("H2", Lite.GetHmac());
+                Assert.Equal("uem.corp.example", Lite.GetSimpleEnrollmentEntity().serverUrl);
             }
             finally
             {

@@ -142,7 +142,7 @@ namespace TunnelClient.Storage.DBHelper
                 // there and as the DeviceUdid of the new row.
                 string deviceUdid = instance.GetDeviceUdId();
                 // GetJwtToken is scoped to the active profile. If no active profile has been saved
-                // yet, this check finds nothing and the token is copied in.
+                // yet, this check finds nothing and SaveJWTToken does not store the token yet.
                 if (string.IsNullOrEmpty(GetJwtToken()))
                 {
                     string jwtToken = instance.GetDeviceJwtToken(deviceUdid);
@@ -166,8 +166,8 @@ namespace TunnelClient.Storage.DBHelper
 
         /// <summary>
         /// Startup order: make sure the folder exists, then either create and store a new key (no
-        /// registry value yet) or open the database with the stored key. The return value does not
-        /// reflect whether InitDbConnection succeeded on the existing-key path.
+        /// registry value yet) or open the database with the stored key. On the existing-key path
+        /// the return value is the InitDbConnection result.
         /// </summary>
         public bool InitDB()
         {
@@ -191,9 +191,8 @@ namespace TunnelClient.Storage.DBHelper
                 {
                     Log.DebugLog("DB exit Initialize connection");
                     // When the key cannot be decrypted, this passes an empty string as the
-                    // password, and the InitDbConnection result is not checked.
-                    InitDbConnection(GetDecryptedDatabaseKey());
-                    status = true;
+                    // password, and the InitDbConnection result becomes the return value.
+                    status = InitDbConnection(GetDecryptedDatabaseKey());
                 }
             }
             catch (Exception e)
@@ -727,6 +726,16 @@ namespace TunnelClient.Storage.DBHelper
                 }
 
                 //StoreHmac
+                EnrollmentSettingsEntity existingEntity = GetSimpleEnrollmentEntityByDeviceUdid(deviceUdid);
+                if (existingEntity != null)
+                {
+                    existingEntity.AWHMACKey = hmac;
+                    existingEntity.UpdateOn = DateTime.UtcNow;
+                    bool updated = db.GetCollection<EnrollmentSettingsEntity>(EnrollmentSettingsTableName).Update(existingEntity);
+                    Log.DebugLog("Hmac stored in litedb [[{0}]]", updated);
+                    return true;
+                }
+
                 SimpleEnrollmentEntityResponseExt entity = new SimpleEnrollmentEntityResponseExt();
                 entity.groupId = "dummyServerUrl";
                 entity.serverUrl = "dummyGroupId";
@@ -1153,6 +1162,12 @@ namespace TunnelClient.Storage.DBHelper
             {
                 bool userProfile = Configuration.GetInstance().GetUserProfileEnabledFlag();
                 string profileUuid = GetActiveProfile(userProfile);
+
+                if (string.IsNullOrEmpty(profileUuid))
+                {
+                    Log.WarnLog("SaveJWTToken: no active profile.");
+                    return false;
+                }
 
                 if (string.IsNullOrEmpty(GetJwtToken()))
                 {
