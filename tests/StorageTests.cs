@@ -147,6 +147,7 @@ namespace TunnelClient.Tests
             Assert.True(Sqlite.SaveGatewayEntity(gateway, Udid));
             Assert.True(Sqlite.SaveDeviceTrafficRuleSet(new DeviceTrafficRuleSet { og_uuid = "OG", uuid = "DTR-1", version = "4", default_action = "BYPASS", tunnel_mode = "PERAPP_TUNNEL" }, Udid));
             Assert.True(Sqlite.SaveConfigurationEntity(config, Udid));
+            Assert.True(Sqlite.SaveJWTToken(string.Empty, Udid));
             Assert.True(Sqlite.SaveJWTToken("JWT", Udid));
             Assert.True(Sqlite.SaveLastSyncTime(sync, Udid));
             Assert.True(Sqlite.SaveEtag("E1", Udid, false));

@@ -391,10 +391,9 @@ namespace TunnelClient.Storage
                             conn.Close();
                         }
                             // Initialize  connection with the key already stored in DB 
-                        this.InitDbConnection(GetDecryptedDatabaseKey());
-                        // This is set to true even when the reopen just above fails, for example
-                        // for a non-SYSTEM caller that receives an empty key.
-                        returnValue = true;
+                        // The reopen's result is returned; it fails, for example, for a non-SYSTEM
+                        // caller that receives an empty key.
+                        returnValue = this.InitDbConnection(GetDecryptedDatabaseKey());
                         Logger.DebugLog("setkey successfully done.");
                         this.CreateDBTables();
                         this.RecordDatabaseUpgrade("2.0");
@@ -404,10 +403,9 @@ namespace TunnelClient.Storage
                 {
 
                     Logger.DebugLog("DB exit Initialize connection");
-                    // If the caller is not SYSTEM the key is empty here and the open fails, yet
-                    // InitDB still reports true.
-                    this.InitDbConnection(GetDecryptedDatabaseKey());
-                    returnValue = true;
+                    // If the caller is not SYSTEM the key is empty here, the open fails and
+                    // InitDB reports false.
+                    returnValue = this.InitDbConnection(GetDecryptedDatabaseKey());
                 }
             }
             catch (Exception ex)
@@ -1087,10 +1085,39 @@ namespace TunnelClient.Storage
         }
 
         /// <summary>
+        /// True when at least one JwtToken entry exists for the configuration, even if it holds an
+        /// empty token.
+        /// </summary>
+        private bool IsJwtTokenKeyExists(Guid uuid)
+        {
+            try
+            {
+                using (DbCommand cmd = conn.CreateCommand())
+                {
+                    cmd.CommandText = @"SELECT COUNT(*) FROM CONFIGURATIONLOOKUP WHERE ConfigurationUuid=@ConfigurationUuid AND [Key]=@Key;";
+                    DbParameter param1 = cmd.CreateParameter();
+                    param1.ParameterName = "@ConfigurationUuid";
+                    cmd.Parameters.Add(param1);
+                    param1.Value = uuid;
+
+                    DbParameter param2 = cmd.CreateParameter();
+                    param2.ParameterName = "@Key";
+                    cmd.Parameters.Add(param2);
+                    param2.Value = "JwtToken";
+                    return Convert.ToInt64(cmd.ExecuteScalar()) > 0;
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.LogException(ex, "IsJwtTokenKeyExists");
+            }
+            return false;
+        }
+
+        /// <summary>
         /// Updates the JwtToken entry of the device's configuration or creates one. Existence is
-        /// judged by GetJwt, which returns an empty string for both a missing row and a row holding
-        /// an empty token. So saving again while the stored token is empty inserts another row
-        /// instead of updating. The update branch changes every JwtToken row of that configuration.
+        /// judged by IsJwtTokenKeyExists, so an entry holding an empty token is updated rather than
+        /// duplicated. The update branch changes every JwtToken row of that configuration.
         /// </summary>
         public bool SaveJWTToken(string jwtToken, string deviceUdid)
         {
@@ -1116,7 +1143,7 @@ namespace TunnelClient.Storage
                     }
 
                     Log.DebugLog("SaveJWTToken:: ConfigUuid {0}", uuid);
-                    if (string.IsNullOrEmpty(GetJwt(uuid)))
+                    if (!IsJwtTokenKeyExists(uuid))
                     {
                         cmd.Parameters.Clear();
                         cmd.CommandText = @"INSERT INTO CONFIGURATIONLOOKUP(LookupUuId, [Key], [Value], ConfigurationUuid) VALUES(@LookupUuId, @Key, @Value, @ConfigurationUuid);";
