@@ -342,8 +342,8 @@ namespace TunnelClient.Storage
         #region DB2EFNETCore New methods
         /// <summary>
         /// Ensures the TunnelData directory exists. When the directory has to be created, this
-        /// reports false without looking for a file. Otherwise it checks for TunnelDb.sqlite, which
-        /// is a different name from fileName, the file opened by InitDbConnection.
+        /// reports false without looking for a file. Otherwise it checks for fileName, the file
+        /// opened by InitDbConnection.
         /// </summary>
         public bool IsDatabaseExists()
         {
@@ -360,7 +360,7 @@ namespace TunnelClient.Storage
                 }
                 else
                 {
-                    dataDbDirPath = dataDbDirPath + "\\TunnelDb.sqlite";
+                    dataDbDirPath = dataDbDirPath + "\\" + fileName;
                     if (fWrapper.IsFileExists(dataDbDirPath))
                     {
                         retVal = true;
@@ -376,9 +376,8 @@ namespace TunnelClient.Storage
 
         /// <summary>
         /// Opens the connection with the decrypted key and then tries to create every table. The
-        /// result of InitDbConnection is not checked, and retVal is set to true before table
-        /// creation. CreateDBTables catches its own errors, so this method returns true unless
-        /// something outside those calls throws.
+        /// result of InitDbConnection is returned. CreateDBTables catches its own errors, so their
+        /// outcome does not change it.
         /// </summary>
         public bool InitDB()
         {
@@ -387,8 +386,7 @@ namespace TunnelClient.Storage
             try
             {
                 Logger.DebugLog("DB exit Initialize connection");
-                InitDbConnection(GetDecryptedDatabaseKey());
-                retVal = true;
+                retVal = InitDbConnection(GetDecryptedDatabaseKey());
                 CreateDBTables();
             }
             catch (Exception e)
