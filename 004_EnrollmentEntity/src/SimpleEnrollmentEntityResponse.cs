@@ -65,10 +65,11 @@ namespace Enrollment.Entity
         public override string ToString()
         {
             // Placeholder {1} is reused as the line break between fields; the key and token are
-            // written out in full.
+            // masked and only their presence is shown.
             return string.Format("ServerUrl: {0}{1}GroupId: {2}{1}EmailId: {3}{1}DeviceUdid: {4}{1}UserName: {5}{1}UserId: {6}{1}StatusCode: {7}{1}AWHMACKey: {8}{1}AWAuthenticationToken: {9}",
                 serverUrl, Environment.NewLine, groupId, emailId, deviceUdid, enrollmentEntity?.Username, enrollmentEntity?.UserId,
-                enrollmentEntity?.StatusCode, enrollmentEntity?.AWHMACKey, enrollmentEntity?.AWAuthenticationToken);
+                enrollmentEntity?.StatusCode, string.IsNullOrEmpty(enrollmentEntity?.AWHMACKey) ? "" : "****",
+                string.IsNullOrEmpty(enrollmentEntity?.AWAuthenticationToken) ? "" : "****");
         }
         /// <summary>
         /// May be null; ToString tolerates that.
