@@ -75,15 +75,16 @@ namespace TunnelClient.Tests
         }
 
         [Fact]
-        public void PayloadWithoutGatewayStillGivesItsTrafficRules()
+        public void PayloadWithoutGatewayOrApplicationsStillGivesItsTrafficRules()
         {
             var root = JsonConvert.DeserializeObject<TunnelPaylodRoot>(Payload);
             root.gateway = null;
+            root.device_traffic_rule_set.payload[0].rules[0].applications = null;
 
             var profile = RoundTrip(JsonToXMLProfileAdapter.GetProfileXMLFromTunnelPayload(root, "UDID-1"));
 
             Assert.Null(profile.TunnelConfiguration);
-            Assert.Single(profile.TrafficRules.TrafficRuleList);
+            Assert.Equal("*.corp.example,mail.corp.example", Assert.Single(profile.TrafficRules.TrafficRuleList).Destination);
         }
     }
 }

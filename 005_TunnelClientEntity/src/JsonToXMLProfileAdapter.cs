@@ -187,12 +187,12 @@ namespace TunnelClient.Entity
 
                             // ApplicationList is created only when there is at least one
                             // application, so the list is never empty, but it can stay null.
-                            if (rule.applications.Count > 0)
+                            if (rule.applications != null && rule.applications.Count > 0)
                             {
                                 trafficRule.Applications.ApplicationList = new List<VPNCommon.Application>();
                             }
 
-                            foreach (var app in rule.applications)
+                            foreach (var app in rule.applications ?? new List<Application>())
                             {
                                 var application = new VPNCommon.Application();
                                 application.SigningInfo = new VPNCommon.SigningInfo();
