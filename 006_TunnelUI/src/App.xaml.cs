@@ -186,7 +186,7 @@ namespace TunnelUI
                 // The timeout keeps the loop from blocking indefinitely so it can observe Exited.
                 if (this.singleInstanceWindowEventHandle.WaitOne(500) == true)
                 {
-                    System.Windows.Application.Current.Dispatcher.Invoke(
+                    System.Windows.Application.Current.Dispatcher.BeginInvoke(
                         new Action(() =>
                         {
                             // Only the tunnel window is restored. A launch signal arriving while
