@@ -214,7 +214,7 @@ namespace TunnelUI.Pages
 
             // In tun-VPN mode an unspecified time is taken as UTC and shown in local time, e.g.
             // 12:00 UTC becomes 13:00 at UTC+1.
-            if (!isStcMode && isTunVpnMode && lastSync.Kind == DateTimeKind.Unspecified)
+            if (!isStcMode && isTunVpnMode && lastSync.Kind == DateTimeKind.Unspecified && lastSync != DateTime.MinValue)
             {
                 lastSync = DateTime.SpecifyKind(lastSync, DateTimeKind.Utc).ToLocalTime();
             }
