@@ -133,7 +133,7 @@ namespace TunnelUI.View
                 // The notices file sits in UIResources beside the executing assembly.
                 // Process.Start hands the path to the shell, which opens it with the program
                 // associated with .txt.
-                Process.Start(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\UIResources\\opensource.26.03.txt");
+                Process.Start(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\UIResources\\opensource.26.03.txt");
             }
             catch (Exception ex) { Log4Net.GetLogger().ErrorLog("OpenSourceButton_Click {0}", ex); }
         }

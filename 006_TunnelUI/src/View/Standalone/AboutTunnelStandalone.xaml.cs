@@ -308,7 +308,7 @@ namespace TunnelUI.View.Standalone
         {
             try
             {
-                string mypath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+                string mypath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 // The licence text file is opened by its associated program; a failure is only
                 // logged.
                 Process.Start(mypath + "\\UIResources\\opensource.26.03.txt");
