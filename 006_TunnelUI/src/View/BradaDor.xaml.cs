@@ -78,6 +78,7 @@ namespace TunnelUI.View
 
             Loaded += BradaDorWindow_Loaded;
             Closing += ViewModel.OnWindowClosing;
+            Closed += (s, e) => ViewModel.OnWindowClosing(s, null);
         }
 
         /** <summary>
