@@ -33,6 +33,10 @@ namespace TunnelUI.View
         private bool isCaptiveWindowLaunched = false;
         private bool isWindowClosing = false;
         /// <summary>
+        /// Probe URL requested before WebView2 finished initializing; navigated once it has.
+        /// </summary>
+        private string pendingProbeUrl = null;
+        /// <summary>
         /// Hosts already bypassed. Case-insensitive, so differences in host case do not cause
         /// repeat IPC calls. Cleared on close and by CloseCaptivePortalWindow, but not when
         /// LaunchCaptivePortalWindow hides the window.
@@ -220,6 +224,11 @@ namespace TunnelUI.View
                 webView.CoreWebView2.AddWebResourceRequestedFilter(filterAllUrls, CoreWebView2WebResourceContext.All);
                 webView.CoreWebView2.WebResourceRequested += CoreWebView2_WebResourceRequested;
                 Logger.InfoLog("Captive Webview initialized {0}", webView.CoreWebView2 == null);
+                if (pendingProbeUrl != null && isCaptiveWindowLaunched)
+                {
+                    NavigateWithNoCache(pendingProbeUrl);
+                }
+                pendingProbeUrl = null;
             }
             catch(Exception ex)
             {
@@ -229,7 +238,7 @@ namespace TunnelUI.View
 
         /// <summary>
         /// Uses webView.CoreWebView2, which is null until InitializeWindowsAsync completes. An
-        /// earlier call throws, and LaunchCaptivePortalWindow's catch logs it.
+        /// earlier call leaves the navigation to InitializeWindowsAsync.
         /// </summary>
         private void ReloadCaptivePortalWindow()
         {
@@ -257,17 +266,28 @@ namespace TunnelUI.View
                 this.Topmost = true;
                 this.Topmost = false;
                 this.Focus();
-                // No-cache headers stop a cached probe response from hiding the portal's redirect.
-                var request = webView.CoreWebView2.Environment.CreateWebResourceRequest(
-                    url,
-                    "GET",
-                    null,
-                    "Cache-Control: no-cache\r\nPragma: no-cache\r\n"
-                );
-                webView.CoreWebView2.NavigateWithWebResourceRequest(request);
+                if (webView.CoreWebView2 == null)
+                {
+                    pendingProbeUrl = url;
+                    isCaptiveWindowLaunched = true;
+                    return;
+                }
+                NavigateWithNoCache(url);
                 // Set only after navigation starts. An early return while closing leaves it false.
                 isCaptiveWindowLaunched = true;
             });
+        }
+
+        private void NavigateWithNoCache(string url)
+        {
+            // No-cache headers stop a cached probe response from hiding the portal's redirect.
+            var request = webView.CoreWebView2.Environment.CreateWebResourceRequest(
+                url,
+                "GET",
+                null,
+                "Cache-Control: no-cache\r\nPragma: no-cache\r\n"
+            );
+            webView.CoreWebView2.NavigateWithWebResourceRequest(request);
         }
 
         private void CoreWebView2_WebResourceRequested(object sender, CoreWebView2WebResourceRequestedEventArgs e)
