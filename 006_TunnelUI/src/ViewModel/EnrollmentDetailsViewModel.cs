@@ -35,6 +35,7 @@ namespace TunnelUI.ViewModel
         {
             TunnelModel = model;
             Tunnelview = view;
+            view.Closed += (s, e) => Exited = true;
         }
 
         /// <summary>The property changed handler.</summary>
