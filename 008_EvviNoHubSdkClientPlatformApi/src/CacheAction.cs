@@ -131,8 +131,12 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Api
             string queryString = inputString.Substring(indexOfChar + 1);
             System.Collections.Specialized.NameValueCollection values = System.Web.HttpUtility.ParseQueryString(queryString);
             properties = new Dictionary<string, string>();
-            foreach (string key in values.AllKeys)
+            foreach (string? key in values.AllKeys)
             {
+                if (key == null)
+                {
+                    continue;
+                }
                 properties.Add(key, values[key]!);
             }
             return inputString.Substring(0, indexOfChar);
