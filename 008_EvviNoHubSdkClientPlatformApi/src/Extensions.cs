@@ -216,6 +216,10 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Api
                         }
                         break;
                     case HubData.ValueOneofCase.StringValue:
+                        if (typeof(T).Name == "Object")
+                        {
+                            return data.StringValue.CastType<T>();
+                        }
                         valueAsString = data.StringValue;
                         break;
                     case HubData.ValueOneofCase.FloatValue:
@@ -288,6 +292,17 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Api
                         }
                         break;
                     case HubData.ValueOneofCase.MapValue:
+                        // An object target gets a Dictionary<string, object>, with each value
+                        // extracted as object.
+                        if (typeof(T).Name == "Object")
+                        {
+                            Dictionary<string, object> map = new Dictionary<string, object>();
+                            foreach (var d in data.MapValue.Values)
+                            {
+                                ExtractAndAddNvp<Dictionary<string, object>, object>(map, d.Key, d.Value);
+                            }
+                            return map.CastType<T>();
+                        }
                         // The value type comes from the second type argument, and keys stay
                         // strings. A dictionary keyed by another type fails the ExtractAndAddNvp
                         // constraint and falls back to defaultValue.
