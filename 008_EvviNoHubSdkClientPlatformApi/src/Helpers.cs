@@ -223,8 +223,9 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Api
             }
             string queryString = inputString.Substring(indexOfChar + 1);
             System.Collections.Specialized.NameValueCollection values = System.Web.HttpUtility.ParseQueryString(queryString);
-            foreach (string key in values.Keys)
+            foreach (string? key in values.Keys)
             {
+                if (key is null) continue;
                 properties[key.ToLowerInvariant()] = values[key]!;
             }
             return inputString.Substring(0, indexOfChar);
