@@ -13,10 +13,10 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 		private readonly Object lockObject = new Object();
 		private Thread _thread;
 		/// <summary>
-		/// One token source serves the plugin's whole life; once cancelled it stays cancelled, so a
-		/// thread started after a stop receives an already-cancelled token.
+		/// Token source for the current thread; once cancelled it is replaced on the next start, so a
+		/// thread started after a stop receives a fresh token.
 		/// </summary>
-		private readonly CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
+		private CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
 		public abstract string Name { get; }
 
 		protected abstract void ThreadMain(CancellationToken cancellationToken);
@@ -53,14 +53,20 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 			{
 				StopRequested = false;
 
-				// Only a Running thread counts as started here; a thread that is sleeping or
-				// waiting is cancelled and replaced.
-				if (_thread != null && _thread.ThreadState == ThreadState.Running)
+				// A live thread whose token is not cancelled counts as started here, whether it is
+				// running, sleeping or waiting.
+				if (_thread != null && _thread.IsAlive && !this.cancellationTokenSource.IsCancellationRequested)
 					return;
 
 				if (_thread != null)
 				{
 					Abort();
+				}
+
+				if (this.cancellationTokenSource.IsCancellationRequested)
+				{
+					this.cancellationTokenSource = new CancellationTokenSource();
+					StopRequested = false;
 				}
 
 				_thread = new Thread(ThreadPrivate);
