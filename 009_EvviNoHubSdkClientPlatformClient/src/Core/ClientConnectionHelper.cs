@@ -213,6 +213,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
             try
             {
                 ClientSettings settings = null;
+                var token = cancellation.Token;
 
                 // With usable settings already present, the first disconnect check is delayed up
                 // to one retry interval so a connection in progress is not replaced by a settings
@@ -233,8 +234,9 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
                 int getClientSettingsAsyncCallCount = 0;
                 // Runs once per disconnect signal; the loop ends when the wait returns false or
                 // the client is cancelled.
-                while (await hubClient.DisconnectedEvent.WaitOneAsync(hubClient.Cancellation.Token).ConfigureAwait(false)
-                    && hubClient.Cancellation?.IsCancellationRequested == false)
+                while (await hubClient.DisconnectedEvent.WaitOneAsync(token).ConfigureAwait(false)
+                    && hubClient.Cancellation?.IsCancellationRequested == false
+                    && !token.IsCancellationRequested)
                 {
                     // Pending approval is taken as a sign that the service wants a client cert;
                     // the flag is never reset, so later stored settings must carry a cert.
