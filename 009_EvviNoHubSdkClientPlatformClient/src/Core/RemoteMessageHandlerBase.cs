@@ -110,6 +110,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
                     // nothing.
                     bool startAllowed = await WaitForStopAsync().ConfigureAwait(false);
                     if (!startAllowed) return;
+                    if (_connectionHandlerTask?.IsCompleted == false) return;
                 }
 
                 Logger.Log(GetLogLevel(), "{clientLocation} | {protocol} | {currentMethod} | Start", _client.Location, this.Protocol, GetCurrentMethod());
