@@ -431,9 +431,9 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.NamedPipes.Protocol
 				await Task.Delay(100).ConfigureAwait(false);
 			}
 
-			// Evaluated again after the loop. Stopping is returned only if the wait condition
-			// holds at this moment; otherwise the result is PipeError.
-			var result = ShouldWaitForSettings(clientPipe, cancellation);
+			// Evaluated again after the loop. Stopping is returned only if the settings are
+			// present at this moment; otherwise the result is PipeError.
+			var result = _client.Settings.HasClientCert() && HasProtocolSettings;
 			Utils.Logger.LogDebug(
 				"{clientLocation} | {connectionId} | {protocol} | {currentMethod} | result: {result}, canceled: {clientIsCancellationRequested}, connection canceled: {pipeIsCancellationRequested}, Has cert: {hasCert}, Has protocol: {hasProtocolSettings}",
 				_client.Location, pipeContext.ConnectionId, Protocol, Utils.GetCurrentMethod(), result, cancellation.IsCancellationRequested,
