@@ -141,7 +141,8 @@ namespace EvviNo.Hub.HubApi.Common.Extensions
             try
             {
                 // The timer starts when the source is created, so milliseconds covers the whole
-                // wait. A non-positive value other than -1 makes the constructor throw.
+                // wait. Zero cancels at once, and a negative value other than -1 makes the
+                // constructor throw.
                 using (var cancellation = new CancellationTokenSource(milliseconds))
                 {
                     await process.WaitForExitAsync(cancellation.Token).ConfigureAwait(false);
@@ -149,7 +150,7 @@ namespace EvviNo.Hub.HubApi.Common.Extensions
                 }
             }
             // wrap exceptions as Cancellation exceptions do not necessarily mean the process has exited
-            catch (TaskCanceledException)
+            catch (OperationCanceledException)
             {
                 // Reaching here means the wait timed out, not that the process is still known to
                 // be running.
