@@ -17,7 +17,7 @@ namespace EvviNo.Hub.HubApi.Common.Logger
         }
 
         /// <summary>
-        /// Passes a message through to ILogger at the matching level. Trace, Critical and None all
+        /// Passes a message through to ILogger at the matching level. Trace and None both
         /// fall to the default branch and are logged as Trace.
         /// </summary>
         private class CommonLogger : ICommonLogger
@@ -47,6 +47,9 @@ namespace EvviNo.Hub.HubApi.Common.Logger
                     case LogLevel.Error:
                         logger.LogError(logMessage);
 
+                        break;
+                    case LogLevel.Critical:
+                        logger.LogCritical(logMessage);
                         break;
                     default:
                         logger.LogTrace(logMessage);
