@@ -18,7 +18,7 @@ namespace EvviNo.Hub.HubApi.Common
         }
 
         /// <summary>
-        /// Reads only the current token's value, so arrays and objects are not handled here.
+        /// Reads the current token's value; arrays and objects are loaded whole as JToken.
         /// </summary>
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
@@ -30,6 +30,9 @@ namespace EvviNo.Hub.HubApi.Common
                     return (string)token;
                 case JsonToken.Boolean:
                     return (bool?)token;
+                case JsonToken.StartObject:
+                case JsonToken.StartArray:
+                    return JToken.Load(reader);
                 default:
                     // Numbers, dates and null are returned as the reader produced them, for
                     // example a long for integers.
