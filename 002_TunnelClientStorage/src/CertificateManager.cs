@@ -131,16 +131,16 @@ namespace TunnelClient.Storage
         /// <summary>
         /// Remove the matching client certificate from My store.
         /// </summary>
-        /// <param name="clientcertent">The certificate entity to remove.</param>
+        /// <param name="certEntity">The certificate entity to remove.</param>
         /// <returns>True if the certificate was found and removed, false otherwise.</returns>
-        public static bool RemoveClientCertificate(CertificateEntity clientcertent)
+        public static bool RemoveClientCertificate(CertificateEntity certEntity)
         {
             var result = false;
             X509Store xstore = null;
             try
             {
                 Log.DebugLog("RemoveClientCertificate");
-                if (clientcertent == null)
+                if (certEntity == null)
                 {
                     Log.WarnLog("Null client certificate entity");
                     return result;
@@ -152,7 +152,7 @@ namespace TunnelClient.Storage
                 xstore.Open(OpenFlags.ReadWrite);
                 foreach (var cert in xstore.Certificates)
                 {
-                    if (cert.Thumbprint.ToUpper().Contains(clientcertent.CertificateThumbprint.ToUpper()))
+                    if (cert.Thumbprint.ToUpper().Contains(certEntity.CertificateThumbprint.ToUpper()))
                     {
                         Log.TraceLog("Removing matching client certificate with thumbprint: {0} NotBefore: {1} NotAfter:{2} SubjectName: {3}",
                             cert.Thumbprint,

@@ -299,8 +299,7 @@ namespace TunnelClient.Storage
                 {
                     Gen.GetBytes(key);
                 }
-                string ret = Convert.ToBase64String(key);
-                return System.Text.Encoding.ASCII.GetBytes(ret);
+                return System.Text.Encoding.ASCII.GetBytes(Convert.ToBase64String(key));
             }
             catch (Exception ex)
             {
@@ -318,8 +317,7 @@ namespace TunnelClient.Storage
             byte[] value = null;
             try
             {
-                var dbKey = Util.GetDBKeyFromRegistry(registryKey);
-                value = dbKey;
+                value = Util.GetDBKeyFromRegistry(registryKey);
             }
             catch (Exception ex)
             {
@@ -378,10 +376,10 @@ namespace TunnelClient.Storage
                 {
                     // This first password exists only to create the file; SetupDatabaseKey
                     // replaces it right away.
-                    var this1 = Encoding.ASCII.GetString(this.GenerateDbPassword());
+                    var initialPassword = Encoding.ASCII.GetString(this.GenerateDbPassword());
 
-                    if (this.InitDbConnection(this1) &&
-                       this.SetupDatabaseKey(this1))
+                    if (this.InitDbConnection(initialPassword) &&
+                       this.SetupDatabaseKey(initialPassword))
                     {
                         // ChangeDatabasePassword already closes the connection on success, so this
                         // check normally finds it closed. It guards the path where

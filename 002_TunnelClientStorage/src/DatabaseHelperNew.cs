@@ -321,15 +321,15 @@ namespace TunnelClient.Storage
 
         /// <summary>
         /// Reads a binary registry value. It returns null when the value is absent, when the read
-        /// throws, or when the stored value is not a byte array, because the failing cast is caught
-        /// here too. SetupDatabaseKey treats null as "no key yet".
+        /// throws, or when the stored value is not a byte array, because Util returns null for a
+        /// value that is not a byte array. SetupDatabaseKey treats null as "no key yet".
         /// </summary>
         public byte[] GetSecureKeyValue(string registryKey)
         {
             byte[] bytes = null;
             try
             {
-                bytes = (byte[])Util.GetDBKeyFromRegistry(registryKey);
+                bytes = Util.GetDBKeyFromRegistry(registryKey);
             }
             catch (Exception ex)
             {

@@ -126,11 +126,11 @@ namespace TunnelClient.Storage.DBHelper
 
             try
             {
-                IStorage instance = DatabaseHelper.Instance;
+                IStorage databaseHelper = DatabaseHelper.Instance;
 
                 if (GetSimpleEnrollmentEntity() == null)
                 {
-                    SimpleEnrollmentEntityResponseExt simpleEntity = instance.GetSimpleEnrollmentEntity();
+                    SimpleEnrollmentEntityResponseExt simpleEntity = databaseHelper.GetSimpleEnrollmentEntity();
 
                     if (simpleEntity != null)
                     {
@@ -140,12 +140,12 @@ namespace TunnelClient.Storage.DBHelper
 
                 // The device UDID comes from the older store and is used both for the token lookup
                 // there and as the DeviceUdid of the new row.
-                string deviceUdid = instance.GetDeviceUdId();
+                string deviceUdid = databaseHelper.GetDeviceUdId();
                 // GetJwtToken is scoped to the active profile. If no active profile has been saved
                 // yet, this check finds nothing and SaveJWTToken does not store the token yet.
                 if (string.IsNullOrEmpty(GetJwtToken()))
                 {
-                    string jwtToken = instance.GetDeviceJwtToken(deviceUdid);
+                    string jwtToken = databaseHelper.GetDeviceJwtToken(deviceUdid);
 
                     if(!string.IsNullOrEmpty(jwtToken))
                     {
