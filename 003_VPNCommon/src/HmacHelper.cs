@@ -28,13 +28,13 @@ namespace VPNCommon
 
             try
             {
-                var clientCert = await GetSettingsAsync().ConfigureAwait(false);
-                if (clientCert != null)
+                var settings = await GetSettingsAsync().ConfigureAwait(false);
+                if (settings != null)
                 {
-                    Logger.DebugLog("settings obtained from Hub {0}", clientCert.HasClientCert());
-                    var sampleClient = new HubCommunicationClient();
+                    Logger.DebugLog("settings obtained from Hub {0}", settings.HasClientCert());
+                    var hubClient = new HubCommunicationClient();
 
-                    if (!await sampleClient.ConnectAsync(clientCert))
+                    if (!await hubClient.ConnectAsync(settings))
                     {
                         Logger.ErrorLog("Unable to connect to Hub Host");
                         return hmacToken;
@@ -45,7 +45,7 @@ namespace VPNCommon
                         RequestorAppId = requestorAppId
                     };
 
-                    var response = await sampleClient.Client.PublishRequestAsync<HmacRequest, HmacResponse>("RequestHmac", payload, null);
+                    var response = await hubClient.Client.PublishRequestAsync<HmacRequest, HmacResponse>("RequestHmac", payload, null);
                     Logger.DebugLog("response obtained from Hub {0}", response != null);
                     // A null response throws here and is turned into an empty token by the catch
                     // below.
@@ -133,15 +133,15 @@ namespace VPNCommon
                     {
                         using (RegistryKey hubCommunicationKey = key.OpenSubKey(@"SOFTWARE\EvviNo Tunnel\Tunnel\HubCommunication", true))
                         {
-                            var values = hubCommunicationKey.GetValue("HubClientSettings");              
+                            var settingsBytes = hubCommunicationKey.GetValue("HubClientSettings");              
                                                     
                             // The registry value holds protobuf bytes; a missing value or missing
                             // key throws, which the caller's catch handles.
-                            var hubCert = ClientSettingsResponse.Parser.ParseFrom((byte[])values);                           
+                            var settingsResponse = ClientSettingsResponse.Parser.ParseFrom((byte[])settingsBytes);                           
                             // Deleted right after reading, so the same stored settings can be
                             // consumed only once.
                             hubCommunicationKey.DeleteValue("HubClientSettings");
-                            return hubCert.Certs;                            
+                            return settingsResponse.Certs;                            
                         }
                     }
                 }                
