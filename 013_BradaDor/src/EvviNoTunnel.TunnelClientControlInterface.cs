@@ -345,9 +345,8 @@ namespace BradaDor
 
         public TrafficRules GetDeviceTrafficRules()
         {
-            TrafficRules returnValue = default;
-            ConfigurationValidator.ValidateDeviceTrafficRulesEx(out returnValue, Util.IsInteractiveUserLoggedIn() && Util.IsUserProfileEnable());
-            return returnValue;
+            ConfigurationValidator.ValidateDeviceTrafficRulesEx(out var trafficRules, Util.IsInteractiveUserLoggedIn() && Util.IsUserProfileEnable());
+            return trafficRules;
         }
 
         public Tuple<List<string>, string> GetProfileFriendlyNames()
@@ -446,8 +445,8 @@ namespace BradaDor
                 }
 
                 // Invoke async task - HmacHelper in agent, to get the hmac token. Request,  runs until result.
-                var storeHmac = HmacHelper.ProcessHmacTokenRequest("com.ws1.windows-tunnel")?.Result;
-                result = EvviNoTunnel.StoreHmac(storeHmac);
+                var hmacToken = HmacHelper.ProcessHmacTokenRequest("com.ws1.windows-tunnel")?.Result;
+                result = EvviNoTunnel.StoreHmac(hmacToken);
 
                 statusMessage = result ? "TokenFound" : "ErrorOccurred";
                 if (result)

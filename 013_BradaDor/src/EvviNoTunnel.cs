@@ -30,7 +30,7 @@ namespace BradaDor
         private static TunnelClient.TunnelClient tunnelClient;
         private static TunnelClient.ConfigurationManager configurationManager;
         private IpcServerChannel ipcServerChannel;
-        private Thread newThread;
+        private Thread initializationThread;
         private IContainer components = null;
         private readonly int radiusDialog = 222;
 
@@ -550,8 +550,8 @@ namespace BradaDor
             {
                 Logger.InfoLog("Entering OnStart");
                 ThreadStart threadStart = new ThreadStart(OnstartInitialization);
-                newThread = new Thread(threadStart);
-                newThread.Start();
+                initializationThread = new Thread(threadStart);
+                initializationThread.Start();
             }
             catch (Exception ex)
             {
@@ -595,9 +595,9 @@ namespace BradaDor
                     ChannelServices.UnregisterChannel(ipcServerChannel);
                 }
 
-                if (newThread != null && newThread.IsAlive)
+                if (initializationThread != null && initializationThread.IsAlive)
                 {
-                    newThread.Abort();
+                    initializationThread.Abort();
                 }
             }
             catch (Exception ex)
@@ -615,7 +615,6 @@ namespace BradaDor
 
         protected override bool OnPowerEvent(PowerBroadcastStatus powerStatus)
         {
-            bool returnvalue = true;
             Logger.InfoLog("Entering OnPowerEvent {0}", powerStatus);
 
             if (powerStatus == PowerBroadcastStatus.ResumeSuspend)
@@ -624,7 +623,7 @@ namespace BradaDor
                 configurationManager?.SoftRestartClient();
             }
             base.OnPowerEvent(powerStatus);
-            return returnvalue;
+            return true;
         }
 
         private void InitLogger()
@@ -634,11 +633,11 @@ namespace BradaDor
                 Logger.Init(false);
                 var config = Configuration.GetInstance();
 
-                string nLogDirectory = config["log_file"];
-                nLogDirectory = nLogDirectory.Substring(0, nLogDirectory.LastIndexOf('/'));
-                if (!string.IsNullOrEmpty(nLogDirectory))
+                string logDirectory = config["log_file"];
+                logDirectory = logDirectory.Substring(0, logDirectory.LastIndexOf('/'));
+                if (!string.IsNullOrEmpty(logDirectory))
                 {
-                    ClientRunTimeAdapter.SetACL(nLogDirectory);
+                    ClientRunTimeAdapter.SetACL(logDirectory);
                 }
 
                 string uilogDirectory = config["ui_log_file"];
@@ -708,7 +707,7 @@ namespace BradaDor
             }
         }
 
-        private void StartInteractiveProcessTest(string applicationPath, string strcomandline)
+        private void StartInteractiveProcessTest(string applicationPath, string commandLine)
         {
             Logger.DebugLog("StartInteractiveProcessTest entry");
             try
@@ -719,15 +718,15 @@ namespace BradaDor
                 IntPtr currentUserToken = IntPtr.Zero;
                 if (impersonationHelper.GetCurrentUserToken(ref currentUserToken))
                 {
-                    Logger.DebugLog("StartInteractiveProcessTest::Starting interactive process Path {0}", strcomandline);
-                    if (ClientRunTimeAdapter.StartInteractiveProcess(currentUserToken, applicationPath, strcomandline, ref pi) == ClientRunTimeAdapter.TRUE)
+                    Logger.DebugLog("StartInteractiveProcessTest::Starting interactive process Path {0}", commandLine);
+                    if (ClientRunTimeAdapter.StartInteractiveProcess(currentUserToken, applicationPath, commandLine, ref pi) == ClientRunTimeAdapter.TRUE)
                     {
                         uint waitTime = 20000; //20 seconds 
-                        uint uiResult = Win32ApiHelper.WaitForSingleObject(
+                        uint waitResult = Win32ApiHelper.WaitForSingleObject(
                                         pi.PInfo.HProcess,
                                         waitTime);
 
-                        switch (uiResult)
+                        switch (waitResult)
                         {
                             // The process handle is signaled
                             case Win32ApiHelper.WAIT_OBJECT_0:
