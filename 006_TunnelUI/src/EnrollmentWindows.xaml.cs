@@ -92,10 +92,10 @@ namespace TunnelUI
                 {
                     isTunVpnMode = VPNCommon.Util.DeserializeXmlFromRegistry<VPNCommon.CustomConfiguration>("SOFTWARE\\EvviNo Tunnel\\Tunnel\\UserProfile", "CustomConfiguration", null, typeof(string[]), false, false).IsTunVpnMode;
                 }
-                catch (Exception xexr)
+                catch (Exception ex)
                 {
                     // Both reads failed, so the default of true is kept.
-                    Logger.LogException(xexr, "failed to get isTunVpnMode value");
+                    Logger.LogException(ex, "failed to get isTunVpnMode value");
                 }
             }
             Logger.InfoLog("isTunVpnMode {0}", isTunVpnMode);
@@ -207,14 +207,14 @@ namespace TunnelUI
 
                         // The body is parsed again to read NextStep.Type. A missing NextStep or a
                         // non-numeric Type throws, and the catch below logs it.
-                        JToken WaitJsonResponse = JObject.Parse(response.JsonResponseString);
-                        int type = int.Parse(WaitJsonResponse.SelectToken("NextStep").SelectToken("Type").ToString());
+                        JToken responseJson = JObject.Parse(response.JsonResponseString);
+                        int type = int.Parse(responseJson.SelectToken("NextStep").SelectToken("Type").ToString());
                         // Only the auth-and-enroll step starts enrollment automatically.
                         // GetMappedControl always yields an EnrollmentProgress for this type, so
                         // the cast succeeds.
                         if (type == (Int32)(EnrollmentRequestType.HandleAuthAndEnrollAsync))
                         {
-                            var tokenUrl = WaitJsonResponse.SelectToken("TokenUrl").ToString();
+                            var tokenUrl = responseJson.SelectToken("TokenUrl").ToString();
                             HandleEnrollmentInProgress(page as EnrollmentProgress, tokenUrl);
                         }
                     }
@@ -459,7 +459,7 @@ namespace TunnelUI
             }
         }
 
-        private async void HandleEnrollmentInProgress(EnrollmentProgress pg, string tokelUrl)
+        private async void HandleEnrollmentInProgress(EnrollmentProgress pg, string tokenUrl)
         {           
             var result = await pg.EnrollAsync();
             // EnrollmentComplete mirrors Success, so a successful result goes straight into the

@@ -404,12 +404,12 @@ namespace TunnelUI.IPC
             try
             {
                 channel = NamedPipesGrpcChannel.CreateChannel(TunnelGrpcNamepipe);
-                var containerImpl = new TunnelGrpc.TunApi.TunApiClient(channel);
+                var tunApiClient = new TunnelGrpc.TunApi.TunApiClient(channel);
                 // The flag is set only after both the channel and the client were built without
                 // throwing, so a failed attempt leaves the flag false and the next call tries
                 // again.
                 grpcClientCreated = true;
-                grpcController = containerImpl;
+                grpcController = tunApiClient;
             }
             catch (Exception ex)
             {

@@ -105,11 +105,11 @@ namespace TunnelUI.IPC
             return result;
         }
 
-        private T ExecuteTunnelIpcSetApi<T>(string ipcApi, int nLevel)
+        private T ExecuteTunnelIpcSetApi<T>(string ipcApi, int value)
         {
             InitializeIpcClient();
 
-            return (T)typeof(IIPCController).GetMethod(ipcApi).Invoke(IpcController, new object[] { nLevel });
+            return (T)typeof(IIPCController).GetMethod(ipcApi).Invoke(IpcController, new object[] { value });
         }
 
         private T ExecuteTunnelIpcSetStringApi<T>(string ipcApi, string settings)

@@ -34,11 +34,11 @@ namespace TunnelUI.Pages
         /// </summary>
         public TUNNEL_CONFIG_STATE GetDownloadStatus()
         {
-            TUNNEL_CONFIG_STATE deviceEnrollmentStatus = TUNNEL_CONFIG_STATE.VPN_CONFIG_NOT_INITIALIZED;
+            TUNNEL_CONFIG_STATE configState = TUNNEL_CONFIG_STATE.VPN_CONFIG_NOT_INITIALIZED;
 
             try
             {
-                deviceEnrollmentStatus = TunnelIpcClient.GetConfigState();
+                configState = TunnelIpcClient.GetConfigState();
 
                 // Checks the previous poll's status, not the value just read.
                 if (Util.GetConfigState(DownloadStatus) == TUNNEL_CONFIG_STATE.VPN_CONFIG_FAILED)
@@ -52,7 +52,7 @@ namespace TunnelUI.Pages
                 Logger.LogException(ex, "GetDownloadStatus");
             }
 
-            return deviceEnrollmentStatus;
+            return configState;
         }
 
         /// <summary>

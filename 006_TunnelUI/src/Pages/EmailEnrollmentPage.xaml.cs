@@ -87,10 +87,10 @@ namespace TunnelUI.Pages
 
         private void Emailtextbox_KeyDown(object sender, KeyEventArgs e)
         {
-            var emailIidstext = this.emailtextbox.Text; 
+            var emailText = this.emailtextbox.Text; 
             // Next is already made visible in the constructor, so this only matters if something
             // else hides it.
-            if ((e.Key == Key.Return) && !string.IsNullOrEmpty(emailIidstext.Trim()))
+            if ((e.Key == Key.Return) && !string.IsNullOrEmpty(emailText.Trim()))
             {
                 btnNext.Visibility = Visibility.Visible;
             }

@@ -24,7 +24,7 @@ namespace TunnelUI.Pages
         /// True while the password is shown in the plain-text box txtpass; toggled only by
         /// Eye_Button_Click.
         /// </summary>
-        private bool flag = false;    
+        private bool isPasswordVisible = false;    
 
         System.Timers.Timer tm = new System.Timers.Timer(100);
         #region PRIVATE PROPERTIES
@@ -130,13 +130,13 @@ namespace TunnelUI.Pages
         /// </summary>
         private void Eye_Button_Click(object sender, RoutedEventArgs e)
         {
-            if (!this.flag)
+            if (!this.isPasswordVisible)
             {
                 txtpass.Text = txtPassword.Password;
                 txtpass.Visibility = Visibility.Visible;
                 txtPassword.Visibility = Visibility.Hidden;
                 this.eye_image.Source = new BitmapImage(new Uri(@"/Resources/Icons/Background/eyeimg-hide.png", UriKind.Relative));
-                this.flag = true;
+                this.isPasswordVisible = true;
             }
             else
             {
@@ -146,7 +146,7 @@ namespace TunnelUI.Pages
                 txtpass.Visibility = Visibility.Hidden;
                 txtPassword.Visibility = Visibility.Visible;
                 this.eye_image.Source = new BitmapImage(new Uri(@"/Resources/Icons/Background/eyeimg.png", UriKind.Relative));
-                this.flag = false;
+                this.isPasswordVisible = false;
             }
         }
 

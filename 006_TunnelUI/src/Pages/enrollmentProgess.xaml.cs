@@ -36,8 +36,7 @@ namespace TunnelUI.Pages
         /// </summary>
         public async Task<WebHandlerResponse> EnrollAsync()
         {
-            var response = await ViewModel.ProcessRequest();
-            return response;
+            return await ViewModel.ProcessRequest();
         }
     }
 }

@@ -614,20 +614,20 @@ namespace TunnelUI.ViewModel
 
                     foreach (var profile in profileFriendlyNameList.Item1)
                     {
-                        var temp = new ProfileFriendlyNameModel();
+                        var profileItem = new ProfileFriendlyNameModel();
 
                         // add image to the list where profile name is same as active name.
                         if (profile.Equals(profileFriendlyNameList.Item2, StringComparison.OrdinalIgnoreCase))
                         {
-                            temp.Image = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"/Resources/Icons/Tunnel - Green/Tunnel Icon - Green.png", UriKind.Relative));
+                            profileItem.Image = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"/Resources/Icons/Tunnel - Green/Tunnel Icon - Green.png", UriKind.Relative));
                         }
                         else
                         {
-                            temp.Image = null;
+                            profileItem.Image = null;
                         }
 
-                        temp.Text = profile;
-                        this.ProfileFriendlyNameModels.Add(temp);
+                        profileItem.Text = profile;
+                        this.ProfileFriendlyNameModels.Add(profileItem);
                     }
                 }
             }
@@ -873,8 +873,8 @@ namespace TunnelUI.ViewModel
 
         private void AboutDiagnosticWindow(object parameter)
         {
-            var aboutTunnel = new EnrollmentDetails(System.Windows.Application.Current.MainWindow, this.TunnelModel);
-            aboutTunnel.ShowDialog();
+            var enrollmentDetails = new EnrollmentDetails(System.Windows.Application.Current.MainWindow, this.TunnelModel);
+            enrollmentDetails.ShowDialog();
         }
 
         private void UpdateApplicationDetails()
@@ -1004,7 +1004,7 @@ namespace TunnelUI.ViewModel
             // Full-tunnel mode shows a single entry keyed "*" that collects domains from every
             // rule. The first rule adds this object and later rules find it again, so both
             // branches fill the same lists. With no rules, no "*" entry is added.
-            var storedApplication = new TunnelApplication()
+            var destinationsEntry = new TunnelApplication()
             {
                 ApplicationPath = "*",
                 FriendlyName = resourceManager.GetString("ConfiguredDestinations"),
@@ -1018,22 +1018,22 @@ namespace TunnelUI.ViewModel
                 var trafficAction = rule.TrafficAction;
                 var newDomains = rule.Destination;
 
-                if (!this.ApplicationAccessItems.TryGetValue(storedApplication.ApplicationPath, out var application))
+                if (!this.ApplicationAccessItems.TryGetValue(destinationsEntry.ApplicationPath, out var existingEntry))
                 {
-                    this.ApplicationAccessItems.Add(storedApplication.ApplicationPath, storedApplication);
+                    this.ApplicationAccessItems.Add(destinationsEntry.ApplicationPath, destinationsEntry);
                     this.AddDomainsFromTrafficRule(
-                        storedApplication.ManagedDomains,
-                        storedApplication.BlockedDomains,
-                        storedApplication.ExcludedDomains,
+                        destinationsEntry.ManagedDomains,
+                        destinationsEntry.BlockedDomains,
+                        destinationsEntry.ExcludedDomains,
                         newDomains,
                         trafficAction);
                 }
                 else
                 {
                     this.AddDomainsFromTrafficRule(
-                        application.ManagedDomains,
-                        application.BlockedDomains,
-                        application.ExcludedDomains,
+                        existingEntry.ManagedDomains,
+                        existingEntry.BlockedDomains,
+                        existingEntry.ExcludedDomains,
                         newDomains,
                         trafficAction);
                 }                
@@ -1042,8 +1042,7 @@ namespace TunnelUI.ViewModel
 
         private async Task<bool> CheckForCaptivePortalAsync()
         {
-            var isCaptivePortal = await this.captivePortalDetector.IsCaptivePortalAsync();
-            return isCaptivePortal;
+            return await this.captivePortalDetector.IsCaptivePortalAsync();
         }
 
         private bool IsNetworkConnected()

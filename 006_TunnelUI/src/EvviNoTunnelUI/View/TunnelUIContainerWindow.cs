@@ -291,10 +291,10 @@ namespace EvviNoTunnelUI.View
         /// </summary>
         private void InitializeSystemTrayMenu()
         {
-            int i = 0;
-            int j = 0;
+            int debugItemIndex = 0;
+            int kernelTraceItemIndex = 0;
             int index = 0;
-            int index1 = 0;
+            int toggleItemIndex = 0;
 
             if (ViewModel == null)
             {
@@ -309,36 +309,36 @@ namespace EvviNoTunnelUI.View
 
             TrayMenu = new ContextMenu();
             tunnelstatus.Click += Status_Click;
-            i = index++;
-            MenuItem tunnelStart = null;
-            MenuItem tunnelStop = null;
+            debugItemIndex = index++;
+            MenuItem kernelTraceStart = null;
+            MenuItem kernelTraceStop = null;
             MenuItem toggleTunnelOff = null;
             MenuItem toggleTunnelOn = null;
-            MenuItem debugoff = null;
-            MenuItem DebugOn = null;
+            MenuItem debugOff = null;
+            MenuItem debugOn = null;
 
             TrayMenu.MenuItems.Add(tunnelstatus);
             // Only one of the two debug items is added. It shows Debug Off when the current level
             // is at or above DEBUG, and Debug On otherwise.
             if ((int)(Logger.LogLevel) >= (int)LOG_LEVEL.LOG_LVL_DEBUG)
             {
-                debugoff = new MenuItem()
+                debugOff = new MenuItem()
                 {
-                    Index = i,
+                    Index = debugItemIndex,
                     Text = TunnelUI.Properties.Resources.SystemTrayDebugOff
                 };
-                debugoff.Click += SystemTrayLogDebugOff_Click;
-                TrayMenu.MenuItems.Add(debugoff);
+                debugOff.Click += SystemTrayLogDebugOff_Click;
+                TrayMenu.MenuItems.Add(debugOff);
             }
             else
             {
-                DebugOn = new MenuItem()
+                debugOn = new MenuItem()
                 {
-                    Index = i,
+                    Index = debugItemIndex,
                     Text = TunnelUI.Properties.Resources.SystemTrayDebugOn
                 };
-                DebugOn.Click += SystemTrayLogDebugOn_Click;
-                TrayMenu.MenuItems.Add(DebugOn);
+                debugOn.Click += SystemTrayLogDebugOn_Click;
+                TrayMenu.MenuItems.Add(debugOn);
             }
 
             KERNEL_TRACE_STATE kernelTraceState = ViewModel.GetKernelTraceState();
@@ -348,46 +348,46 @@ namespace EvviNoTunnelUI.View
                 ViewModel.TunnelModel.KernelTracerStarted = kernelTraceState;
             if (ViewModel.TunnelModel.KernelTracerEnableMenu == true)
             {
-                j = index++;
-                tunnelStart = new MenuItem()
+                kernelTraceItemIndex = index++;
+                kernelTraceStart = new MenuItem()
                 {
-                    Index = j,
+                    Index = kernelTraceItemIndex,
                     Text = TunnelUI.Properties.Resources.SystemTrayKernelTraceStart
                 };
-                tunnelStart.Click += SystemTrayKernelTraceStart_Click;
+                kernelTraceStart.Click += SystemTrayKernelTraceStart_Click;
 
                 // Start and Stop share one index because only one of them is ever added to the
                 // menu.
-                tunnelStop = new MenuItem()
+                kernelTraceStop = new MenuItem()
                 {
-                    Index = j,
+                    Index = kernelTraceItemIndex,
                     Text = TunnelUI.Properties.Resources.SystemTrayKernelTraceStop
                 };
-                tunnelStop.Click += SystemTrayKernelTraceStop_Click;
+                kernelTraceStop.Click += SystemTrayKernelTraceStop_Click;
 
                 if (ViewModel.TunnelModel.KernelTracerStarted == KERNEL_TRACE_STATE.KERNEL_TRACE_STRATED)
                 {
-                    TrayMenu.MenuItems.Add(tunnelStop);
+                    TrayMenu.MenuItems.Add(kernelTraceStop);
                 }
                 else
                 {
-                    TrayMenu.MenuItems.Add(tunnelStart);
+                    TrayMenu.MenuItems.Add(kernelTraceStart);
                 }
             }
 
             if (ViewModel.TunnelModel.TunnelToggleMenu == true)
             {
-                index1 = index++;
+                toggleItemIndex = index++;
                 toggleTunnelOn = new MenuItem()
                 {
-                    Index = index1,
+                    Index = toggleItemIndex,
                     Text = TunnelUI.Properties.Resources.SystemTrayEnableTunnel
                 };
                 toggleTunnelOn.Click += SystemTrayEnableTunnel_Click;
 
                 toggleTunnelOff = new MenuItem()
                 {
-                    Index = index1,
+                    Index = toggleItemIndex,
                     Text = TunnelUI.Properties.Resources.SystemTrayDisableTunnel
                 };
                 toggleTunnelOff.Click += SystemTrayDisableTunnel_Click;

@@ -131,12 +131,12 @@ namespace TunnelUI.View.Standalone
             // The enrollment status is set before the download status is awaited. That awaited
             // result decides whether fresh details are shown or a retry prompt.
             tunnelModel.SetEnrollmentStatus(true);
-            bool isNotificationRequired = await tunnelModel.GetDownloadStatusAsync();
+            bool isDownloadComplete = await tunnelModel.GetDownloadStatusAsync();
 
-            if (isNotificationRequired)
+            if (isDownloadComplete)
             {
-                // isNotificationRequired is true in this branch, so this re-enables sync.
-                SyncConfig.IsEnabled = isNotificationRequired;
+                // isDownloadComplete is true in this branch, so this re-enables sync.
+                SyncConfig.IsEnabled = isDownloadComplete;
                 SyncText.Foreground = Brushes.DodgerBlue;
                 SyncImage.Source = new BitmapImage(new Uri("/Resources/Icons/Refresh/refresh.png", UriKind.Relative));
                 LastUpdate.Foreground = Brushes.Black;
@@ -240,25 +240,25 @@ namespace TunnelUI.View.Standalone
         /// </summary>
         private void CollectTunnelRelatedInfo(FolderBrowserDialog folderDlg)
         {
-            string tempFolderDlgForZip = $"{folderDlg.SelectedPath}\\tunnel_temp";
+            string tempFolderPath = $"{folderDlg.SelectedPath}\\tunnel_temp";
             try
             {
                 // A leftover staging folder from an earlier run is deleted first so that stale
                 // exports are not zipped again.
-                if (Directory.Exists(tempFolderDlgForZip))
+                if (Directory.Exists(tempFolderPath))
                 {
-                    Directory.Delete(tempFolderDlgForZip, true);
+                    Directory.Delete(tempFolderPath, true);
                 }
 
-                Directory.CreateDirectory(tempFolderDlgForZip);
+                Directory.CreateDirectory(tempFolderPath);
                 // A fresh GUID per run keeps earlier zips in the same folder from being
                 // overwritten.
                 zipFolderFileName = $"{folderDlg.SelectedPath}\\{Guid.NewGuid().ToString()}_All_Tunnel_logs.zip";
                 // The IPC client performs the exports and the zipping. Any exception is logged and
                 // leaves no zip behind, which the caller reports as an error.
-                TunnelIpcClient.ExportRegistries(tempFolderDlgForZip);
-                TunnelIpcClient.ExportNetworkInformation(tempFolderDlgForZip);
-                TunnelIpcClient.ZipIt(tempFolderDlgForZip, zipFolderFileName);
+                TunnelIpcClient.ExportRegistries(tempFolderPath);
+                TunnelIpcClient.ExportNetworkInformation(tempFolderPath);
+                TunnelIpcClient.ZipIt(tempFolderPath, zipFolderFileName);
             }
             catch (Exception ex)
             {
@@ -266,9 +266,9 @@ namespace TunnelUI.View.Standalone
             }
             finally
             {
-                if (Directory.Exists(tempFolderDlgForZip))
+                if (Directory.Exists(tempFolderPath))
                 {
-                    Directory.Delete(tempFolderDlgForZip, true);
+                    Directory.Delete(tempFolderPath, true);
                 }
             }
         }
