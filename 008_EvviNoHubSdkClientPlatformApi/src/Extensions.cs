@@ -265,13 +265,13 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Api
                             Type listItemType = listType.GenericTypeArguments[0];
 
                             MethodInfo createTypeIm = createTypeMi.MakeGenericMethod(typeof(List<object>));
-                            List<object> parameter = (List<object>)createTypeIm.Invoke(null, []);
+                            List<object> list = (List<object>)createTypeIm.Invoke(null, []);
                             MethodInfo extractAndAddIm = extractAndAddMi.MakeGenericMethod(typeof(List<object>), listItemType);
                             foreach (var d in data.ListValue.Values)
                             {
-                                extractAndAddIm.Invoke(null, [parameter, d]);
+                                extractAndAddIm.Invoke(null, [list, d]);
                             }
-                            return parameter.CastType<T>();
+                            return list.CastType<T>();
                         }
                         // T must be a constructible generic list such as List<int>, whose first
                         // type argument gives the element type. Arrays and non-generic lists fail
@@ -282,13 +282,13 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Api
                             Type listItemType = listType.GenericTypeArguments[0];
 
                             MethodInfo createTypeIm = createTypeMi.MakeGenericMethod(typeof(T));
-                            T parameter = (T)createTypeIm.Invoke(null, []);
+                            T list = (T)createTypeIm.Invoke(null, []);
                             MethodInfo extractAndAddIm = extractAndAddMi.MakeGenericMethod(typeof(T), listItemType);
                             foreach (var d in data.ListValue.Values)
                             {
-                                extractAndAddIm.Invoke(null, [parameter, d]);
+                                extractAndAddIm.Invoke(null, [list, d]);
                             }
-                            return parameter;
+                            return list;
                         }
                         break;
                     case HubData.ValueOneofCase.MapValue:
@@ -312,28 +312,28 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Api
                             Type nvpItemType = nvpType.GenericTypeArguments[1];
 
                             MethodInfo createTypeIm = createTypeMi.MakeGenericMethod(typeof(T));
-                            T parameter = (T)createTypeIm.Invoke(null, []);
+                            T map = (T)createTypeIm.Invoke(null, []);
                             MethodInfo extractAndAddIm = extractAndAddNvpMi.MakeGenericMethod(typeof(T), nvpItemType);
                             foreach (var d in data.MapValue.Values)
                             {
-                                extractAndAddIm.Invoke(null, [parameter, d.Key, d.Value]);
+                                extractAndAddIm.Invoke(null, [map, d.Key, d.Value]);
                             }
-                            return parameter;
+                            return map;
                         }
                         // A list target for a map keeps only the values and drops the keys.
                         if (typeof(IList).IsAssignableFrom(typeof(T)))
                         {
-                            Type nvpType = typeof(T);
-                            Type nvpItemType = nvpType.GenericTypeArguments[0];
+                            Type listType = typeof(T);
+                            Type listItemType = listType.GenericTypeArguments[0];
 
                             MethodInfo createTypeIm = createTypeMi.MakeGenericMethod(typeof(T));
-                            T parameter = (T)createTypeIm.Invoke(null, []);
-                            MethodInfo extractAndAddIm = extractAndAddMi.MakeGenericMethod(typeof(T), nvpItemType);
+                            T list = (T)createTypeIm.Invoke(null, []);
+                            MethodInfo extractAndAddIm = extractAndAddMi.MakeGenericMethod(typeof(T), listItemType);
                             foreach (var d in data.MapValue.Values)
                             {
-                                extractAndAddIm.Invoke(null, [parameter, d.Value]);
+                                extractAndAddIm.Invoke(null, [list, d.Value]);
                             }
-                            return parameter;
+                            return list;
                         }
                         break;
                     default:

@@ -249,9 +249,9 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Api
         /// <returns>A hash string representing the HubData object</returns>
         public static string CreateHash(this HubData data)
         {
-            using SHA256 SHA256 = SHA256.Create();
-            byte[] byteString = data.ToByteArray();
-            return BitConverter.ToString(SHA256.ComputeHash(byteString)).Replace("-", "");
+            using SHA256 sha256 = SHA256.Create();
+            byte[] bytes = data.ToByteArray();
+            return BitConverter.ToString(sha256.ComputeHash(bytes)).Replace("-", "");
         }
 
         public static HubData ToHubData<T>(this T value)
@@ -393,7 +393,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Api
                         {
                             data.ObjectValue = ((JArray)(object)value).ToString(Newtonsoft.Json.Formatting.None);
                         }
-                        else if (((object)value) is System.Collections.IDictionary dict)
+                        else if (value is System.Collections.IDictionary dict)
                         {
                             data.MapValue = new HubDataMap();
                             var en = dict.GetEnumerator();
@@ -405,7 +405,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Api
                                 data.MapValue.Values.Add((string)keyValue.Key, keyValue.Value is HubData hubData ? hubData : ToHubData(keyValue.Value));
                             }
                         }
-                        else if (((object)value) is System.Collections.IEnumerable enumerable)
+                        else if (value is System.Collections.IEnumerable enumerable)
                         {
                             data.ListValue = new HubDataList();
                             foreach (var item in enumerable)

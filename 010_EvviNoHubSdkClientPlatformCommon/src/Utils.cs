@@ -397,18 +397,18 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.CommonUtilities
 
       foreach ( FileInfo sourceFile in directory.GetFiles () )
       {
-        string temppath = Path.Combine ( dest, sourceFile.Name );
+        string destFile = Path.Combine ( dest, sourceFile.Name );
         // overwrite is false, so an existing file of the same name throws IOException and leaves
         // the copy partly done.
-        sourceFile.CopyTo ( temppath, false );
+        sourceFile.CopyTo ( destFile, false );
       }
 
       if ( deepCopy )
       {
         foreach ( DirectoryInfo subdir in subDirs )
         {
-          string temppath = Path.Combine ( dest, subdir.Name );
-          if ( !CopyDirectory ( subdir.FullName, temppath, deepCopy ) )
+          string destSubdir = Path.Combine ( dest, subdir.Name );
+          if ( !CopyDirectory ( subdir.FullName, destSubdir, deepCopy ) )
           {
             return false;
           }

@@ -179,7 +179,7 @@ namespace EvviNo.Hub.HubApi.Common
             // Convert.ToBoolean on a string accepts only "True" or "False" in any case; null gives
             // false, and any other text throws FormatException, which the callers' catch blocks
             // turn into false.
-            var result = Convert.ToBoolean(Convert.ToBoolean(responseEntity?.Response?.ToString()));
+            var result = Convert.ToBoolean(responseEntity?.Response?.ToString());
             logger.LogInformation("Communication setting request returned: {result}", result);
             return result;
         }

@@ -368,8 +368,7 @@ namespace EvviNo.Hub.HubApi.Common
         private T_ResponseType ExtractResponse<T_ResponseType>(string responseString, bool logResponse)
         {
             logger.LogDebug("Response received: length: {responseLength}, Content: {response}", responseString.Length, logResponse ? responseString : "*********");
-            var responseObject = ObjectSerialization.DeserializeObject<T_ResponseType>(responseString);
-            return responseObject;
+            return ObjectSerialization.DeserializeObject<T_ResponseType>(responseString);
         }
 
 

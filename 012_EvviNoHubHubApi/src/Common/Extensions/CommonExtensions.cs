@@ -236,8 +236,7 @@ namespace EvviNo.Hub.HubApi.Common.Extensions
         public static bool IsSet(this string? value)
         {
             if (string.IsNullOrEmpty(value)) return false;
-            var temp = value!.ToLowerInvariant();
-            return Array.IndexOf(BoolTrueStringSet, temp) >= 0;
+            return Array.IndexOf(BoolTrueStringSet, value!.ToLowerInvariant()) >= 0;
         }
 
         /// <summary>
@@ -278,9 +277,9 @@ namespace EvviNo.Hub.HubApi.Common.Extensions
             try
             {
                 // should handle primitives
-                if (data is T variable)
+                if (data is T typed)
                 {
-                    result = variable;
+                    result = typed;
                     return true;
                 }
 
@@ -290,8 +289,8 @@ namespace EvviNo.Hub.HubApi.Common.Extensions
                     return default(T) == null;
                 // If the enum parse fails, control falls through to the later branches and usually
                 // ends at the final cast.
-                if (typeof(T).IsEnum && data is string variable1)
-                    if (variable1.TryParseEnum(out result))
+                if (typeof(T).IsEnum && data is string enumText)
+                    if (enumText.TryParseEnum(out result))
                         return true;
                 if (typeof(T) == typeof(bool) && data is string s)
                 {
@@ -314,19 +313,19 @@ namespace EvviNo.Hub.HubApi.Common.Extensions
 
                 else if (typeof(T) == typeof(DateTimeOffset))
                 {
-                    if (data is string item1)
+                    if (data is string text)
                     {
                         // The DateTime, DateTimeOffset and TimeSpan parses also use the current
                         // culture, so the accepted formats vary by machine.
-                        result = DateTimeOffset.Parse(item1).CastTo<T>();
+                        result = DateTimeOffset.Parse(text).CastTo<T>();
                         return true;
                     }
                 }
                 else if (typeof(T) == typeof(DateTime))
                 {
-                    if (data is string item)
+                    if (data is string text)
                     {
-                        result = DateTime.Parse(item).CastTo<T>();
+                        result = DateTime.Parse(text).CastTo<T>();
                         return true;
                     }
                 }
@@ -351,10 +350,10 @@ namespace EvviNo.Hub.HubApi.Common.Extensions
                     if (!(data is JObject)) return false;
                 }
 
-                else if (data is JObject variable2)
+                else if (data is JObject jObject)
                 {
                     // For any other T, a JObject is deserialised through Json.NET instead of cast.
-                    result = variable2.ToObject<T>();
+                    result = jObject.ToObject<T>();
                     return true;
                 }
                 else if (typeof(T) == typeof(byte[]))
@@ -371,15 +370,15 @@ namespace EvviNo.Hub.HubApi.Common.Extensions
                 {
                     // Local times are converted to UTC first. Other kinds are formatted as they
                     // are, so an Unspecified value is labelled "Z" without any shift.
-                    if (data is DateTime value)
-                        if (value.Kind == DateTimeKind.Local)
-                            result = value.ToUniversalTime().ToString("u", CultureInfo.InvariantCulture).CastTo<T>();
+                    if (data is DateTime dateTime)
+                        if (dateTime.Kind == DateTimeKind.Local)
+                            result = dateTime.ToUniversalTime().ToString("u", CultureInfo.InvariantCulture).CastTo<T>();
                         else
-                            result = value.ToString("u").CastTo<T>();
-                    else if (data is DateTimeOffset value2)
-                        result = value2.ToString("u", CultureInfo.InvariantCulture).CastTo<T>();
-                    else if (data is byte[] value3)
-                        result = Convert.ToBase64String(value3).CastTo<T>();
+                            result = dateTime.ToString("u").CastTo<T>();
+                    else if (data is DateTimeOffset dateTimeOffset)
+                        result = dateTimeOffset.ToString("u", CultureInfo.InvariantCulture).CastTo<T>();
+                    else if (data is byte[] bytes)
+                        result = Convert.ToBase64String(bytes).CastTo<T>();
                     else
                         result = string.Format("{0}", data).CastTo<T>();
                     return true;
