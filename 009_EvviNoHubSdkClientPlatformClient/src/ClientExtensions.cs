@@ -122,8 +122,8 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
             // The reply is awaited before any extraction takes place. A failed status is not
             // checked here, so callers that need the status should use the out-parameter
             // overloads.
-            var responseContent = await client.PublishRequestAsync(hubMessage).ConfigureAwait(false);
-            return API.Extensions.ExtractValue<_ResponseType>(responseContent);
+            var response = await client.PublishRequestAsync(hubMessage).ConfigureAwait(false);
+            return API.Extensions.ExtractValue<_ResponseType>(response);
         }
         
         /// <summary>
@@ -135,8 +135,8 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
             var hubMessage = new API.HubMessage { Name = name };
             if (destination != null) hubMessage.Destination = destination;
             if (requestContent != null) hubMessage.Content = API.Helpers.ToHubData(requestContent);
-            var responseContent = await client.PublishRequestAsync(hubMessage).ConfigureAwait(false);
-            return API.Extensions.ExtractValue<_ResponseType>(responseContent);
+            var response = await client.PublishRequestAsync(hubMessage).ConfigureAwait(false);
+            return API.Extensions.ExtractValue<_ResponseType>(response);
         }
 
         /// <summary>
@@ -158,8 +158,8 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
                 hubMessage.Name = "Get" + typeof(_ResponseType).Name;
                 if (destination != null) hubMessage.Destination = destination;
             }
-            var responseContent = await client.PublishRequestAsync(hubMessage).ConfigureAwait(false);
-            return API.Extensions.ExtractValue<_ResponseType>(responseContent);
+            var response = await client.PublishRequestAsync(hubMessage).ConfigureAwait(false);
+            return API.Extensions.ExtractValue<_ResponseType>(response);
         }
 
         /// <summary>

@@ -214,7 +214,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 					    "EvviNo.Hub.Sdk.ClientPlatform"
 				    }
 				};
-				_remoteHandler = (IRemoteMessagePlugin)await _pluginContainer.LoadSinglePlugin<_RemoteMessageInterface>(this, remoteAssemblyFilter).ConfigureAwait(false);
+				_remoteHandler = await _pluginContainer.LoadSinglePlugin<_RemoteMessageInterface>(this, remoteAssemblyFilter).ConfigureAwait(false);
 				if (_remoteHandler == null)
 				{
 					Utils.Logger.LogWarning("{clientLocation} | {pluginName} | Start | Remote Message Plugin Not Found", Location, typeof(_PluginType).Name);
@@ -649,7 +649,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 				{
 					Utils.Logger.LogWarning("{clientLocation} | {pluginName} | {currentMethod} | {messageName} | {messageNotify} | {messageId} | {handlerPluginName} | being handled as request message. Response will be ignored.", Location, typeof(_PluginType).Name, Utils.GetCurrentMethod(), message.Name, message.Notify, message.Id, handler.Plugin.Name);
 					// The handler's response is discarded for events.
-					var response = await reqRegistration.Handler(message).ConfigureAwait(false);
+					await reqRegistration.Handler(message).ConfigureAwait(false);
 					return;
 				}
 
@@ -677,8 +677,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 				var reqRegistration = handler as MessageRegistration<HubRequestHandler>;
 				if (reqRegistration != null)
 				{
-					var response = await reqRegistration.Handler(message).ConfigureAwait(false);
-					return response;
+					return await reqRegistration.Handler(message).ConfigureAwait(false);
 				}
 
 				var evtRegistration = handler as MessageRegistration<HubEventHandler>;
@@ -868,12 +867,10 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 				if (!message.IsCacheMessage())
 				{
 					// Handle notification and execute local event registrations
-					var (item1, item2) = await HandleEventNotificationAndLocalRegistrationsAsync(message).ConfigureAwait(false);
-					responseContext = item1;
-					var nullable = item2;
-					if (nullable != null)
+					(responseContext, var result) = await HandleEventNotificationAndLocalRegistrationsAsync(message).ConfigureAwait(false);
+					if (result.HasValue)
 					{
-						return (bool)nullable;
+						return result.Value;
 					}
 				}
 
@@ -915,8 +912,8 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 				if (responseContext.Response.IsDone())
 				{
 					// A Done Before response ends the event here. The result is true only when its
-					// status is 200.
-					return (responseContext, (int)responseContext.Response.Status == 200);
+					// status is Success.
+					return (responseContext, responseContext.Response.Status == MessageStatus.Success);
 				}
 			}
 
@@ -990,9 +987,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 				if (!message.IsCacheMessage())
 				{
 					// Handle notification and execute local request registrations
-					var (item1, item2) = await HandleRequestNotificationAndLocalRegistrationsAsync(message).ConfigureAwait(false);
-					responseContext = item1;
-					var shortCircuit = item2;
+					(responseContext, var shortCircuit) = await HandleRequestNotificationAndLocalRegistrationsAsync(message).ConfigureAwait(false);
 					if (shortCircuit)
 					{
 						return responseContext?.Response;
@@ -1098,9 +1093,9 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client
 		private bool OkToSendNotifyComplete(HubMessage message, ResponseContext responseContext)
 		{
 			// The After notification goes out only for a top-level request (Notify None) that
-			// ended with status 200 and came from this client or no source. Cache messages never
+			// ended with status Success and came from this client or no source. Cache messages never
 			// get one.
-			return message.Notify == NotifyType.None && responseContext != null && (int)responseContext.Response.Status == 200 && (string.IsNullOrEmpty(message.Source) || message.Source == Location) && !message.IsCacheMessage();
+			return message.Notify == NotifyType.None && responseContext != null && responseContext.Response.Status == MessageStatus.Success && (string.IsNullOrEmpty(message.Source) || message.Source == Location) && !message.IsCacheMessage();
 		}
 
 		private bool OkToSendRemoteRequestMessage(HubMessage message, ResponseContext responseContext)

@@ -5,7 +5,6 @@ using System.IO.Compression;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
-using IpcProtoages = EvviNo.Hub.Sdk.ClientPlatform.Api;
 using Microsoft.Extensions.Logging;
 using MongoDB.Bson;
 using EvviNo.Hub.Sdk.ClientPlatform.Api;
@@ -42,7 +41,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
             }
         }
 
-        public IpcProtoages.HostConnectionState ConnectionState
+        public HostConnectionState ConnectionState
         {
             get { return _connectionState; }
             set { _connectionState = value; }
@@ -53,10 +52,10 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
         public bool Started { get; set; } = false;
         protected Task _connectionHandlerTask;        // ConnectionHandler for this protocol 
         protected static readonly TimeSpan ConnectionLogInterval = new TimeSpan(0, 0, 10);
-        private IpcProtoages.HostConnectionState _connectionState;
+        private HostConnectionState _connectionState;
 
         public abstract CancellationTokenSource Cancellation { get; }
-        public abstract IpcProtoages.IpcProtocol Protocol { get; }
+        public abstract IpcProtocol Protocol { get; }
 
         protected RemoteMessageHandlerBase(RemoteMessagePluginBase remotePlugin)
         {
@@ -73,7 +72,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
         /// <param name="context"></param>
         /// <param name="request"></param>
         /// <returns></returns>
-        protected abstract Task<IpcProtoages.ConnectResponse> SendConnectMessageAsync(ConnectRequest request, IConnectionHandlerContext context);
+        protected abstract Task<ConnectResponse> SendConnectMessageAsync(ConnectRequest request, IConnectionHandlerContext context);
         public abstract SubscribeRespsonse Subscribe(SubscribeRequest request);
         public abstract Task<SubscribeRespsonse> SubscribeAsync(object context, SubscribeRequest request);
         public abstract Task<SubscribeRespsonse> SubscribeAsync(SubscribeRequest request);
@@ -179,7 +178,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
         /// <returns>true if allowed, false otherwise.</returns>
         protected virtual Task<HostConnectionState> HandleGetClientSettings(IConnectionHandlerContext context)
         {
-            return Task.FromResult(IpcProtoages.HostConnectionState.Unknown);
+            return Task.FromResult(HostConnectionState.Unknown);
         }
         protected virtual Task OnConnected(IConnectionHandlerContext context)
         {
@@ -246,7 +245,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
                         // Reset on every attempt. The code after the catch treats Unknown as "no
                         // outcome was recorded", which tells apart a clean close, an auth failure
                         // and a rejection.
-                        context.NewConnectionState = IpcProtoages.HostConnectionState.Unknown;
+                        context.NewConnectionState = HostConnectionState.Unknown;
                         context.NewErrorMessage = null;
                         // Counts attempts since the last success. SetConnectionState and a
                         // completed connection reset it to zero.
@@ -270,13 +269,13 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
                         // After a rejection the host's client settings are checked first. Any
                         // result other than Unknown counts as still refused and goes to the retry
                         // path.
-                        if ((context.LastConnectionState == IpcProtoages.HostConnectionState.PolicyTagsRejected) ||
-                            (context.LastConnectionState == IpcProtoages.HostConnectionState.ProcessRejected))
+                        if ((context.LastConnectionState == HostConnectionState.PolicyTagsRejected) ||
+                            (context.LastConnectionState == HostConnectionState.ProcessRejected))
                         {
                             context.NewConnectionState = await HandleGetClientSettings(context).ConfigureAwait(false);
                             Logger.LogDebug("{clientLocation} | {connectionId} | {protocol} | {currentMethod} | HandleGetClientSettings returned: {contextNewConnectionState}, connection state: {contextLastConnectionState}",
                                 _client.Location, this.ConnectionId, this.Protocol, GetCurrentMethod(), context.NewConnectionState, context.LastConnectionState);
-                            if (context.NewConnectionState != IpcProtoages.HostConnectionState.Unknown)
+                            if (context.NewConnectionState != HostConnectionState.Unknown)
                             {
                                 throw new ConnectionFailedException(string.Format("Connect settings request failed. {0}", context.NewConnectionState));
                             }
@@ -376,11 +375,11 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
 
                             if (context.ConnectionId.IsNullOrEmpty())
                             {
-                                context.NewConnectionState = IpcProtoages.HostConnectionState.ProcessRejected;
+                                context.NewConnectionState = HostConnectionState.ProcessRejected;
                                 throw new ConnectionFailedException("Connect failed. Id is null.");
                             }
                             this.ConnectionId = context.ConnectionId;
-                            this.SetConnectionState(IpcProtoages.HostConnectionState.Connected);
+                            this.SetConnectionState(HostConnectionState.Connected);
                             Logger.LogDebug("{clientLocation} | {connectResponseId} | {protocol} | {currentMethod} | Connect Response Received. Blocking connection loop until stream completes.",
                                 _client.Location, connectResponse.Id, this.Protocol, GetCurrentMethod());
 
@@ -392,7 +391,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
                             // reconnect counts from zero.
                             this.ConnectionAttempts = 0;
 
-                            context.NewConnectionState = IpcProtoages.HostConnectionState.ConnectionClosed;
+                            context.NewConnectionState = HostConnectionState.ConnectionClosed;
                             Logger.LogDebug("{clientLocation} | {connectResponseId} | {protocol} | {currentMethod} | Connect completed.",
                                 _client.Location, connectResponse.Id, this.Protocol, GetCurrentMethod());
                         }
@@ -493,14 +492,14 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
             int delay = 1000;
             switch (newConnectionState)
             {
-                case IpcProtoages.HostConnectionState.ProcessRejected:
+                case HostConnectionState.ProcessRejected:
                     delay = RemoteMessageHandlerBase.RejectedConnectionInterval;
                     break;
-                case IpcProtoages.HostConnectionState.GenericError:
+                case HostConnectionState.GenericError:
                     break;
-                case IpcProtoages.HostConnectionState.ExceptionAuth:
+                case HostConnectionState.ExceptionAuth:
                     break;
-                case IpcProtoages.HostConnectionState.PolicyTagsRejected:
+                case HostConnectionState.PolicyTagsRejected:
                     break;
             }
             if (clientCancellation.IsCancellationRequested == false)
@@ -543,13 +542,13 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
             // Entering Connected sets ConnectedEvent and resets DisconnectedEvent. Leaving
             // Connected does the reverse, which releases the disconnect wait at the top of
             // ConnectionHandler.
-            if (ConnectionState == IpcProtoages.HostConnectionState.Connected)
+            if (ConnectionState == HostConnectionState.Connected)
             {
                 _client.ConnectedEvent.Set();
                 _client.DisconnectedEvent.Reset();
                 this.ConnectionAttempts = 0;
             }
-            else if (oldState == IpcProtoages.HostConnectionState.Connected)
+            else if (oldState == HostConnectionState.Connected)
             {
                 _client.ConnectedEvent.Reset();
                 _client.DisconnectedEvent.Set();
@@ -568,7 +567,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
                 // The argument is true only for Connected. A change between two non-connected
                 // states, such as ConnectionClosed to ProcessRejected, is still raised, with
                 // false.
-                ConnectionChanged(ConnectionState == IpcProtoages.HostConnectionState.Connected);
+                ConnectionChanged(ConnectionState == HostConnectionState.Connected);
             }
         }
 
@@ -602,7 +601,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.Core
 
         protected LogLevel GetLogLevel()
         {
-            return Utils.DebugContextToLogLevel(2u);
+            return Utils.DebugContextToLogLevel((uint)Utils.DebugContextModes.Connections);
         }
 
         protected virtual IConnectionHandlerContext CreateConnectionHandlerContext(IConnectionHandlerContext previousContext)

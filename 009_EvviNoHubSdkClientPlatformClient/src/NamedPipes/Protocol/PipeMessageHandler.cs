@@ -295,11 +295,11 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.NamedPipes.Protocol
 			// The path is lower-cased so the assembly check compares paths without regard to case.
 			var clientExePath = auth.GetClientExecutablePath(pipe?.Pipe?.SafePipeHandle).ToLowerInvariant();
 
-			var assemblyPresent = _client.Settings.Security?.RemoteAssemblyInfo;
-			if (pipe != null && assemblyPresent != null)
+			var remoteAssemblyInfo = _client.Settings.Security?.RemoteAssemblyInfo;
+			if (pipe != null && remoteAssemblyInfo != null)
 			{
-				pipe.ValidateAssembly(clientExePath, assemblyPresent.Name, assemblyPresent.Path,
-					assemblyPresent.PublicKey, logPrefix);
+				pipe.ValidateAssembly(clientExePath, remoteAssemblyInfo.Name, remoteAssemblyInfo.Path,
+					remoteAssemblyInfo.PublicKey, logPrefix);
 				if (pipe.Status == AuthenticationStatus.Invalid)
 				{
 					throw new Exception($"Assembly file verification failed: {clientExePath}");
@@ -681,7 +681,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.NamedPipes.Protocol
 					return;
 				}
 
-				await HandleData(sender as ClientPipe, messageWrapper).ConfigureAwait(false);
+				await HandleData(clientPipe, messageWrapper).ConfigureAwait(false);
 			}
 			catch (Exception e)
 			{
@@ -1043,7 +1043,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.NamedPipes.Protocol
 		}
 
 		/// <summary>
-		/// Success means the host answered with StreamData or with a raw status value of 200. A
+		/// Success means the host answered with StreamData or with MessageStatus.Success. A
 		/// missing reply, a cancellation or an error all return false.
 		/// </summary>
 		public override async Task<bool> PublishEventAsync(HubMessage message, bool waitSent = false)
@@ -1069,7 +1069,7 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.Client.NamedPipes.Protocol
 
 				return response?.HubResponseMsg != null &&
 					   (response.HubResponseMsg.Status == MessageStatus.StreamData ||
-						(int) response.HubResponseMsg.Status == 200);
+						response.HubResponseMsg.Status == MessageStatus.Success);
 			}
 			catch (OperationCanceledException e)
 			{
