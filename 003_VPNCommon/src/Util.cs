@@ -34,8 +34,15 @@ namespace VPNCommon
         }
 
         #region registry
+        /// <summary>
+        /// Mono's registry loses a key that two threads open and close at the same time (its
+        /// values read as missing), so the reads and writes of the tunnel's settings take turns.
+        /// </summary>
+        public static readonly object RegistryLock = new object();
+
         private static object GetRegistryValue(string keyPath, string valueName)
         {
+            lock (RegistryLock)
             using (var key = Registry.LocalMachine.OpenSubKey(keyPath))
             {
                 return key?.GetValue(valueName);
@@ -46,6 +53,7 @@ namespace VPNCommon
         {
             try
             {
+                lock (RegistryLock)
                 using (var key = Registry.LocalMachine.CreateSubKey(keyPath))
                 {
                     key.SetValue(valueName, value, kind);

@@ -357,6 +357,7 @@ namespace TunnelClient
         /// </summary>
         private static void WriteProfileXml<T>(string valueName, T section)
         {
+            lock (Util.RegistryLock)
             using (var registryKey = Registry.LocalMachine.CreateSubKey(Constants.REGISTRY_LOCATION))
             {
                 if (section == null)
@@ -377,6 +378,7 @@ namespace TunnelClient
         /// </summary>
         private static string ReadRegistrySnapshot()
         {
+            lock (Util.RegistryLock)
             using (var registryKey = Registry.LocalMachine.OpenSubKey(Constants.REGISTRY_LOCATION))
             {
                 return registryKey == null ? string.Empty : string.Join("\n", registryKey.GetValueNames().Select(name =>
