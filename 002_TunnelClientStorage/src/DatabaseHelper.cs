@@ -901,7 +901,7 @@ namespace TunnelClient.Storage
                     }
 
                     Log.DebugLog("GetDeviceJwtToken:: ConfigUuid {0} deviceudid {1}", uuid, deviceUdid);
-                    return GetJwt(uuid);
+                    return GetJwt(uuid) ?? string.Empty;
                 }
             }
             catch (Exception ex)
@@ -1042,8 +1042,8 @@ namespace TunnelClient.Storage
         }
 
         /// <summary>
-        /// Returns the first JwtToken value for the configuration, or an empty string when there is
-        /// none or the read fails. A stored empty token and a missing entry give the same result.
+        /// Returns the first JwtToken value for the configuration, which may be an empty token, or
+        /// null when there is none or the read fails.
         /// </summary>
         private string GetJwt(Guid uuid)
         {
@@ -1079,42 +1079,12 @@ namespace TunnelClient.Storage
                 Log.LogException(ex, "IsJwtTokenEntryExist");
             }
 
-            return string.Empty;
-        }
-
-        /// <summary>
-        /// True when at least one JwtToken entry exists for the configuration, even if it holds an
-        /// empty token.
-        /// </summary>
-        private bool IsJwtTokenKeyExists(Guid uuid)
-        {
-            try
-            {
-                using (DbCommand cmd = conn.CreateCommand())
-                {
-                    cmd.CommandText = @"SELECT COUNT(*) FROM CONFIGURATIONLOOKUP WHERE ConfigurationUuid=@ConfigurationUuid AND [Key]=@Key;";
-                    DbParameter param1 = cmd.CreateParameter();
-                    param1.ParameterName = "@ConfigurationUuid";
-                    cmd.Parameters.Add(param1);
-                    param1.Value = uuid;
-
-                    DbParameter param2 = cmd.CreateParameter();
-                    param2.ParameterName = "@Key";
-                    cmd.Parameters.Add(param2);
-                    param2.Value = "JwtToken";
-                    return Convert.ToInt64(cmd.ExecuteScalar()) > 0;
-                }
-            }
-            catch (Exception ex)
-            {
-                Log.LogException(ex, "IsJwtTokenKeyExists");
-            }
-            return false;
+            return null;
         }
 
         /// <summary>
         /// Updates the JwtToken entry of the device's configuration or creates one. Existence is
-        /// judged by IsJwtTokenKeyExists, so an entry holding an empty token is updated rather than
+        /// judged by GetJwt, so an entry holding an empty token is updated rather than
         /// duplicated. The update branch changes every JwtToken row of that configuration.
         /// </summary>
         public bool SaveJWTToken(string jwtToken, string deviceUdid)
@@ -1141,7 +1111,7 @@ namespace TunnelClient.Storage
                     }
 
                     Log.DebugLog("SaveJWTToken:: ConfigUuid {0}", uuid);
-                    if (!IsJwtTokenKeyExists(uuid))
+                    if (GetJwt(uuid) == null)
                     {
                         cmd.Parameters.Clear();
                         cmd.CommandText = @"INSERT INTO CONFIGURATIONLOOKUP(LookupUuId, [Key], [Value], ConfigurationUuid) VALUES(@LookupUuId, @Key, @Value, @ConfigurationUuid);";
