@@ -431,9 +431,12 @@ namespace TunnelClient.Tests
             var model = new BradaDorModel(new TunnelGrpcClient(fixture.Key).GetIPCController(), null);
 
             model.GetConnectionStatus();
+            model.GetConfigurationStatus();
 
             Assert.Equal(VPN_STATE.VPN_DISCONNECTED, model.TunnelConnectionStatus);
             Assert.Equal(VPN_DISCONNECTED_REASON.VPN_TUNNEL_SYSTEM_SERVICE_NOT_RUNNING, model.TunnelDisconnectReason);
+            // Read from the registry instead, where the stand-in server's profile has no gateway certificate.
+            Assert.True(model.TunnelConfigurationStatus.HasFlag(PROFILE_CONF_STATUS.SERVER_CERT_ABSENT));
         }
 
         [Fact]

@@ -543,8 +543,7 @@ namespace TunnelUI.Model
             catch (Exception ex)
             {
                 Logger.LogException(ex, "Failed IPC GetConfigurationStatus, please check the Tunnel service is running");
-                // On any IPC failure the status comes from the registry, which itself may call the
-                // service for the device id.
+                // On any IPC failure the status comes from the registry, the device id included.
                 userConfigStatus = GetConfigurationStatusFromRegistry();
             }
             Logger.DebugLog($"Tunnel Configuration Status: {userConfigStatus}");
@@ -603,7 +602,7 @@ namespace TunnelUI.Model
             PROFILE_CONF_STATUS certificateStatus = PROFILE_CONF_STATUS.CLIENT_CERT_ABSENT;
             try
             {
-                string deviceUdid = TunnelIpcClient.GetDeviceUdid();
+                string deviceUdid = Util.GetDeviceUdid();
                 // Reads in the user's context when an interactive user is logged in, otherwise in
                 // the service context.
                 configurationStatus = VPNUtils.ConfigurationValidator.ValidateDeviceConfigurationStatus(Util.IsInteractiveUserLoggedIn());
