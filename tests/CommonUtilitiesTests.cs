@@ -1,6 +1,7 @@
 using EvviNo.Hub.Sdk.ClientPlatform.CommonUtilities;
 using Microsoft.Extensions.Logging.Abstractions;
 using System;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -30,6 +31,14 @@ namespace TunnelClient.Tests
 
       Assert.Equal ( new[] { typeof ( SamplePluginA ) }, types );
       Assert.Empty ( Utils.GetTypesFromAssemblies<ISamplePlugin> ( null, new AssemblyFilter { Assemblies = AppDomain.CurrentDomain.GetAssemblies (), Filters = new[] { "Nothing" } } ) );
+    }
+
+    [Fact]
+    public void CopyDirectoryAnswersFalseForAMissingSource ()
+    {
+      var missing = Path.Combine ( Path.GetTempPath (), Guid.NewGuid ().ToString () );
+
+      Assert.False ( Utils.CopyDirectory ( missing, missing + "-copy" ) );
     }
   }
 }

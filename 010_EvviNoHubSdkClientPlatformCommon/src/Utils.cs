@@ -381,12 +381,13 @@ namespace EvviNo.Hub.Sdk.ClientPlatform.CommonUtilities
     public static bool CopyDirectory ( string source, string dest, bool deepCopy = true, string pattern = null )
     {
       DirectoryInfo directory = new DirectoryInfo ( source );
-      var subDirs = directory.GetDirectories ();
 
       if ( !directory.Exists )
       {
         return false;
       }
+
+      var subDirs = directory.GetDirectories ();
 
       // No-op when dest already exists, so copying into an existing folder merges into it.
       Directory.CreateDirectory ( dest );
