@@ -118,8 +118,8 @@ namespace TunnelUI
             }
             
             // One argument opens the tunnel window, and two arguments starting with "RadiusDialog"
-            // open the enrollment wizard. Any other count opens no window and leaves the process
-            // running.
+            // open the enrollment wizard. Any other count opens no window and shuts the
+            // application down.
             if (parameters.Length == 1)
             {
                 this.decryptedKey = parameters[0];
@@ -133,6 +133,10 @@ namespace TunnelUI
                 this.decryptedKey = parameters[1];
                 this.container = new EnrollmentWindows(this.decryptedKey);
                 this.container.Show();
+            }
+            else
+            {
+                Application.Current.Shutdown();
             }
         }
 
