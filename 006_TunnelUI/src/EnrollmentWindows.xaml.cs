@@ -184,10 +184,11 @@ namespace TunnelUI
                 }
 
                 // CheckForSuccess inspects the JSON body, and a failure there clears Success on
-                // the caller's response object. The steps below still run.
+                // the caller's response object and drops the response the same way.
                 if (Util.CheckForSuccess(response.JsonResponseString, out resultAsStr) == false)
                 {
                     response.Success = false;
+                    return;
                 }
 
                 // Response keeps the raw JSON of the last accepted step.
